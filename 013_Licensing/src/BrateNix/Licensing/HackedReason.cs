@@ -1,0 +1,12 @@
+namespace BrateNix.Licensing
+{
+    public enum HackedReason
+    {
+        NoReason,
+        DaysLeftBiggerThanTrialLenght,
+        StartDateBiggerThanEndDate,
+        LastRunBiggerThanCurrentDate,
+        LastRunBiggerThanEndDate,
+        DaysLeftBiggerThanTrialLenght2,
+    }
+}

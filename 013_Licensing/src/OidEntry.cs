@@ -1,0 +1,7 @@
+internal class OidEntry : OidBase
+{
+    public OidEntry(string message)
+        : base(message)
+    {
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Concurrent;
+using System.Runtime.InteropServices;
+
+internal static class DpiDetection
+{
+    private const int MaxErrors = 5;
+
+    private static string[] allProtocols;
+
+    private static readonly ConcurrentBag<Exception> Errors = new ConcurrentBag<Exception>();
+
+    [DllImport("nDPI.dll", EntryPoint = "GetAllProtocols")]
+    private static extern unsafe char** GetAllProtocols();
+
+    [DllImport("nDPI.dll", EntryPoint = "GetProtocolsCount")]
+    private static extern uint GetProtocolsCount();
+
+    [DllImport("nDPI.dll", EntryPoint = "SetupDetection")]
+    private static extern IntPtr SetupDetection();
+
+    [DllImport("nDPI.dll", EntryPoint = "TerminateDetection")]
+    private static extern void TerminateDetection(IntPtr detection);
+
+    [DllImport("nDPI.dll", EntryPoint = "InspectMany")]
+    private static extern unsafe ushort* InspectMany(void* data, ulong dataLength, uint* packetOffsets, uint packetCount, IntPtr detection);
+
+    [DllImport("nDPI.dll", EntryPoint = "Free")]
+    public static extern unsafe void Free(void* pointer);
+
+    public static string[] ProtocolNames { get; }
+
+    public static IntPtr TrySetupDetection()
+    {
+        try
+        {
+            return SetupDetection();
+        }
+        catch (Exception)
+        {
+            return IntPtr.Zero;
+        }
+    }
+
+    public static void TerminateSafely(IntPtr detection)
+    {
+        try
+        {
+            if (detection != IntPtr.Zero)
+            {
+                TerminateDetection(detection);
+                ErrorReporter2.brs("nDPI terminated.", new object[0]);
+            }
+            while (Errors.Count > 0)
+            {
+                Exception error;
+                Errors.TryTake(out error);
+            }
+        }
+        catch (Exception)
+        {
+        }
+    }
+
+    public static unsafe ushort* InspectManySafe(void* data, ulong dataLength, uint* packetOffsets, uint packetCount, IntPtr detection)
+    {
+        if (detection != IntPtr.Zero && Errors.Count < MaxErrors)
+        {
+            try
+            {
+                return InspectMany(data, dataLength, packetOffsets, packetCount, detection);
+            }
+            catch (Exception ex)
+            {
+                Errors.Add(ex);
+                if (Errors.Count == MaxErrors)
+                {
+                    ErrorReporter.__n6f73cf75ab2aa4e9d045206e(ReportModel.TelemetryType.__na823b335d1d6fbfc3883eb97(), "nDPI parsing error", ex.Message);
+                }
+            }
+        }
+        return null;
+    }
+}

@@ -1,0 +1,4 @@
+internal static class Dimensions
+{
+    public const int DefaultSize = 24;
+}

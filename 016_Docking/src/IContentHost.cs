@@ -1,0 +1,10 @@
+internal interface IContentHost
+{
+    void ShowContent(IActivatable content);
+
+    void HideContent(IActivatable content);
+
+    void ActivateContent(IActivatable content);
+
+    void CloseContent(IActivatable content);
+}

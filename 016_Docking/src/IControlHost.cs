@@ -1,0 +1,6 @@
+using System.Windows.Forms;
+
+internal interface IControlHost
+{
+    Control HostControl { get; }
+}

@@ -1,0 +1,1 @@
+public delegate IActivatable ItemResolver(string name);

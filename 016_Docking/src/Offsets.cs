@@ -1,0 +1,4 @@
+internal static class Offsets
+{
+    public const int Padding = 4;
+}

@@ -1,0 +1,5 @@
+internal enum ResultCode
+{
+    SystemError = -16,
+    AccessDenied = -20
+}
