@@ -1,4 +1,4 @@
-using System.LinqBridge;
+using System.Linq;
 
 namespace LinqBridge
 {
@@ -22,7 +22,7 @@ namespace LinqBridge
             }
             // Uses static object.Equals, so null elements match a null element, and each element's
             // own Equals override decides equality.
-            return System.LinqBridge.Enumerable.Where<T>(tail, (T el) => ! Equals(el, element));
+            return System.Linq.Enumerable.Where<T>(tail, (T el) => ! Equals(el, element));
         }
 
         /// <summary>
@@ -34,14 +34,14 @@ namespace LinqBridge
         /// <returns>A new enumeration based on the <paramref name="tail" />, without the elements identified by <paramref name="func" />.</returns>
         /// <exception cref="System.ArgumentNullException">Thrown when the <paramref name="tail" /> is null.</exception>
         public static System.Collections.Generic.IEnumerable<T> Except<T> (this System.Collections.Generic.IEnumerable<T> tail,
-            System.LinqBridge.Func<T, bool> func)
+            System.Func<T, bool> func)
         {
             // A null func is not checked here; it only fails when the result is enumerated.
             if (tail == null)
             {
                 throw new System.ArgumentNullException("tail");
             }
-            return System.LinqBridge.Enumerable.Where<T>(tail, (T el) => ! func(el));
+            return System.Linq.Enumerable.Where<T>(tail, (T el) => ! func(el));
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace LinqBridge
         /// <returns>Index of the first element that satisfies the func, or -1 if not found.</returns>
         /// <exception cref="System.ArgumentNullException">Thrown when the <paramref name="enumerable" /> is null.</exception>
         public static int IndexOf<T> (this System.Collections.Generic.IEnumerable<T> enumerable,
-            System.LinqBridge.Func<T, bool> func)
+            System.Func<T, bool> func)
         {
             // A null func is not checked and only fails once there is an element to test.
             if (enumerable == null)

@@ -1,0 +1,9 @@
+namespace Events
+{
+    /// <summary>
+    /// An installed hotfix, as listed in InstalledAppsEvent.Hotfixes
+    /// </summary>
+    public class Hotfix
+    {
+    }
+}
