@@ -4,6 +4,19 @@ public static class Crc32Calculator
 {
     static readonly uint[] table;
 
+    static Crc32Calculator()
+    {
+        // Reflected polynomial 0xEDB88320, one entry per byte value.
+        table = new uint[256];
+        for ( uint index = 0; index < table.Length; index++ )
+        {
+            uint value = index;
+            for ( int bit = 0; bit < 8; bit++ )
+                value = (value & 1) != 0 ? value >> 1 ^ 0xEDB88320u : value >> 1;
+            table[index] = value;
+        }
+    }
+
     /// <summary>
     /// Computes the CRC-32 checksum of the given byte array.
     /// </summary>

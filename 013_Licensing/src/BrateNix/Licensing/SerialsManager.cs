@@ -3,6 +3,8 @@ using System.Text;
 using System.Security.Cryptography;
 
 using System.ComponentModel;
+using BrateNix.Ellipter;
+using BrateNix.Licensing.Mathematics;
 
 namespace BrateNix.Licensing
 {
@@ -45,6 +47,9 @@ namespace BrateNix.Licensing
         // Name of the developer registered
         string developerName;
 
+        // Curve of the keys this manager makes
+        KeyStrength keyStrength = KeyStrength.Use128Bits;
+
         #endregion
 
         #region Contructors
@@ -66,6 +71,17 @@ namespace BrateNix.Licensing
         {
             this.developerSerial = developerSerial;
             this.developerName = developerName;
+        }
+
+        /// <summary>
+        /// SerialsManager constructor.
+        /// </summary>
+        /// <param name="developerName">Name of the developer</param>
+        /// <param name="developerSerial">Serial of the developer provided by BrateNix</param>
+        /// <param name="keyStrength">Curve of the keys that CreatePrivatePublicKeys makes</param>
+        public SerialsManager(string developerName, string developerSerial, KeyStrength keyStrength) : this(developerName, developerSerial)
+        {
+            this.keyStrength = keyStrength;
         }
 
         #endregion
@@ -172,7 +188,7 @@ namespace BrateNix.Licensing
         public void CreatePrivatePublicKeys()
         {
             string priv, pub;
-            CurveCrypto.CreatePrivatePublicKeys(out priv, out pub);
+            CurveCrypto.CreatePrivatePublicKeys(keyStrength, out priv, out pub);
             privateKey = priv;
             publicKey = pub;
         }
@@ -523,6 +539,14 @@ namespace BrateNix.Licensing
         public void StopCreatingSerials()
         {
             isCreatingSerials = false;
+        }
+
+        /// <summary>
+        /// Gets the ID of this machine made of all its identifiers.
+        /// </summary>
+        public static long GetMachineID()
+        {
+            return MachineInfoReader.ReadMachineID((MachineInfo[])Enum.GetValues(typeof(MachineInfo)));
         }
 
         /// <summary>

@@ -1,25 +1,25 @@
 using System;
 
-public class ChangeEventArgs : EventArgs
+public class SerialCreatedEventArgs : EventArgs
 {
     string title;
     long ticks;
     string source;
     string category;
 
-    public ChangeEventArgs(
+    public SerialCreatedEventArgs(
         string title,
         long ticks,
         string source,
         string category )
     {
-        Title = title;
+        Serial = title;
         Ticks = ticks;
         Source = source;
         Category = category;
     }
 
-    public string Title
+    public string Serial
     {
         get { return title; }
         set { title = value; }
