@@ -37,8 +37,8 @@ namespace BrateNix.Ellipter.UI
 		/// <param name="e">Event arguments.</param>
 		private void OnStringChanged(object sender, EventArgs e)
 		{
-			this.txtChecksum.Text = Crc16.Calculate(this.txtString.Text).ToString(CultureInfo.InvariantCulture);			
-			this.txtChecksum32.Text = Crc32.Calculate(this.txtString.Text).ToString(CultureInfo.InvariantCulture);
+			this.txtChecksum.Text = Crc16Calculator.ComputeChecksum16(this.txtString.Text).ToString(CultureInfo.InvariantCulture);			
+			this.txtChecksum32.Text = Crc32Calculator.ComputeCrc32(this.txtString.Text).ToString(CultureInfo.InvariantCulture);
 		}
 		
 		/// <summary>

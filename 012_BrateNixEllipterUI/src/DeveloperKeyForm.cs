@@ -4,6 +4,7 @@ namespace BrateNix.Ellipter.UI
 	using System.Diagnostics;
 	using System.Globalization;
 	using System.Windows.Forms;
+	using BrateNix.Licensing;
 
 	/// <summary>
 	/// Developer key management form.

@@ -98,7 +98,7 @@ namespace BrateNix.Ellipter.UI
             UpdateCheckSum16( _processorId.Text, _cpuChkMd5, _cpuChkCrc );
             _memory.Text = MachineInfoReader.GetMemoryAmount().ToString( CultureInfo.InvariantCulture );
             UpdateCheckSum16( _memory.Text, _memoryChkMd5, _memoryChkCrc );
-            _hdd.Text = "" + MachineInfoReader.GetHddSerialNumbers();
+            _hdd.Text = string.Join( ", ", MachineInfoReader.GetHddSerialNumbers() );
             UpdateCheckSum16( _hdd.Text, _hddSerialChkMd5, _hddSerialChkCrc );
             long[] caps = MachineInfoReader.GetHddCapacities();
             string capStr = "";
@@ -106,7 +106,7 @@ namespace BrateNix.Ellipter.UI
                 capStr += caps[ i ].ToString( CultureInfo.InvariantCulture );
             _capacity.Text = capStr;
             UpdateCheckSum16( capStr, _capacityChkMd5, _capacityChkCrc );
-            _mac.Text = "" + MachineInfoReader.GetNetworkCardMac();
+            _mac.Text = string.Join( ", ", MachineInfoReader.GetNetworkCardMac() );
             UpdateCheckSum16( _mac.Text, _macChkMd5, _macChkCrc );
             _motherboardSerial.Text = MachineInfoReader.GetMainboardSerialNumber();
             UpdateCheckSum16( _motherboardSerial.Text, _motherboardSerialChkMd5, _motherboardSerialChkCrc );
@@ -125,8 +125,8 @@ namespace BrateNix.Ellipter.UI
         }
         private void UpdateCheckSum16( string str, TextBox textMd5, TextBox textCrc )
         {
-            textMd5.Text = Crc16.Calculate( str ).ToString( CultureInfo.InvariantCulture );
-            textCrc.Text = Crc32.Calculate( str ).ToString( CultureInfo.InvariantCulture );
+            textMd5.Text = Crc16Calculator.ComputeChecksum16( str ).ToString( CultureInfo.InvariantCulture );
+            textCrc.Text = Crc32Calculator.ComputeCrc32( str ).ToString( CultureInfo.InvariantCulture );
         }
         private void _all_CheckedChanged( object sender, EventArgs e )
         {

@@ -11,6 +11,7 @@ namespace BrateNix.Ellipter.UI
 	using System.Windows.Forms;
 	using System.Xml.Serialization;
 
+	using BrateNix.Licensing;
 	using Validation.DirtyValidation;
 
 
@@ -100,22 +101,22 @@ namespace BrateNix.Ellipter.UI
 			if (m_SecretStrengthCombo.SelectedIndex == 0 ||
 				m_SecretStrengthCombo.SelectedIndex == -1)
 			{
-				var key = SettingsManager.Get(@"DeveloperKey", String.Empty);
-				var signature = SettingsManager.Get(@"DeveloperSignature", String.Empty);
+				var key = SettingsManager.Get(@"DeveloperName", String.Empty);
+				var signature = SettingsManager.Get(@"DeveloperKey", String.Empty);
 
 				_serialsManager = new SerialsManager(key, signature);
 			}
 			else
 			{
-				var key = SettingsManager.Get(@"DeveloperKey", String.Empty);
-				var signature = SettingsManager.Get(@"DeveloperSignature", String.Empty);
+				var key = SettingsManager.Get(@"DeveloperName", String.Empty);
+				var signature = SettingsManager.Get(@"DeveloperKey", String.Empty);
 				var keyStrength = (KeyStrength) (m_SecretStrengthCombo.SelectedIndex - 1);
 
 				_serialsManager = new SerialsManager(key, signature, keyStrength);
 			}
 
-			m_ActiveUntilPicker.MaxDate = _serialsManager.MaxDate;
-			m_ActiveUntilPicker.MinDate = _serialsManager.MinDate;
+			m_ActiveUntilPicker.MaxDate = _serialsManager.MaxExpirationDate;
+			m_ActiveUntilPicker.MinDate = _serialsManager.MinExpirationDate;
 			_serialsManager.SerialCreated += OnSerialCreated;
 		}
 
@@ -267,9 +268,9 @@ namespace BrateNix.Ellipter.UI
 
 					m_KeyIDText.Text = id.ToString(CultureInfo.InvariantCulture);
 					m_KeyInfoText.Text = info;
-					if (_serialsManager.HasDate(serial))
+					if (_serialsManager.HasExpirationDate(serial))
 					{
-						var sd = _serialsManager.GetDate(serial);
+						var sd = _serialsManager.GetExpirationDate(serial);
 						m_ActiveUntilText.Text = sd.ToShortDateString();
 					}
 					else
@@ -399,6 +400,26 @@ namespace BrateNix.Ellipter.UI
 			// Remember the last file that was used for easy access next time.
 			SettingsManager.Set("LastProjectOpened", fileName);
 			_dirtyValidator.Refresh();
+		}
+
+		/// <summary>
+		/// Loads a project file into the form.
+		/// </summary>
+		public void OpenProject(string fileName)
+		{
+			var xmlSerializer = new XmlSerializer(typeof (ProjectData));
+
+			using (var reader = new StreamReader(fileName))
+			{
+				OnLoadState((ProjectData) xmlSerializer.Deserialize(reader));
+			}
+
+			this.CurrentProjectFile = fileName;
+			// Before the form is set up, the validator is made after the project is loaded.
+			if (_dirtyValidator != null)
+			{
+				_dirtyValidator.Refresh();
+			}
 		}
 
 		private void OnOpenProject(object sender, EventArgs e)
