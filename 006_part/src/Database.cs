@@ -32,10 +32,10 @@ public static partial class Database {
         SessionStart = TimeUtil.ToUnix(startedAt);
     }
     public static Task<int> AddIcon(string id, byte[] body) {
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.InsertIcon, ListModule.OfArray(new object[] {id, body}));
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.InsertIcon, ListModule.OfArray(new object[] {id, body}));
     }
     public static Task<int> AddUser(string id, string name) {
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.InsertUser, ListModule.OfArray(new object[] {id, name}));
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.InsertUser, ListModule.OfArray(new object[] {id, name}));
     }
     public static Task<int> AddExecutable(string fileName, string icon, string path, DateTime createdAt, DateTime modifiedAt, string description, string version, long size, string company, string owner) {
         var command = SqlExecutor.SqlCommand.InsertExecutable;
@@ -59,7 +59,7 @@ public static partial class Database {
         }
         // The icon id is bound last even though it is the second method parameter. The list order
         // must match InsertExecutable.
-        return SqlExecutor.Raw(command, ListModule.OfArray(new object[] {fileName, path, created, modified, descriptionValue, version, size, companyValue, owner, icon}));
+        return SqlExecutor.Enqueue(command, ListModule.OfArray(new object[] {fileName, path, created, modified, descriptionValue, version, size, companyValue, owner, icon}));
     }
     public static Task<int> AddProcess(long pid, string executable, string user, string arguments, DateTime executableModified, DateTime startedAt, DateTime stoppedAt) {
         var started = TimeUtil.ToUnix(startedAt);
@@ -75,10 +75,10 @@ public static partial class Database {
             argumentsValue = arguments;
         }
         // Each process row carries the current SessionStart as its last value.
-        return SqlExecutor.Raw(command, ListModule.OfArray(new object[] {pid, modified, executable, started, stopped, user, argumentsValue, SessionStart}));
+        return SqlExecutor.Enqueue(command, ListModule.OfArray(new object[] {pid, modified, executable, started, stopped, user, argumentsValue, SessionStart}));
     }
     public static Task<int> UpdateProcess(long pid, DateTime startedAt, DateTime stoppedAt) {
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.UpdateProcess, ListModule.OfArray(new object[] {pid, TimeUtil.ToUnix(startedAt), TimeUtil.ToUnix(stoppedAt)}));
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.UpdateProcess, ListModule.OfArray(new object[] {pid, TimeUtil.ToUnix(startedAt), TimeUtil.ToUnix(stoppedAt)}));
     }
     public static Task<int> AddAdapter(string id, string name, int type, string mac, int index, Guid guid, string description, DateTime detectedAt) {
         var command = SqlExecutor.SqlCommand.InsertAdapter;
@@ -90,16 +90,16 @@ public static partial class Database {
         else {
             descriptionValue = description;
         }
-        return SqlExecutor.Raw(command, ListModule.OfArray(new object[] {id, name, type, mac, index, guid, descriptionValue, TimeUtil.ToUnix(detectedAt)}));
+        return SqlExecutor.Enqueue(command, ListModule.OfArray(new object[] {id, name, type, mac, index, guid, descriptionValue, TimeUtil.ToUnix(detectedAt)}));
     }
     public static Task<int> AddSession(DateTime startedAt, string user) {
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.InsertSession, ListModule.OfArray(new object[] {TimeUtil.ToUnix(startedAt), user}));
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.InsertSession, ListModule.OfArray(new object[] {TimeUtil.ToUnix(startedAt), user}));
     }
     public static Task<int> UpdateSession(DateTime startedAt, DateTime stoppedAt) {
         // The stop time is bound before the start time, the reverse of the parameter order. The
         // start time identifies the session to update, so keep this order in line with the
         // UpdateSession command.
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.UpdateSession, ListModule.OfArray(new object[] {TimeUtil.ToUnix(stoppedAt), TimeUtil.ToUnix(startedAt)}));
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.UpdateSession, ListModule.OfArray(new object[] {TimeUtil.ToUnix(stoppedAt), TimeUtil.ToUnix(startedAt)}));
     }
     /// <summary>
     /// A missing local or remote endpoint stores NULL for both that address and that port. An
@@ -119,19 +119,19 @@ public static partial class Database {
             remotePort = GetPort(remoteEndPoint);
         }
         // The argument order follows the InsertConnection command, not the method signature.
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.InsertConnection, ListModule.OfArray(new object[] {protocol, adapter, state, id, processId, TimeUtil.ToUnix(startedAt), localAddress, localPort, remoteAddress, remotePort, TimeUtil.ToUnix(stoppedAt), user}));
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.InsertConnection, ListModule.OfArray(new object[] {protocol, adapter, state, id, processId, TimeUtil.ToUnix(startedAt), localAddress, localPort, remoteAddress, remotePort, TimeUtil.ToUnix(stoppedAt), user}));
     }
     public static Task<int> PruneEmptyConnections() {
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.PruneEmptyConnections, FSharpList<object>.Empty);
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.PruneEmptyConnections, FSharpList<object>.Empty);
     }
     public static Task<int> StopConnection(Guid id, DateTime stoppedAt) {
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.StopConnection, ListModule.OfArray(new object[] {id, TimeUtil.ToUnix(stoppedAt)}));
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.StopConnection, ListModule.OfArray(new object[] {id, TimeUtil.ToUnix(stoppedAt)}));
     }
     public static Task<int> UpdateConnectionAdapter(Guid id, string adapter) {
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.UpdateConnectionAdapter, ListModule.OfArray(new object[] {id, adapter}));
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.UpdateConnectionAdapter, ListModule.OfArray(new object[] {id, adapter}));
     }
     public static Task<int> AddTraffic(string adapter, Guid connectionId, ushort protocol, string direction, int pid, DateTime at, uint up, uint down, uint packets) {
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.InsertTraffic, ListModule.OfArray(new object[] {adapter, connectionId, protocol, direction, pid, TimeUtil.ToUnix(at), up, down, packets}));
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.InsertTraffic, ListModule.OfArray(new object[] {adapter, connectionId, protocol, direction, pid, TimeUtil.ToUnix(at), up, down, packets}));
     }
     internal static Task<int> AddTelemetry(TimeUtil.TelemetryType type, string name, string value) {
         string category;
@@ -156,10 +156,10 @@ public static partial class Database {
         }
         // The timestamp comes from local DateTime.Now at the moment of the call, not from the
         // caller.
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.InsertTelemetry, ListModule.OfArray(new object[] {TimeUtil.ToUnix(DateTime.Now), category, name, value, SessionStart}));
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.InsertTelemetry, ListModule.OfArray(new object[] {TimeUtil.ToUnix(DateTime.Now), category, name, value, SessionStart}));
     }
     public static Task<int> SaveSetting<T0>(string name, T0 value) {
-        // Saving "db_flush_interval" also updates SqlExecutor.FlushSettings right away, so the new
+        // Saving "db_flush_interval" also updates SqlExecutor.ThrottleSeconds right away, so the new
         // interval applies without rereading settings. The value must be convertible to int:
         // Convert.ChangeType throws for values it cannot convert, and in that case the setting is
         // not written.
@@ -168,13 +168,13 @@ public static partial class Database {
             var intType = ToType(typeof(int).TypeHandle);
             // int is not generic, so the target type here is always int itself.
             var targetType = IsGeneric(intType) ? GetGenericDefinition(intType) : intType;
-            SqlExecutor.FlushSettings = (int)ConvertValue(boxed, targetType);
+            SqlExecutor.ThrottleSeconds = (int)ConvertValue(boxed, targetType);
         }
         // The value is stored as passed, boxed, whatever its type T0 is.
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.InsertSetting, ListModule.OfArray(new object[] {name, value}));
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.InsertSetting, ListModule.OfArray(new object[] {name, value}));
     }
     public static Task<int> ResetSettings() {
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.ResetSettings, FSharpList<object>.Empty);
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.ResetSettings, FSharpList<object>.Empty);
     }
     /// <summary>
     /// The error is only logged. The caller gets an async that yields an empty event sequence
@@ -193,16 +193,17 @@ public static partial class Database {
         // second-based timestamps puts the cutoff one day back. Rows older than the cutoff are
         // aggregated into steps of interval.
         var before = TimeUtil.ToUnix(DateTime.Now) - age;
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.AggregateOldTraffic, ListModule.OfArray(new object[] {interval, before}));
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.AggregateOldTraffic, ListModule.OfArray(new object[] {interval, before}));
     }
     public static Task<int> PruneOldData(long age) {
         // The cutoff is computed the same way, now minus age. Data older than it is removed.
-        return SqlExecutor.Raw(SqlExecutor.SqlCommand.PruneOldData, ListModule.OfArray(new object[] {TimeUtil.ToUnix(DateTime.Now) - age}));
+        return SqlExecutor.Enqueue(SqlExecutor.SqlCommand.PruneOldData, ListModule.OfArray(new object[] {TimeUtil.ToUnix(DateTime.Now) - age}));
     }
     public static Task<List<List<object>>> QueryTraffic(DateTime from, DateTime to, TimeUtil.Resolution resolution) {
         long bucketSeconds;
-        // Only resolution tags 0, 1 and 2 are mapped, to buckets of one second, one minute and one
-        // hour. Any other tag throws before a query is built.
+        // Seconds to weeks are buckets of a fixed width; months and years start on the calendar,
+        // from SQLite's "start of month" / "start of year".
+        string calendarStart = null;
         switch (resolution.Tag) {
             case 0:
                 bucketSeconds = 1L;
@@ -212,6 +213,20 @@ public static partial class Database {
                 break;
             case 2:
                 bucketSeconds = 3600L;
+                break;
+            case 3:
+                bucketSeconds = 86400L;
+                break;
+            case 4:
+                bucketSeconds = 604800L;
+                break;
+            case 5:
+                bucketSeconds = 1L;
+                calendarStart = "start of month";
+                break;
+            case 6:
+                bucketSeconds = 1L;
+                calendarStart = "start of year";
                 break;
             default:
                 throw CreateException("Unsupported resolution");
@@ -224,7 +239,11 @@ public static partial class Database {
         var sql = "\r\n        SELECT at/@3*@3 time, remote_ip, remote_port, name, description, SUM(up) up, SUM(down) down\r\n        FROM traffic\r\n        LEFT JOIN connections ON connections.id = traffic.connection_id\r\n        LEFT JOIN processes ON processes.id = connections.process_id\r\n        LEFT JOIN executables ON executables.id = processes.executable_id\r\n        LEFT JOIN file_names ON file_names.id = executables.file_name_id\r\n        WHERE at >= @1 AND at <= @2\r\n        GROUP BY at/@3, connection_id\r\n        ORDER BY time\r\n    ";
         // Parameter positions matter. @1 and @2 bound the range inclusively, and @3 is the bucket
         // width.
-        var query = SqlExecutor.SelectUnsafe(sql, ListModule.OfArray(new object[] {fromUnix, toUnix, bucketSeconds}));
+        if (calendarStart != null) {
+            var start = "CAST(strftime('%s', at, 'unixepoch', @4) AS INTEGER)";
+            sql = sql.Replace("at/@3*@3", start).Replace("GROUP BY at/@3", "GROUP BY " + start);
+        }
+        var query = SqlExecutor.QueryRowsAsync(sql, ListModule.OfArray(new object[] {fromUnix, toUnix, bucketSeconds, calendarStart}));
         return FSharpAsync.StartAsTask(query, null, null);
     }
     public static Task<List<List<object>>> QueryEvents(DateTime from, DateTime to, bool processes, bool connections, bool traffic, bool executables, bool sessions, uint limit) {
@@ -262,19 +281,19 @@ public static partial class Database {
         var toUnix = TimeUtil.ToUnix(to);
         // All event blocks share the same @1 and @2, so only the two range bounds are passed,
         // whichever categories are enabled.
-        var query = SqlExecutor.SelectUnsafe(sql, ListModule.OfArray(new object[] {fromUnix, toUnix}));
+        var query = SqlExecutor.QueryRowsAsync(sql, ListModule.OfArray(new object[] {fromUnix, toUnix}));
         return FSharpAsync.StartAsTask(query, null, null);
     }
     public static Task<List<List<object>>> GetFileNames() {
-        var query = SqlExecutor.SelectUnsafe("SELECT id, name FROM file_names", FSharpList<object>.Empty);
+        var query = SqlExecutor.QueryRowsAsync("SELECT id, name FROM file_names", FSharpList<object>.Empty);
         return FSharpAsync.StartAsTask(query, null, null);
     }
     public static Task<List<List<object>>> GetIcons() {
-        var query = SqlExecutor.SelectUnsafe("SELECT id, body FROM icons", FSharpList<object>.Empty);
+        var query = SqlExecutor.QueryRowsAsync("SELECT id, body FROM icons", FSharpList<object>.Empty);
         return FSharpAsync.StartAsTask(query, null, null);
     }
     public static Task<List<List<object>>> GetAdapters() {
-        var query = SqlExecutor.SelectUnsafe("SELECT id, name, mac FROM adapters", FSharpList<object>.Empty);
+        var query = SqlExecutor.QueryRowsAsync("SELECT id, name, mac FROM adapters", FSharpList<object>.Empty);
         return FSharpAsync.StartAsTask(query, null, null);
     }
     internal static bool IsBlank(string value) {

@@ -226,8 +226,7 @@ public static partial class SqlExecutor
     [CompilationArgumentCounts(new int[] { 1, 1 })]
     public static FSharpAsync<object> QueryObjectAsync(string query, FSharpList<object> parameters)
     {
-        return GetAsyncBuilder().Delay(FSharpFunc<Unit, FSharpAsync<object>>.FromConverter(_ =>
-            QueryV(query, parameters, reader => GetAsyncBuilder().Return<object>(SQLiteDatabaseExtensions.Single(reader)[0]))));
+        return GetAsyncBuilder().Delay(new ScalarFlushStart(query, parameters));
     }
     /// <summary>
     /// Returns every row as a list of column values in column order. An empty result gives an empty
@@ -236,40 +235,7 @@ public static partial class SqlExecutor
     [CompilationArgumentCounts(new int[] { 1, 1 })]
     public static FSharpAsync<List<List<object>>> QueryRowsAsync(string query, FSharpList<object> parameters)
     {
-        return GetAsyncBuilder().Delay(FSharpFunc<Unit, FSharpAsync<List<List<object>>>>.FromConverter(_ => QueryV(query, parameters, reader =>
-            {
-                List<List<object>> list = new List<List<object>>();
-                while (reader.Read())
-                {
-                    List<object> objectList = new List<object>();
-                    for (int index = 0; index < reader.FieldCount; ++index)
-                    {
-                        // A SQL NULL becomes a plain null entry, not DBNull.Value.
-                        if (reader.IsDBNull(index))
-                        {
-                            objectList.Add((object)null);
-                        }
-                        else
-                        {
-                            Type fieldType = reader.GetFieldType(index);
-                            if (fieldType == typeof(string) || fieldType.IsValueType)
-                            {
-                                objectList.Add(reader.GetValue(index));
-                            }
-                            else
-                            {
-                                // Any other field type, such as a BLOB read as byte[], is logged
-                                // as fatal and stored as null. This way every row still keeps
-                                // FieldCount entries.
-                                Logger.Fatal("Result containing unexpected value type {0} for string or value type {{ {1} }}", fieldType, reader.GetValue(index));
-                                objectList.Add((object)null);
-                            }
-                        }
-                    }
-                    list.Add(objectList);
-                }
-                return GetAsyncBuilder().Return<List<List<object>>>(list);
-            })));
+        return GetAsyncBuilder().Delay(new QueryStartRunner(query, parameters));
     }
     internal static FSharpAsync<Unit> HandleExceptionAsync(string fileName, Exception exn)
     {
@@ -561,6 +527,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand BuildSchema
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 0)]
             get
             {
                 return _unique_BuildSchema;
@@ -576,6 +543,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand InsertIcon
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
             get
             {
                 return _unique_InsertIcon;
@@ -591,6 +559,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand InsertUser
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 2)]
             get
             {
                 return _unique_InsertUser;
@@ -606,6 +575,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand InsertExecutable
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 3)]
             get
             {
                 return _unique_InsertExecutable;
@@ -621,6 +591,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand InsertProcess
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 4)]
             get
             {
                 return _unique_InsertProcess;
@@ -636,6 +607,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand UpdateProcess
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 5)]
             get
             {
                 return _unique_UpdateProcess;
@@ -651,6 +623,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand InsertAdapter
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 6)]
             get
             {
                 return _unique_InsertAdapter;
@@ -666,6 +639,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand InsertSession
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 7)]
             get
             {
                 return _unique_InsertSession;
@@ -681,6 +655,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand UpdateSession
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 8)]
             get
             {
                 return _unique_UpdateSession;
@@ -696,6 +671,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand InsertConnection
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 9)]
             get
             {
                 return _unique_InsertConnection;
@@ -711,6 +687,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand PruneEmptyConnections
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 10)]
             get
             {
                 return _unique_PruneEmptyConnections;
@@ -726,6 +703,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand StopConnection
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 11)]
             get
             {
                 return _unique_StopConnection;
@@ -741,6 +719,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand UpdateConnectionAdapter
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 12)]
             get
             {
                 return _unique_UpdateConnectionAdapter;
@@ -756,6 +735,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand InsertTraffic
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 13)]
             get
             {
                 return _unique_InsertTraffic;
@@ -771,6 +751,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand InsertTelemetry
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 14)]
             get
             {
                 return _unique_InsertTelemetry;
@@ -786,6 +767,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand DeleteTelemetry
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 15)]
             get
             {
                 return _unique_DeleteTelemetry;
@@ -801,6 +783,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand InsertSetting
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 16)]
             get
             {
                 return _unique_InsertSetting;
@@ -816,6 +799,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand ResetSettings
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 17)]
             get
             {
                 return _unique_ResetSettings;
@@ -831,6 +815,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand AggregateOldTraffic
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 18)]
             get
             {
                 return _unique_AggregateOldTraffic;
@@ -846,6 +831,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand PruneOldData
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 19)]
             get
             {
                 return _unique_PruneOldData;
@@ -861,6 +847,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand MigrateSchemaTo2
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 20)]
             get
             {
                 return _unique_MigrateSchemaTo2;
@@ -876,6 +863,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand MigrateSchemaTo3
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 21)]
             get
             {
                 return _unique_MigrateSchemaTo3;
@@ -891,6 +879,7 @@ public static partial class SqlExecutor
 
         public static SqlCommand MigrateSchemaTo4
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 22)]
             get
             {
                 return _unique_MigrateSchemaTo4;
@@ -1058,6 +1047,7 @@ public static partial class SqlExecutor
 
         public static Speed Slow
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 0)]
             get
             {
                 return _unique_Slow;
@@ -1073,6 +1063,7 @@ public static partial class SqlExecutor
 
         public static Speed Fast
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
             get
             {
                 return _unique_Fast;
@@ -1245,6 +1236,7 @@ public static partial class SqlExecutor
 
         internal static SubCommandResult Failure
         {
+            [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
             get
             {
                 return _unique_Failure;

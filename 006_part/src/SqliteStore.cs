@@ -7,11 +7,11 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using NLog;
-using CommandQueue = System.Tuple<SqliteStore.SqlCommand, Microsoft.FSharp.Collections.FSharpList<object>>;
-using ConcurrentCommandQueue = System.Collections.Concurrent.ConcurrentQueue<System.Tuple<SqliteStore.SqlCommand, Microsoft.FSharp.Collections.FSharpList<object>>>;
+using CommandQueue = System.Tuple<SqlExecutor.SqlCommand, Microsoft.FSharp.Collections.FSharpList<object>>;
+using ConcurrentCommandQueue = System.Collections.Concurrent.ConcurrentQueue<System.Tuple<SqlExecutor.SqlCommand, Microsoft.FSharp.Collections.FSharpList<object>>>;
 using ResultRows = System.Collections.Generic.List<System.Collections.Generic.List<object>>;
 
-public static partial class SqliteStore
+public static partial class SqlExecutor
 {
   [Serializable]
   internal class IdentityTextOne : FSharpFunc<string, string>
@@ -75,7 +75,7 @@ public static partial class SqliteStore
     {
       // This moves to the next queued command with one less slot left and one more command
       // counted. The batch advances one await at a time, not in a loop.
-      return RunQueuedCommands(sqlCommand, commandsQueue, count - 1, acc + 1);
+      return ProcessQueueAsync(sqlCommand, commandsQueue, count - 1, acc + 1);
     }
   }
 
@@ -102,12 +102,12 @@ public static partial class SqliteStore
       // the affected-row figure that ExecuteNonQuery returns.
       if (elapsed > 50d)
       {
-        var logger = Log;
+        var logger = Logger;
         var format = PrintfModule.PrintFormatToStringThen<string, FSharpFunc<int, FSharpFunc<double, string>>>(new PassThroughText(),
           new PrintfFormat<FSharpFunc<int, FSharpFunc<double, string>>, Unit, string, string, Tuple<int, double>>("Executed 1 command with %d SQL entities in %.0f ms"));
         logger.Info(FSharpFunc<int, double>.InvokeFast<string>(new CountDurationFormatter(format), affected, elapsed));
         // The SQL text is logged on its own line, but parameter values are not.
-        Log.Info(sqlCommand.CommandText);
+        Logger.Info(sqlCommand.CommandText);
         logStep = ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
       }
       else
@@ -231,7 +231,7 @@ public static partial class SqliteStore
       {
         message = GetMessage(error);
       }
-      var logger = Log;
+      var logger = Logger;
       var format = PrintfModule.PrintFormatToStringThen<string, FSharpFunc<string, FSharpFunc<string, FSharpFunc<FSharpList<object>, string>>>>(new ErrorTextPassThrough(),
         new PrintfFormat<FSharpFunc<string, FSharpFunc<string, FSharpFunc<FSharpList<object>, string>>>, Unit, string, string, Tuple<string, string, FSharpList<object>>>("DB ERROR: %s\r\nSQL: %s \r\nParams: %A"));
       LogError(logger, FSharpFunc<string, string>.InvokeFast<FSharpList<object>, string>(new ErrorQueryFormatter(format), message, sqlQuery, pars));
@@ -281,7 +281,7 @@ public static partial class SqliteStore
       // still queued, and they wait for the next transaction.
       if (count == 0)
       {
-        return GetAsyncBuilder().Return<SubCommandResult>(SubCommandResult.NewResult(acc));
+        return GetAsyncBuilder().Return<SubCommandResult>(SubCommandResult.CreateSuccess(acc));
       }
       // Timing starts before the dequeue, so the slow-command threshold also covers parameter
       // binding.
@@ -300,7 +300,7 @@ public static partial class SqliteStore
           GetAsyncBuilder().Delay<SubCommandResult>(new CommandExecution(sqlCommand, commandsQueue, count, acc, started, parameters, sqlText)),
           new CommandErrorHandler(parameters, sqlText));
       }
-      return GetAsyncBuilder().Return<SubCommandResult>(SubCommandResult.NewResult(acc));
+      return GetAsyncBuilder().Return<SubCommandResult>(SubCommandResult.CreateSuccess(acc));
     }
 
     internal static FSharpAsyncBuilder GetAsyncBuilder()
@@ -405,7 +405,7 @@ public static partial class SqliteStore
       double elapsed;
       var duration = DateTime.Now - now;
       elapsed = duration.TotalMilliseconds;
-      var logger = Log;
+      var logger = Logger;
       var format = PrintfModule.PrintFormatToStringThen<string, FSharpFunc<int, FSharpFunc<int, string>>>(new FlushTextPassThrough(),
         new PrintfFormat<FSharpFunc<int, FSharpFunc<int, string>>, Unit, string, string, Tuple<int, int>>("Flushed %d SQL entities in %d ms"));
       // The elapsed time is truncated for the log, so 12.9 ms shows as 12 ms. Every commit is
@@ -414,7 +414,7 @@ public static partial class SqliteStore
       // The unrounded duration of this transaction becomes lastDuration for the next round, which
       // sets the pause length in slow mode. The running total grows by the commands just
       // committed.
-      return FlushBatches(command, count, acc + flushedCount, elapsed, speed);
+      return ExecuteWithSpeedAsync(command, count, acc + flushedCount, elapsed, speed);
     }
   }
 
@@ -498,7 +498,7 @@ public static partial class SqliteStore
     {
       // The per-transaction counter starts at 0. It is kept apart from acc, so a rollback can drop
       // it without touching the overall total.
-      return GetAsyncBuilder().Bind<SubCommandResult, int>(RunQueuedCommands(command, CommandsQueue, count, 0),
+      return GetAsyncBuilder().Bind<SubCommandResult, int>(ProcessQueueAsync(command, PendingCommands, count, 0),
         new TransactionEndContinuation(command, count, acc, speed, now));
     }
 
@@ -580,7 +580,7 @@ public static partial class SqliteStore
     {
       // The loop ends as soon as the queue is empty and returns the total of committed commands. A
       // queue that keeps growing keeps the loop running.
-      if (CommandsQueue.IsEmpty)
+      if (PendingCommands.IsEmpty)
       {
         return GetAsyncBuilder().Return<int>(acc);
       }
@@ -645,7 +645,7 @@ public static partial class SqliteStore
       {
         batchSize = 10000;
       }
-      return FlushBatches(command, batchSize, 0, 0d, speed);
+      return ExecuteWithSpeedAsync(command, batchSize, 0, 0d, speed);
     }
 
     internal static System.Collections.IEqualityComparer GetEqualityComparer()
@@ -722,7 +722,7 @@ public static partial class SqliteStore
     public override FSharpAsync<int> Invoke(Unit unit)
     {
       // An empty queue returns 0 without opening a connection or creating the database file.
-      if (CommandsQueue.IsEmpty)
+      if (PendingCommands.IsEmpty)
       {
         return GetAsyncBuilder().Return<int>(0);
       }
@@ -919,7 +919,7 @@ public static partial class SqliteStore
       var started = DateTime.Now;
       // Queued writes are flushed in fast mode first, so the query sees every command queued
       // before it.
-      return GetAsyncBuilder().Bind<int, object>(FSharpAsync.AwaitTask<int>(FlushAsync(Speed.Fast)),
+      return GetAsyncBuilder().Bind<int, object>(FSharpAsync.AwaitTask<int>(RunBatchAsync(Speed.Fast)),
         new ScalarConnectionFactory(sql, pars, started));
     }
 
@@ -1113,7 +1113,7 @@ public static partial class SqliteStore
       // All rows are read before the result is produced, so the whole result set is held in
       // memory.
       return GetAsyncBuilder().Combine<ResultRows>(
-        AsyncHelpers.AsyncWhile.Run(new ReaderReadAsync(reader), GetAsyncBuilder().Delay<Unit>(new RowReaderLoop(result, reader))),
+        TimeUtil.AsyncHelpers.CheckThenRun(new ReaderReadAsync(reader), GetAsyncBuilder().Delay<Unit>(new RowReaderLoop(result, reader))),
         GetAsyncBuilder().Delay<ResultRows>(new QueryResultProvider(now, result)));
     }
 
@@ -1260,7 +1260,7 @@ public static partial class SqliteStore
       var started = DateTime.Now;
       // As with scalar queries, pending writes are flushed first, and the start time includes that
       // flush.
-      return GetAsyncBuilder().Bind<int, ResultRows>(FSharpAsync.AwaitTask<int>(FlushAsync(Speed.Fast)),
+      return GetAsyncBuilder().Bind<int, ResultRows>(FSharpAsync.AwaitTask<int>(RunBatchAsync(Speed.Fast)),
         new QueryConnectionFactory(sql, pars, started));
     }
 
@@ -1564,21 +1564,21 @@ public static partial class SqliteStore
       // 2 only; this call does not go on to step 3.
       if (IsVersionEqual(version, "1"))
       {
-        LogInfo(Log, "Migrating DB schema to version 2...");
+        LogInfo(Logger, "Migrating DB schema to version 2...");
         started = DateTime.Now;
         return GetAsyncBuilder().Using<SQLiteConnection, Unit>(
           CreateConnection(ConcatConnectionString(ConcatConnectionString("Data Source=", DatabasePath), ";Version=3;"), true), new SchemaMigrationOpener2(started));
       }
       if (IsVersionEqual(version, "2"))
       {
-        LogInfo(Log, "Migrating DB schema to version 3...");
+        LogInfo(Logger, "Migrating DB schema to version 3...");
         started = DateTime.Now;
         return GetAsyncBuilder().Using<SQLiteConnection, Unit>(
           CreateConnection(ConcatConnectionString(ConcatConnectionString("Data Source=", DatabasePath), ";Version=3;"), true), new SchemaMigrationOpener3(started));
       }
       if (IsVersionEqual(version, "3"))
       {
-        LogInfo(Log, "Migrating DB schema to version 4...");
+        LogInfo(Logger, "Migrating DB schema to version 4...");
         started = DateTime.Now;
         return GetAsyncBuilder().Using<SQLiteConnection, Unit>(
           CreateConnection(ConcatConnectionString(ConcatConnectionString("Data Source=", DatabasePath), ";Version=3;"), true), new SchemaMigrationOpener4(started));
@@ -1625,7 +1625,7 @@ public static partial class SqliteStore
     public override FSharpAsync<Unit> Invoke(Unit unit)
     {
       // QueryScalar flushes queued writes before it reads the version.
-      return GetAsyncBuilder().Bind<object, Unit>(QueryScalar("SELECT value FROM settings WHERE name = 'schema_version'", FSharpList<object>.Empty),
+      return GetAsyncBuilder().Bind<object, Unit>(QueryObjectAsync("SELECT value FROM settings WHERE name = 'schema_version'", FSharpList<object>.Empty),
         new SchemaVersionDispatcher());
     }
 
@@ -1652,7 +1652,7 @@ public static partial class SqliteStore
       if (error is AggregateException)
       {
         DeleteFile(DatabasePath);
-        CreateDatabase(file);
+        Initialize(file);
         return GetAsyncBuilder().Zero();
       }
       // Any other exception type is rethrown, so only failures that arrive wrapped in

@@ -151,6 +151,14 @@ public static partial class TimeUtil
                 this.predicateFn = predicateFn;
                 this.action = action;
             }
+
+            /// <summary>
+            /// Asks the condition, then runs the action and comes back here while it holds.
+            /// </summary>
+            public override FSharpAsync<Unit> Invoke(Unit unit)
+            {
+                return AsyncPrimitives.MakeAsync<Unit>(new BindComputation(predicateFn.Invoke(null), new WhileConditionContinuation(predicateFn, action)));
+            }
         }
     }
 }

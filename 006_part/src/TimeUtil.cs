@@ -16,7 +16,7 @@ public static partial class TimeUtil
 	/// <summary>
 	/// Converts to whole seconds since the Unix epoch in UTC.
 	/// </summary>
-	public static long ToUnixSeconds(DateTime time)
+	public static long ToUnix(DateTime time)
 	{
 		DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 		// ToUniversalTime treats a DateTime of Unspecified kind as local time. Unless the value is
@@ -1136,7 +1136,7 @@ public static partial class TimeUtil
 	public static partial class AsyncHelpers
 	{
 		[CompilationMapping(SourceConstructFlags.Value)]
-		public static FSharpFunc<Task, FSharpAsync<Unit>> TaskWaiter => TaskAwaiters.AwaitTask;
+		public static FSharpFunc<Task, FSharpAsync<Unit>> TaskWaiter => TaskToAsyncConverter.Instance;
 
 		/// <summary>
 		/// A null timeout option means no timeout, so this waits until the task completes and then
