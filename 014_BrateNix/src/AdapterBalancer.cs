@@ -214,7 +214,7 @@ public sealed partial class AdapterBalancer {
     try {
       if (StartDate.Value < DateTime.Now.AddMonths(-6) && !LicenseValidator.IsLicensed()) return;
 
-      ErrorReporter2.WriteFormatted("Balancing adapter {0} ...", new object[] { this.adapter.Order });
+      ErrorReporter2.Info("Balancing adapter {0} ...", new object[] { this.adapter.Order });
 
       this.ForceBalance = forceBalance;
 
@@ -256,13 +256,13 @@ public sealed partial class AdapterBalancer {
       this.delayQueueThread.Start();
     }
     catch (Exception ex) {
-      ErrorReporter2.WriteError(ex, "Start");
+      ErrorReporter2.Error(ex, "Start");
     }
   }
 
   public void Stop() {
     try {
-      ErrorReporter2.WriteFormatted("Stopping balancing adapter {0} ...", new object[] { this.adapter.Order });
+      ErrorReporter2.Info("Stopping balancing adapter {0} ...", new object[] { this.adapter.Order });
 
       if (this.running) {
         running = false;
@@ -305,7 +305,7 @@ public sealed partial class AdapterBalancer {
       this.SaveTraffic();
     }
     catch (Exception ex) {
-      ErrorReporter2.WriteError(ex, "Stop");
+      ErrorReporter2.Error(ex, "Stop");
     }
   }
 
@@ -362,7 +362,7 @@ public sealed partial class AdapterBalancer {
       this.priorityStore.Load(path, refresh);
     }
     catch (Exception ex) {
-      ErrorReporter2.WriteError(ex, "LoadPriorities");
+      ErrorReporter2.Error(ex, "LoadPriorities");
       // Load errors are always logged, but they are passed to the caller only on refresh.
       if (refresh) throw;
     }
@@ -596,7 +596,7 @@ public sealed partial class AdapterBalancer {
             this.delayQueue.Remove(index);
             this.intermediateBufferPool.Put(packet.Source.Packet.Buffer);
             this.packetInfoPool.Put(packet);
-            ErrorReporter2.WriteTrace("Request timeout in delay queue, now = {0}, delay = {1}", new object[] { currentTime, packet.Timestamp });
+            ErrorReporter2.Trace("Request timeout in delay queue, now = {0}, delay = {1}", new object[] { currentTime, packet.Timestamp });
           } else if (!this.IsOverGlobalLimit(packet.IsOutbound, packet.PacketLength, currentTime)) {
             bool canRelease;
             if (packet.Priority == PacketPriority.Limited) {
@@ -657,7 +657,7 @@ public sealed partial class AdapterBalancer {
       this.delayQueue.Clear();
     }
     catch (Exception ex) {
-      ErrorReporter2.WriteError(ex, "InsertDelayedPackets");
+      ErrorReporter2.Error(ex, "InsertDelayedPackets");
     }
   }
 
@@ -771,7 +771,7 @@ public sealed partial class AdapterBalancer {
       };
     }
     catch (Exception ex) {
-      ErrorReporter2.WriteError(ex, "LoadProperties");
+      ErrorReporter2.Error(ex, "LoadProperties");
     }
   }
 
@@ -800,7 +800,7 @@ public sealed partial class AdapterBalancer {
       this.trafficStorer.Record(trafficItems.ToArray());
     }
     catch (Exception ex) {
-      ErrorReporter2.WriteError(ex, "CollectTraffic");
+      ErrorReporter2.Error(ex, "CollectTraffic");
     }
   }
 

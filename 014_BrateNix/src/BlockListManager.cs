@@ -114,7 +114,7 @@ public static class BlockListManager
         }
         catch (Exception ex)
         {
-            ex.brv();
+            ex.Report();
         }
     }
 
@@ -155,7 +155,7 @@ public static class BlockListManager
         }
         catch (Exception ex)
         {
-            ex.brv("Update");
+            ex.Report("Update");
         }
     }
 
@@ -171,7 +171,7 @@ public static class BlockListManager
         }
         catch (Exception ex)
         {
-            ex.brv("Update");
+            ex.Report("Update");
         }
         finally
         {

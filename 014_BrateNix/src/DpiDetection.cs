@@ -49,7 +49,7 @@ internal static class DpiDetection
             if (detection != IntPtr.Zero)
             {
                 TerminateDetection(detection);
-                ErrorReporter2.brs("nDPI terminated.", new object[0]);
+                ErrorReporter2.Info("nDPI terminated.", new object[0]);
             }
             while (Errors.Count > 0)
             {

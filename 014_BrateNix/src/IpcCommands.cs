@@ -110,7 +110,7 @@ public class IpcCommands : MarshalByRefObject
         }
         catch ( Exception ex )
         {
-            ErrorReporter2.LogError(ex);
+            ErrorReporter2.Report(ex);
         }
 
 
@@ -217,7 +217,7 @@ public class IpcCommands : MarshalByRefObject
         }
         catch (Exception ex)
         {
-            ErrorReporter2.LogError(ex);
+            ErrorReporter2.Report(ex);
         }
     }
 
@@ -233,7 +233,7 @@ public class IpcCommands : MarshalByRefObject
             }
             catch (Exception ex)
             {
-                ErrorReporter2.LogError(ex);
+                ErrorReporter2.Report(ex);
             }
         });
     }

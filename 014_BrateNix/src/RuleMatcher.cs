@@ -426,7 +426,7 @@ public static class RuleMatcher
 
                     PatternsCache[pattern] = items;
                     // Runs inside the lock, only when a new pattern is added to the cache.
-                    ErrorReporter2.TraceFormat("Cache size of rules patterns increased to {0}", new object[] { PatternsCache.Count });
+                    ErrorReporter2.Trace("Cache size of rules patterns increased to {0}", new object[] { PatternsCache.Count });
                 }
             }
 

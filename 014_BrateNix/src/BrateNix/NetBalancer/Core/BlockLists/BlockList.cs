@@ -49,7 +49,7 @@ namespace BrateNix.NetBalancer.Core.BlockLists
             }
             catch (Exception ex)
             {
-                ex.brv();
+                ex.Report();
                 return false;
             }
         }

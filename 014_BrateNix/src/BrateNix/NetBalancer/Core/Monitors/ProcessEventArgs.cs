@@ -1,4 +1,5 @@
 using System;
+using BrateNix.NetBalancer.Core.Processes;
 
 namespace BrateNix.NetBalancer.Core.Monitors
 {  

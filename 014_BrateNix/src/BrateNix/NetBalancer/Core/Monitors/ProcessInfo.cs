@@ -8,14 +8,14 @@ using System.IO;
 using System.Collections;
 using BrateNix.NetBalancer.Core.Connections;
 
-namespace BrateNix.NetBalancer.Core.Monitors
+namespace BrateNix.NetBalancer.Core.Processes
 {
         /// <summary>
         /// Process details read from WMI Win32_Process, with one static cache keyed by process id
         /// that all callers share.
         /// </summary>
         [Serializable()]
-        public class ProcessInfo
+        public partial class ProcessInfo
         {
 			/// <summary>
 			/// Stays null until the first Get call fills it with every running process.
@@ -27,7 +27,7 @@ namespace BrateNix.NetBalancer.Core.Monitors
 			private string executablePathLower;
 			public string Description {get; private set;}
             public DateTime creationDate;
-            public long id;
+            public long pid;
             public string name;
             private uint priority;
 			public uint parrentId;
@@ -45,7 +45,7 @@ namespace BrateNix.NetBalancer.Core.Monitors
 			/// </summary>
 			public ProcessInfo GetProcessReusingId()
 			{
-				var current=Query((uint)id);
+				var current=Query((uint)pid);
 				if(current==null)
 					return null;
 				if(current.ExecutablePath!=this.ExecutablePath)
@@ -65,7 +65,7 @@ namespace BrateNix.NetBalancer.Core.Monitors
 						cache=new Dictionary<uint, ProcessInfo>();
 						all=GetAll();
 						foreach(var process in all)
-							cache[(uint)process.id]=process;
+							cache[(uint)process.pid]=process;
 					}
 					cache.TryGetValue(processId, out info);
 					// A miss is usually a process started after the cache was filled; once found,
@@ -74,7 +74,7 @@ namespace BrateNix.NetBalancer.Core.Monitors
 					{
 						info=Query(processId);
 						if(info!=null)
-							cache[(uint)info.id]=info;
+							cache[(uint)info.pid]=info;
 					}
 					return info;
 				}
@@ -276,7 +276,7 @@ namespace BrateNix.NetBalancer.Core.Monitors
 					}catch(Exception e){Debug.LogException(e);}
 					try
 					{
-                    	p.id = (uint)process["ProcessId"];
+                    	p.pid = (uint)process["ProcessId"];
 					}catch(Exception e){Debug.LogException(e);}
 					try
 					{
@@ -336,7 +336,7 @@ namespace BrateNix.NetBalancer.Core.Monitors
                                         p.executablePath = p.name + " [Unknown]";
 										// Ids 0 to 4 get the placeholder path but are not flagged
 										// as unknown.
-										if(p.id>4)
+										if(p.pid>4)
                                         p.IsPathUnknown = true;
                                 }
 					}catch(Exception e){Debug.LogException(e);}
