@@ -685,6 +685,8 @@ namespace Events
         public PacketPriorityInfo UploadPriority { get; set; }
         public ulong DownloadLimit { get; set; }
         public ulong UploadLimit { get; set; }
+        public ulong DownloadPacketLimit { get; set; }
+        public ulong UploadPacketLimit { get; set; }
         public uint DownloadDelay { get; set; }
         public uint UploadDelay { get; set; }
         public uint DownloadDelayJitter { get; set; }
@@ -815,6 +817,17 @@ namespace Events
             PreferredLatency = 5;
             FastTrafficDetection = true;
             BalancingEnabled = true;
+            // The service's database: on, written every 10 seconds; after 7 days traffic is kept
+            // per minute, after 30 days per hour, and after a year it is removed.
+            DpiEnabled = true;
+            DbEnabled = true;
+            DbFlushInterval = 10;
+            DbAggregationAge1 = 7 * 86400;
+            DbAggregationResolution1 = 60;
+            DbAggregationAge2 = 30 * 86400;
+            DbAggregationResolution2 = 3600;
+            DbPruneAge = 365 * 86400;
+            TrafficResolution = 1;
 	    }
 
         /// <summary>
@@ -851,6 +864,20 @@ namespace Events
         public string FiltersFile { get; set; }
         public int FiltersFileInterval { get; set; }
         public bool BalancingEnabled { get; set; }
+        public bool DpiEnabled { get; set; }
+        public bool VirtualConnectionsEnabled { get; set; }
+        public bool TelemetryEnabled { get; set; }
+        public bool DbEnabled { get; set; }
+        /// <summary>Seconds between database writes</summary>
+        public int DbFlushInterval { get; set; }
+        /// <summary>Ages in seconds, resolutions in seconds</summary>
+        public int DbAggregationAge1 { get; set; }
+        public int DbAggregationResolution1 { get; set; }
+        public int DbAggregationAge2 { get; set; }
+        public int DbAggregationResolution2 { get; set; }
+        public int DbPruneAge { get; set; }
+        /// <summary>Seconds of traffic in one stored bucket</summary>
+        public uint TrafficResolution { get; set; }
     }
 
     public class SoftwareInfoEvent : Event

@@ -277,10 +277,10 @@ public sealed partial class AdapterBalancer {
         delayQueueThread.Join(1000);
       }
 
-      var saveDataTimeout = SettingsReader.Get<uint>("traffic-resolution", 1u);
+      var saveDataTimeout = SettingsReader.GetSetting<uint>("traffic-resolution", 1u);
       // A resolution of zero is raised to 1, the smallest bucket size passed to Flush.
       if (saveDataTimeout < 1u) saveDataTimeout = 1u;
-      this.statistics.Flush(TimeBuckets.RoundDown(DateTime.Now), saveDataTimeout);
+      this.statistics.Flush(TimeBuckets.GetBucketStart(DateTime.Now), saveDataTimeout);
 
       var adapters = new NativeAdapterApi.AdapterList();
       NativeAdapterApi.EnumAdapters(this.driverHandle, ref adapters);
@@ -321,7 +321,7 @@ public sealed partial class AdapterBalancer {
   }
 
   public void AddAppPriority(AppPriority p) {
-    this.priorityStore.Add(p);
+    this.priorityStore.AddPriority(p);
   }
 
   public AppPriority[] AppPriorities {
@@ -493,7 +493,7 @@ public sealed partial class AdapterBalancer {
   }
 
   private void StorePacketStats(PacketState packet, DateTime currentDateTime, long currentTime) {
-    this.ruleMatcher.RegisterTraffic(packet, this.AdapterId, this.ssid);
+    this.ruleMatcher.RecordMatch(packet, this.AdapterId, this.ssid);
     // Blocked traffic is only reported to the rule engine. It never counts toward limits, monitors
     // or totals.
     if (packet.Priority == PacketPriority.Blocked) return;
@@ -535,7 +535,7 @@ public sealed partial class AdapterBalancer {
     // fills in when the application has none. CoreSettings.DefaultPriority applies when neither
     // gives one.
     if (CoreSettings.Settings.RulesFirst) {
-      var rule = this.ruleMatcher.FindRule(packet, this.AdapterId, this.ssid);
+      var rule = this.ruleMatcher.GetFirstMatch(packet, this.AdapterId, this.ssid);
       if (rule != null) {
         priority = rule.Priority;
         dscp = rule.Dscp;
@@ -546,7 +546,7 @@ public sealed partial class AdapterBalancer {
     } else {
       priority = this.priorityStore.FindPriorityForProcess(packet.Process);
       if (priority == null) {
-        var rule = this.ruleMatcher.FindRule(packet, this.AdapterId, this.ssid);
+        var rule = this.ruleMatcher.GetFirstMatch(packet, this.AdapterId, this.ssid);
         if (rule != null) {
           priority = rule.Priority;
           dscp = rule.Dscp;
@@ -731,7 +731,7 @@ public sealed partial class AdapterBalancer {
       if (packet.IsFlagged) {
         incoming = this.ConnectionMonitor.GetIncoming(packet.ConnectionId, packet.IsOutbound);
       } else if (packet.Rule != null) {
-        incoming = this.ruleMatcher.GetIncomingBytes(packet.Rule.Id, packet.IsOutbound);
+        incoming = this.ruleMatcher.GetIncoming(packet.Rule.Id, packet.IsOutbound);
       } else {
         incoming = CoreSettings.Settings.LimitMultipleInstancesAsOne ? this.ProcessMonitor.GetIncoming(packet.Process.ExecutablePath, packet.IsOutbound) : this.ByteMonitor.GetIncoming(packet.Process.pid, packet.IsOutbound);
       }
@@ -741,7 +741,7 @@ public sealed partial class AdapterBalancer {
       if (packet.IsFlagged) {
         outgoing = this.ConnectionMonitor.GetOutgoing(packet.ConnectionId, packet.IsOutbound);
       } else if (packet.Rule != null) {
-        outgoing = this.ruleMatcher.GetOutgoingBytes(packet.Rule.Id, packet.IsOutbound);
+        outgoing = this.ruleMatcher.GetOutgoing(packet.Rule.Id, packet.IsOutbound);
       } else {
         outgoing = CoreSettings.Settings.LimitMultipleInstancesAsOne ? this.ProcessMonitor.GetOutgoing(packet.Process.ExecutablePath, packet.IsOutbound) : this.ByteMonitor.GetOutgoing(packet.Process.pid, packet.IsOutbound);
       }

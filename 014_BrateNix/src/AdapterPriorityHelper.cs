@@ -91,7 +91,7 @@ public static class AdapterPriorityHelper
     {
         // A null or empty path means the process path could not be resolved, so null is returned
         // before any monitors are searched.
-        var path = ProcessDefaults.bfg(processId);
+        var path = ProcessDefaults.GetExecutablePath(processId);
         if (string.IsNullOrEmpty(path))
         {
             return null;

@@ -88,25 +88,25 @@ public static partial class AdaptersManager
     {
         try
         {
-            var cutoffTime = SettingsReader.Get<DateTime>("last_traffic_aggregation", DateTime.Now.AddDays(-10));
+            var cutoffTime = SettingsReader.GetSetting<DateTime>("last_traffic_aggregation", DateTime.Now.AddDays(-10));
 
             // The daily aggregation runs resolution 2 first and then resolution 1. The timestamp
             // is saved first, so a failed run is not retried for a day.
             if (cutoffTime < DateTime.Now.AddDays(-1))
             {
-                await SettingsReader.Set<DateTime>("last_traffic_aggregation", DateTime.Now);
-                await TrafficDatabase.AggregateData(CoreSettings.Settings.DbAggregationResolution2, CoreSettings.Settings.DbAggregationAge2);
-                await TrafficDatabase.AggregateData(CoreSettings.Settings.DbAggregationResolution1, CoreSettings.Settings.DbAggregationAge1);
+                await SettingsReader.SetSetting<DateTime>("last_traffic_aggregation", DateTime.Now);
+                await Database.AggregateOldTraffic(CoreSettings.Settings.DbAggregationResolution2, CoreSettings.Settings.DbAggregationAge2);
+                await Database.AggregateOldTraffic(CoreSettings.Settings.DbAggregationResolution1, CoreSettings.Settings.DbAggregationAge1);
             }
 
             // Pruning runs at most every two days. A missing timestamp defaults to ten days ago,
             // so on the first run both jobs start at once.
-            cutoffTime = SettingsReader.Get<DateTime>("last_data_pruning", DateTime.Now.AddDays(-10));
+            cutoffTime = SettingsReader.GetSetting<DateTime>("last_data_pruning", DateTime.Now.AddDays(-10));
             if (cutoffTime < DateTime.Now.AddDays(-2))
             {
-                await SettingsReader.Set<DateTime>("last_data_pruning", DateTime.Now);
+                await SettingsReader.SetSetting<DateTime>("last_data_pruning", DateTime.Now);
 
-                await TrafficDatabase.PruneAged(CoreSettings.Settings.DbPruneAge);
+                await Database.PruneOldData(CoreSettings.Settings.DbPruneAge);
             }
         }
         catch (Exception ex)
@@ -131,7 +131,7 @@ public static partial class AdaptersManager
 
     public static event EventHandler<AdapterEventArgs> TrafficChanged;
     public static event EventHandler<SettingsEventArgs> SettingsChanged;
-    public static event EventHandler<ProcessEventArgs2> ProcessChanged;
+    public static event EventHandler<BrateNix.NetBalancer.Core.Monitors.ProcessEventArgs> ProcessChanged;
     public static event EventHandler<EventArgs> Tick;
     public static event EventHandler<SettingsEventArgs> FiltersChanged;
 
@@ -211,7 +211,7 @@ public static partial class AdaptersManager
             }
 
             if (_optionGlobalTrafficBlock)
-                ErrorReporter.AddCommon(ReportModel.TelemetryType.GetDefault(), "Blocked all network traffic", null);
+                ErrorReporter.SendTelemetry(TimeUtil.TelemetryType.ServiceEvent, "Blocked all network traffic", null);
         }
     }
 
@@ -270,12 +270,12 @@ public static partial class AdaptersManager
 
                     ThreadPool.QueueUserWorkItem(_ =>
                     {
-                        NullableConverter.LoadFiltersFile(_ndisHandle, CoreSettings.Settings.FiltersFile, false);
+                        FilterManager.LoadFiltersFile(_ndisHandle, CoreSettings.Settings.FiltersFile, false);
                     });
                 }
 
-                if (NullableConverter.ShouldUpdateFilters(_ndisHandle))
-                    NullableConverter.UpdateFilters(_ndisHandle);
+                if (FilterManager.ShouldUpdateFilters(_ndisHandle))
+                    FilterManager.UpdateFilters(_ndisHandle);
 
                 if (PacketTracker.ReportingEnabled)
                     TrafficReporter.Flush();
@@ -323,7 +323,7 @@ public static partial class AdaptersManager
                 adapter.ResetMonitors();
 
             // Flush rules engine too
-            _ruleEngine.Flush();
+            _ruleEngine.ResetTraffic();
         }
         catch(Exception ex)
         {
@@ -343,7 +343,7 @@ public static partial class AdaptersManager
     {
         foreach (DeskCommand comm in commands)
         {
-            if (comm == DeskCommand.GlobalTrafficBlockOption)
+            if (comm == DeskCommand.ToggleBlockAllTraffic)
                 IsTrafficBlocked = !_optionGlobalTrafficBlock;
         }
     }
@@ -404,7 +404,7 @@ public static partial class AdaptersManager
             // This value changed only when user updates settings. We don't track when change occured,
             // so just copy always.
             InfoHolder.Instance.PasswordHash = RegistrySettings.GetClassesValue<int>("45657", 0, true);
-            PrivateHolder.PasswordHash = InfoHolder.Instance.PasswordHash;
+            HashGate.ExpectedHash = InfoHolder.Instance.PasswordHash;
 
             // Cleared before the remaining fields are written, so until the widget sets WasRead
             // again the next pass returns early.
@@ -414,7 +414,7 @@ public static partial class AdaptersManager
             InfoHolder.Instance.IsSync = CoreSettings.SyncSettings.Info.Enabled;
 
             // Do not have good place for the constant, so just pass it here.
-            InfoHolder.Instance.WindowsServiceName = "NetBalancerService";
+            InfoHolder.Instance.WindowsServerName = "NetBalancerService";
 
             // Processes
             InfoHolder.Instance.ProcessesCount = ProcessDefaults.GetProcessesCount();
@@ -472,7 +472,7 @@ public static partial class AdaptersManager
             // Syncs history; only lastest syncs
             SyncItem[] lastSyncs = PacketTracker.GetLastSyncs(10);
             InfoHolder.Instance.LastSyncs = lastSyncs.Select(p => p.Time).ToArray();
-            InfoHolder.Instance.LastSyncResults = lastSyncs.Select(p => p.SyncReply).ToArray();
+            InfoHolder.Instance.LastSyncResults = lastSyncs.Select(p => p.Reply).ToArray();
 
             // Top apps
             HistoryData adapterProc = minutes.FirstOrDefault();
@@ -505,8 +505,8 @@ public static partial class AdaptersManager
             InfoHolder.Instance.TopAppsDownTraffic = procs.Select(p => p.In).ToArray();
 
             // Total traffic
-            InfoHolder.Instance.TotalUp = TrafficTotals.TotalOut;
-            InfoHolder.Instance.TotalDown = TrafficTotals.TotalIn;
+            InfoHolder.Instance.TotalUp = TrafficTotals.TotalUploaded;
+            InfoHolder.Instance.TotalDown = TrafficTotals.TotalDownloaded;
 
             InfoHolder.Instance.IsTrafficBlocked = IsTrafficBlocked;
         }
@@ -568,9 +568,9 @@ public static partial class AdaptersManager
             HostNameResolver.StopWorker();
 
             // Filters are synced and then cleared in the driver before its handle is closed below.
-            NullableConverter.SyncFilters(null);
+            FilterManager.SyncFilters(null);
 
-            NullableConverter.SetTrafficFilters(new TrafficFilter[0], _ndisHandle);
+            FilterManager.SetTrafficFilters(new TrafficFilter[0], _ndisHandle);
 
             BlockListManager.Close();
 
@@ -820,7 +820,7 @@ public static partial class AdaptersManager
     /// <returns></returns>
     public static TrafficData<Guid>[] GetAllConnectionTraffic()
     {
-        return _ruleEngine.GetConnectionTraffic();
+        return _ruleEngine.GetTrafficData();
     }
 
     /// <summary>
@@ -829,7 +829,7 @@ public static partial class AdaptersManager
     /// <returns></returns>
     public static TrafficData<Guid> FindConnectionTraffic(Guid guid)
     {
-        return _ruleEngine.GetConnectionTraffic().FirstOrDefault(p => p.Id == guid);
+        return _ruleEngine.GetTrafficData().FirstOrDefault(p => p.Id == guid);
     }
 
     /// <summary>
@@ -838,7 +838,7 @@ public static partial class AdaptersManager
     /// <returns></returns>
     public static PacketData<Guid> FindConnectionPackets(Guid guid)
     {
-        return _ruleEngine.GetConnectionPackets().FirstOrDefault(p => p.Id == guid);
+        return _ruleEngine.GetPacketData().FirstOrDefault(p => p.Id == guid);
     }
 
     /// <summary>
@@ -847,13 +847,13 @@ public static partial class AdaptersManager
     /// <returns></returns>
     public static TrafficData<Guid>[] GetAllConnectionTotals()
     {
-        return _ruleEngine.GetConnectionTotals();
+        return _ruleEngine.GetTrafficSnapshot();
     }
 
 
     public static IEnumerable<Condition> GetConditions()
     {
-        return _ruleEngine.GetConditions();
+        return _ruleEngine.EnumerateConditions();
     }
 
 
@@ -952,7 +952,7 @@ public static partial class AdaptersManager
                 managed.ResetTraffic();
 
         // Connection counters are reset for all adapters, even when only one adapter was passed.
-        _ruleEngine.ResetConnections(null);
+        _ruleEngine.ResetCounters(null);
     }
 
     /// <summary>
@@ -974,7 +974,7 @@ public static partial class AdaptersManager
             data.SaveTraffic();
         }
         _ruleEngine.SaveRules(AppConstants.RulesFilePath);
-        NullableConverter.SyncFilters(null);
+        FilterManager.SyncFilters(null);
     }
 
     public static void RequestRestart()
@@ -1115,12 +1115,12 @@ public static partial class AdaptersManager
     /// <param name="fileName"></param>
     public static void SetFiltersFile(string fileName)
     {
-        NullableConverter.LoadFiltersFile(_ndisHandle, fileName, true);
+        FilterManager.LoadFiltersFile(_ndisHandle, fileName, true);
     }
 
     public static void LoadFilters(string fileName)
     {
-        NullableConverter.SyncFilters(fileName);
+        FilterManager.SyncFilters(fileName);
     }
 
     public static void SetAdapterProcesses(NetworkAdapter adapter, long[] ids)
@@ -1145,7 +1145,7 @@ public static partial class AdaptersManager
     /// <returns></returns>
     public static TrafficFilter[] GetTrafficFilters()
     {
-        return NullableConverter.GetTrafficFilters(_ndisHandle);
+        return FilterManager.GetTrafficFilters(_ndisHandle);
     }
 
     /// <summary>
@@ -1156,7 +1156,7 @@ public static partial class AdaptersManager
     /// <param name="filters">The traffic filters.</param>
     public static void SetTrafficFilters(TrafficFilter[] filters)
     {
-        NullableConverter.SetTrafficFilters(filters, _ndisHandle);
+        FilterManager.SetTrafficFilters(filters, _ndisHandle);
     }
 
     /// <summary>
@@ -1165,8 +1165,8 @@ public static partial class AdaptersManager
     /// <param name="value">if set to <c>true</c> filters will be activated.</param>
     public static void SetFilteringEnabled(bool value)
     {
-        NullableConverter.SetTrafficFiltersActive(value);
-        NullableConverter.UpdateFilters(_ndisHandle);
+        FilterManager.SetTrafficFiltersActive(value);
+        FilterManager.UpdateFilters(_ndisHandle);
     }
 
     /// <summary>
@@ -1174,7 +1174,7 @@ public static partial class AdaptersManager
     /// </summary>
     public static FilterStats[] GetFilterStats()
     {
-        return NullableConverter.GetFilterStats(_ndisHandle);
+        return FilterManager.GetFilterStats(_ndisHandle);
     }
 
     #endregion
@@ -1202,6 +1202,6 @@ public static partial class AdaptersManager
 
     public static void DisableRules(Guid[] ids)
     {
-        _ruleEngine.ResetConnections(ids);
+        _ruleEngine.ResetCounters(ids);
     }
 }

@@ -73,7 +73,7 @@ public partial class AppPriorityStore
 
             foreach (AppPriority t in value)
             {
-                bja(t);
+                AddPriority(t);
             }
         }
     }
@@ -83,7 +83,7 @@ public partial class AppPriorityStore
     /// Adds application priority to list
     /// </summary>
     /// <param name="priority">Application priority to add</param>
-    private void AddPriority(AppPriority priority)
+    public void AddPriority(AppPriority priority)
     {
         // A Custom priority in either direction needs a licence and is rejected before the list is
         // touched.

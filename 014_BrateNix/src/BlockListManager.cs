@@ -94,6 +94,18 @@ public static class BlockListManager
         blockLists = new BlockList[0];
     }
 
+    /// <summary>
+    /// Writes the lists to the storage file if they changed.
+    /// </summary>
+    public static void Close()
+    {
+        if (isDirty && storagePath != null)
+        {
+            DataStorer.SaveToFile(blockLists, storagePath);
+            isDirty = false;
+        }
+    }
+
     public static void SetStoragePath(string path)
     {
         storagePath = Path.Combine(path, StorageFileName);
@@ -146,9 +158,9 @@ public static class BlockListManager
                     if (!list.LastUpdated.HasValue || list.LastUpdated.Value < new DateTime(2014, 1, 1) || (list.AutoUpdate && list.LastUpdated.Value < DateTime.Now.AddDays(-1)))
                     {
                         DateTime started = DateTime.Now;
-                        string.Format("Updating block list '{0}'...", list.Name).brs();
+                        string.Format("Updating block list '{0}'...", list.Name).Info();
                         UpdateList(list);
-                        string.Format("Updated block list '{0}' in {1:0} ms.", list.Name, (DateTime.Now - started).TotalMilliseconds).brs();
+                        string.Format("Updated block list '{0}' in {1:0} ms.", list.Name, (DateTime.Now - started).TotalMilliseconds).Info();
                     }
                 }
             }

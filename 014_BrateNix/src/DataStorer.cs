@@ -179,7 +179,7 @@ public static class DataStorer
         }
     }
 
-    private static void SaveToFile(object data, string path)
+    internal static void SaveToFile(object data, string path)
     {
         if (path.ToLowerInvariant().EndsWith(".xml.zip"))
         {

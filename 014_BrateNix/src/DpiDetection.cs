@@ -75,7 +75,7 @@ internal static class DpiDetection
                 Errors.Add(ex);
                 if (Errors.Count == MaxErrors)
                 {
-                    ErrorReporter.__n6f73cf75ab2aa4e9d045206e(ReportModel.TelemetryType.__na823b335d1d6fbfc3883eb97(), "nDPI parsing error", ex.Message);
+                    ErrorReporter.SendTelemetry(TimeUtil.TelemetryType.ServiceEvent, "nDPI parsing error", ex.Message);
                 }
             }
         }

@@ -33,7 +33,7 @@ public static partial class ErrorReporter2
         }
     }
 
-    public static void Info(string format, params object[] args)
+    public static void Info(this string format, params object[] args)
     {
         _log.Info(format, args);
     }

@@ -133,8 +133,8 @@ public static partial class ErrorReporter2
         string otherInfo = JsonExtensions.ToJson(new OtherInfo
         {
             Priorities = IpcClient.Priorities,
-            Rules = IpcClient.GetController().Rules,
-            Filters = IpcClient.GetController().Filters
+            Rules = IpcClient.GetController().TrafficRules,
+            Filters = IpcClient.GetController().TrafficFilters
         }, false);
 
         return new BugReportForm(AppConstants.AppTitle + " " + AppConstants.BuildDays, exception, description,

@@ -382,7 +382,7 @@ internal class FlowStatsCollector
 				int protocol;
 				string protocolName;
 				GetHostInfo(remoteA, remoteB, remoteC, out port, out protocol, out protocolName);
-				await TrafficDb.AddTrafficAsync(this.connectionString,
+				await Database.AddTraffic(this.connectionString,
 					guid,
 					port,
 					protocolName,

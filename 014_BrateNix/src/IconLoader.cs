@@ -1,3 +1,4 @@
+using BrateNix.NetBalancer.Core.Processes;
 using System;
 using System.Collections.Concurrent;
 using System.Drawing;
@@ -31,7 +32,7 @@ public static class IconLoader
     /// <param name="path">The path</param>
     /// <param name="iconType">Icon type (large/small)</param>        
     /// <returns>The icon for the path, or a blank icon if none could be loaded</returns>
-    public static Icon LoadIcon(string path, ff iconType = ff.SmallIcon)
+    public static Icon LoadIcon(string path, IconSize iconType = IconSize.SmallIcon)
     {
         Icon icon;
         // The cache key joins the path with the icon type, so small and large icons for the same
@@ -55,12 +56,12 @@ public static class IconLoader
                     path = match.Groups[1].Value;
                     var extractedLarge = new IntPtr[] { IntPtr.Zero };
                     var extractedSmall = new IntPtr[] { IntPtr.Zero };                        
-                    bj.adl(path, index, extractedLarge, extractedSmall, 1);
+                    ExtractIconEx(path, index, extractedLarge, extractedSmall, 1);
                     // Only the large handle is checked. When the small icon is requested, the
                     // small handle is used even though it was not tested.
                     if (extractedLarge[0].ToInt32() != 0)
                     {
-                        icon = Icon.FromHandle(iconType != ff.SmallIcon ? extractedLarge[0] : extractedSmall[0]);                            
+                        icon = Icon.FromHandle(iconType != IconSize.SmallIcon ? extractedLarge[0] : extractedSmall[0]);                            
                     }
                 }
 
@@ -115,29 +116,32 @@ public static class IconLoader
     /// </summary>
     /// <param name="path">Path to executable</param>
     /// <param name="iconType">Icon type</param>
-    private static Icon GetSystemIcon(string path, ff iconType)
+    [DllImport("shell32", CharSet = CharSet.Auto)]
+    private static extern uint ExtractIconEx(string file, int index, IntPtr[] large, IntPtr[] small, uint count);
+
+    private static Icon GetSystemIcon(string path, IconSize iconType)
     {
         Icon r;
 
         // ask the shell for the file's system icon
-        var fileinfo = new bk(true);
+        var fileinfo = new ProcessInfo.SHFILEINFO(true);
         var size = Marshal.SizeOf(fileinfo);
         
-        bl flags = bl.Icon | bl.UseFileAttributes;
+        ProcessInfo.FlagsN flags = ProcessInfo.FlagsN.SHGFI_ICON | ProcessInfo.FlagsN.SHGFI_USEFILEATTRIBUTES;
         // The icon type value is added to the flags to pick the small or large shell icon. This
         // relies on the ff values matching shell flag bits.
-        flags = (bl)((uint)flags + (uint)iconType);
+        flags = (ProcessInfo.FlagsN)((uint)flags + (uint)iconType);
 
-        bj.adk(ref path, 0x100, ref fileinfo, size, flags);
-        if (fileinfo.adm.ToInt32() != 0)
+        ProcessInfo.SHGetFileInfo(ref path, 0x100, ref fileinfo, size, flags);
+        if (fileinfo.hIcon.ToInt32() != 0)
         {
-            r = Icon.FromHandle(fileinfo.adm);
+            r = Icon.FromHandle(fileinfo.hIcon);
         }
         else
         {
             // If the shell returns no icon, a blank one is built at 16 pixels for small or 32 for
             // large.
-            var dimension = iconType == ff.SmallIcon ? 16 : 32;
+            var dimension = iconType == IconSize.SmallIcon ? 16 : 32;
             r = Icon.FromHandle(new Bitmap(dimension, dimension).GetHicon());
         }
         return r;

@@ -1,4 +1,6 @@
 using System;
+using BrateNix.NetBalancer.Core;
+using TrafficHistory = BrateNix.NetBalancer.Core.Utils.TrafficHistory;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Remoting.Channels;
@@ -273,17 +275,17 @@ public static class IpcClient
     public static BlockListInfo[] BlockList => _ipcLink.BlockList;
 
 
-    public static List<List<object>> GetReportByTime(DateTime startDate, DateTime endDate, ReportModel.Resolution resolution) 
+    public static List<List<object>> GetReportByTime(DateTime startDate, DateTime endDate, TimeUtil.Resolution resolution) 
         => _ipcLink.GetReportByTime(startDate, endDate, resolution);
 
 
-    public static List<List<object>> GetReportByGroup(DateTime startDate, ReportModel.Resolution resolution,
-                                                      ReportModel.DetailsGrouping grouping, int? topEntryCount)
+    public static List<List<object>> GetReportByGroup(DateTime startDate, TimeUtil.Resolution resolution,
+                                                      TimeUtil.DetailsGrouping grouping, int? topEntryCount)
         => _ipcLink.GetReportByGroup(startDate, resolution, grouping, topEntryCount);
 
 
 
-    public static List<List<object>> GetReportByCategory(DateTime startDate, DateTime endDate, ReportModel.TopCategory category,
+    public static List<List<object>> GetReportByCategory(DateTime startDate, DateTime endDate, TimeUtil.TopCategory category,
                                                          int topEntryCount)
         => _ipcLink.GetReportByCategory(startDate, endDate, category, topEntryCount);
 
@@ -302,7 +304,7 @@ public static class IpcClient
     public static List<Tuple<long, byte[]>> GetLogBlobs() => _ipcLink.GetLogBlobs();
 
 
-    public static void SendTelemetry(ReportModel.TelemetryType type, string text, string referer = null)
+    public static void SendTelemetry(TimeUtil.TelemetryType type, string text, string referer = null)
     {
         _ipcLink.SendTelemetry(type, text, referer);
     }

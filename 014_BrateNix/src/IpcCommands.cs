@@ -1,4 +1,5 @@
 using System;
+using BrateNix.NetBalancer.Core.ProcessManaging;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -12,6 +13,7 @@ using BrateNix.NetBalancer.Core.Processes;
 using BrateNix.NetBalancer.Core.Rules;
 using BrateNix.NetBalancer.Core.Utils;
 using BrateNix.NetBalancer.DeskBand.Ipc;
+using ProcessInfo = BrateNix.NetBalancer.Core.Processes.ProcessInfo;
 
 /// <summary>
 /// Wrapper class that makes public access to private internal structures of NetworkBalancer
@@ -345,6 +347,8 @@ public class IpcCommands : MarshalByRefObject
 
 
     public string[] GetEventSources() => PacketTracker.GetEventSources();
+    public string[] GetPriorityNames() => AdaptersManager.AppPriorities.Select(p => p.ProcessName).ToArray();
+    public string[] GetFilterNames() => AdaptersManager.GetTrafficFilters().Select(f => f.Name).ToArray();
 
 
     public bool AutoPriorityEnabled

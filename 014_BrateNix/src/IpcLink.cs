@@ -1,4 +1,6 @@
 using System;
+using BrateNix.NetBalancer.Core;
+using TrafficHistory = BrateNix.NetBalancer.Core.Utils.TrafficHistory;
 using System.Collections.Generic;
 using System.Linq;
 using Events;
@@ -186,16 +188,16 @@ public class IpcLink : MarshalByRefObject
     public BlockListInfo[] BlockList => BlockListManager.BlockListInfos;
 
 
-    public List<List<object>> GetReportByTime(DateTime startDate, DateTime endDate, ReportModel.Resolution resolution)
+    public List<List<object>> GetReportByTime(DateTime startDate, DateTime endDate, TimeUtil.Resolution resolution)
         => ReportQueries.GetStatsAsync(startDate, endDate, resolution).Result;
 
 
-    public List<List<object>> GetReportByGroup(DateTime startDate, ReportModel.Resolution resolution, ReportModel.DetailsGrouping grouping,
+    public List<List<object>> GetReportByGroup(DateTime startDate, TimeUtil.Resolution resolution, TimeUtil.DetailsGrouping grouping,
                                                int? topEntryCount)
         => ReportQueries.GetDetailedStatsAsync(startDate, resolution, grouping, topEntryCount).Result;
 
 
-    public List<List<object>> GetReportByCategory(DateTime startDate, DateTime endDate, ReportModel.TopCategory category,
+    public List<List<object>> GetReportByCategory(DateTime startDate, DateTime endDate, TimeUtil.TopCategory category,
                                                   int topEntryCount)
         => ReportQueries.GetTopEntryStatsAsync(startDate, endDate, category, topEntryCount).Result;
 
@@ -207,7 +209,7 @@ public class IpcLink : MarshalByRefObject
                                                 sortByOutDelta, sortByOutTotal, topOnly, topEntryCount).Result;
 
 
-    public void SendTelemetry(ReportModel.TelemetryType type, string text, string referer)
+    public void SendTelemetry(TimeUtil.TelemetryType type, string text, string referer)
     {
         ErrorReporter.SendTelemetry(type, text, referer);
     }

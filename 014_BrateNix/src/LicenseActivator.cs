@@ -20,7 +20,7 @@ public static class LicenseActivator
                                {
                                    try
                                    {
-                                       var req = WebRequest.Create(string.Format("https://licensing.example/api/internal/billing/activate?version={0}&username={1}&regcode={2}&machineid={3}&machinename={4}&syncId={5}", AppConstants.box, Uri.EscapeDataString(userName.Trim()),
+                                       var req = WebRequest.Create(string.Format("https://licensing.example/api/internal/billing/activate?version={0}&username={1}&regcode={2}&machineid={3}&machinename={4}&syncId={5}", AppConstants.Version, Uri.EscapeDataString(userName.Trim()),
                                                                                  Uri.EscapeDataString(regCode.Trim()), machineId, Environment.MachineName, syncId));
                                        // A fresh connection group on each call keeps this request
                                        // off pooled connections.
@@ -70,9 +70,17 @@ public static class LicenseActivator
     /// Builds the browser form of the activation address, with no sync ID, for activating outside
     /// the app.
     /// </summary>
+    /// <summary>
+    /// Seconds this program has been running.
+    /// </summary>
+    public static long GetUptime()
+    {
+        return (long)(DateTime.Now - System.Diagnostics.Process.GetCurrentProcess().StartTime).TotalSeconds;
+    }
+
     public static string BuildActivationUrl(string userName, string regCode, long machineId)
     {
-        return string.Format("https://licensing.example/activate?version={0}&username={1}&regcode={2}&machineid={3}&machinename={4}", AppConstants.box, Uri.EscapeDataString(userName.Trim()),
+        return string.Format("https://licensing.example/activate?version={0}&username={1}&regcode={2}&machineid={3}&machinename={4}", AppConstants.Version, Uri.EscapeDataString(userName.Trim()),
             Uri.EscapeDataString(regCode.Trim()), machineId, Environment.MachineName);
     }
 }

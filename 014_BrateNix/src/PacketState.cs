@@ -43,7 +43,7 @@ public sealed partial class PacketState
         }
         ConnectionManager.AddUrl(connectionId, url);
         Rule = null;
-        EtherType = default(EthernetPacketType);
+        EtherType = default(EthernetType);
         Protocol = default(ushort);
         Flags = default(ushort);
         ConnectionId = connectionId;
@@ -136,7 +136,7 @@ public sealed partial class PacketState
     /// </value>
     public uint? ProcessId
     {
-        get { return m_UnsafeBuffer.adapterIndex == uint.MaxValue ? (uint?)null : NullableConverter.ToNullable(m_UnsafeBuffer.adapterIndex); }
+        get { return m_UnsafeBuffer.adapterIndex == uint.MaxValue ? (uint?)null : FilterManager.ToNullable(m_UnsafeBuffer.adapterIndex); }
     }
 
     private static readonly Random Rnd = new Random(DateTime.Now.Millisecond);
@@ -240,7 +240,7 @@ public sealed partial class PacketState
     /// <summary>
     /// The Ethernet type.
     /// </summary>
-    public EthernetPacketType EtherType;
+    public EthernetType EtherType;
 
     /// <summary>
     /// The IP protocol.
@@ -295,8 +295,8 @@ public sealed partial class PacketState
         {
             // Fast parsing only for IPv4 packets
             var ethHdr = (NativeAdapterApi.EtherHeader*)(((byte*)RawPacket.Packet.Buffer) + BufferOffset);
-            EtherType = (EthernetPacketType)Swap(ethHdr->Protocol);
-            if (EtherType != EthernetPacketType.IpV4)
+            EtherType = (EthernetType)Swap(ethHdr->Protocol);
+            if (EtherType != EthernetType.IPv4)
             {
                 m_IpHeaderPtr = null;
                 ParseUnsafeSlow();
@@ -310,7 +310,7 @@ public sealed partial class PacketState
 
             switch (Protocol)
             {
-                case (ushort)PacketDotNet.IPProtocolType.TCP:
+                case (ushort)PacketDotNet.ProtocolType.Tcp:
                     var tcpHeaderPtr = (NativeAdapterApi.TcpHeader*)(((byte*)m_IpHeaderPtr) + ((m_IpHeaderPtr->IpLenVer & 0xF) * 4));
                     if (m_UnsafeBuffer.direction == 1)
                     {
@@ -322,10 +322,10 @@ public sealed partial class PacketState
                         LocalPort = Swap(tcpHeaderPtr->DstPort);
                         RemotePort = Swap(tcpHeaderPtr->SrcPort);
                     }
-                    HasAck = (tcpHeaderPtr->Flags & TcpFields.TCP_ACK_MASK) != 0;
-                    HasSyn = (tcpHeaderPtr->Flags & TcpFields.TCP_SYN_MASK) != 0;
+                    HasAck = (tcpHeaderPtr->Flags & TcpAck) != 0;
+                    HasSyn = (tcpHeaderPtr->Flags & TcpSyn) != 0;
                     break;
-                case (ushort)PacketDotNet.IPProtocolType.UDP:
+                case (ushort)PacketDotNet.ProtocolType.Udp:
                     var udpHeaderPtr = (NativeAdapterApi.UdpHeader*)(((byte*)m_IpHeaderPtr) + ((m_IpHeaderPtr->IpLenVer & 0xF) * 4));
                     if (m_UnsafeBuffer.direction == 1)
                     {
@@ -356,12 +356,12 @@ public sealed partial class PacketState
     private void ParseUnsafeSlow()
     {
         var packetStruct = (NativeAdapterApi.IntermediateBuffer)Marshal.PtrToStructure(RawPacket.Packet.Buffer, typeof(NativeAdapterApi.IntermediateBuffer));
-        var ethPacket = Packet.ParsePacket(LinkLayers.Ethernet, packetStruct.Buffer, (int)m_UnsafeBuffer.length) as EthernetPacket;
+        var ethPacket = Packet.ParsePacket(LinkLayers.Ethernet, System.Linq.Enumerable.ToArray(new ArraySegment<byte>(packetStruct.Buffer, 0, (int)m_UnsafeBuffer.length))) as EthernetPacket;
         if (ethPacket == null)
         {
             return;
         }
-        var ipPacket = ethPacket.PayloadPacket as IpPacket;
+        var ipPacket = ethPacket.PayloadPacket as IPPacket;
         if (ipPacket == null)
         {
             return;
@@ -383,8 +383,8 @@ public sealed partial class PacketState
         var tcpPacket = ipPacket.PayloadPacket as TcpPacket;
         if (tcpPacket != null)
         {
-            HasAck = tcpPacket.Ack;
-            HasSyn = tcpPacket.Syn;
+            HasAck = tcpPacket.Acknowledgment;
+            HasSyn = tcpPacket.Synchronize;
             LocalPort = IsOutbound ? tcpPacket.SourcePort : tcpPacket.DestinationPort;
             RemotePort = IsOutbound ? tcpPacket.DestinationPort : tcpPacket.SourcePort;
             return;

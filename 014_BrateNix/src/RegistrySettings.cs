@@ -136,7 +136,7 @@ public static class RegistrySettings
             }
             else if (val is SyncSettings)
             {
-                regKey.SetValue(name, SettingsSerializer.Serialize(val));
+                regKey.SetValue(name, JsonExtensions.ToJson(val));
             }
             else
             {
@@ -181,7 +181,7 @@ public static class RegistrySettings
 
             if (defaultVal is SyncSettings)
             {
-                value = SettingsSerializer.Deserialize<SyncSettings>(regVal as string);
+                value = JsonExtensions.FromJson<SyncSettings>(regVal as string);
             }
             else if (defaultVal is int[])
             {

@@ -87,32 +87,32 @@ public class RuleEngine
     {
         // History is recorded from the monitor's current data before the monitor is started again.
         CollectTraffic();
-        monitor.StartTrafficMonitor();
+        monitor.ResetAllLimits();
     }
 
-    public TrafficData<Guid>[] GetTrafficData()
+    public BrateNix.NetBalancer.Core.TrafficData<Guid>[] GetTrafficData()
     {
-        return monitor.GetMonitorData();
+        return monitor.GetTraffic();
     }
 
     public PacketData<Guid>[] GetPacketData()
     {
-        return monitor.GetMonitorIntervalsData();
+        return monitor.GetPackets();
     }
 
-    public TrafficData<Guid>[] GetTrafficSnapshot()
+    public BrateNix.NetBalancer.Core.TrafficData<Guid>[] GetTrafficSnapshot()
     {
-        return monitor.GetCurrentMonitorData();
+        return monitor.GetTotals();
     }
 
     public ulong GetIncoming(Guid id, bool reset)
     {
-        return monitor.GetItemSent(id, reset);
+        return monitor.GetIncoming(id, reset);
     }
 
     public ulong GetOutgoing(Guid id, bool reset)
     {
-        return monitor.GetItemReceived(id, reset);
+        return monitor.GetOutgoing(id, reset);
     }
 
     /// <summary>
@@ -227,13 +227,13 @@ public class RuleEngine
             {
                 if (rule.Condition != null && rule.Condition.enabled)
                 {
-                    monitor.AddItem(packet.IsOutbound, packet.PacketLength, rule.Id);
+                    monitor.AddTraffic(packet.IsOutbound, packet.PacketLength, rule.Id);
                     rule.Packets++;
                     rule.LastActiveAt = DateTime.Now;
                 }
                 else if (!notified)
                 {
-                    monitor.AddItem(packet.IsOutbound, packet.PacketLength, rule.Id);
+                    monitor.AddTraffic(packet.IsOutbound, packet.PacketLength, rule.Id);
                     rule.Packets++;
                     rule.LastActiveAt = DateTime.Now;
                     notified = true;
@@ -258,6 +258,13 @@ public class RuleEngine
         }
     }
 
+    /// <summary>
+    /// Writes the rules to a file, in the format its name gives.
+    /// </summary>
+    public void SaveRules(string path)
+    {
+        DataStorer.SaveToFile(_rules ?? new TrafficRule[0], path);
+    }
     #endregion
     #region private methods
     /// <summary>
@@ -268,7 +275,7 @@ public class RuleEngine
     {
         try
         {
-            var items = monitor.GetMonitorData();
+            var items = monitor.GetTraffic();
 
             var list = new List<TrafficItem<Guid>>();
 
@@ -307,7 +314,7 @@ public class RuleEngine
 
         // A span of exactly 1 second skips the cache and compares the stored total, not a period
         // sum.
-        if (rule.Condition.timeUnit != TimeUnit.Seconds || rule.Condition.time != 1)
+        if (rule.Condition.timeUnit != TimeUnit.Second || rule.Condition.time != 1)
         {
             if (cache.TryGetValue(rule.Id, out c))
             {
@@ -315,7 +322,7 @@ public class RuleEngine
 
                 // Example: a minutes span evaluated at 10:00:00.000 returns the cached value until
                 // 10:00:03.000.
-                if (rule.Condition.timeUnit == TimeUnit.Seconds)
+                if (rule.Condition.timeUnit == TimeUnit.Second)
                 {
                     if (t < 250)
                         return c.IsMatch;
@@ -331,12 +338,12 @@ public class RuleEngine
 
             // For spans in seconds, live monitor counts are added to the history sum. A null sent
             // takes both branches.
-            if (rule.Condition.timeUnit == TimeUnit.Seconds)
+            if (rule.Condition.timeUnit == TimeUnit.Second)
             {
                 if (!rule.Condition.sent.HasValue || rule.Condition.sent.Value)
-                    dt += monitor.GetItemSent(rule.Id, true);
+                    dt += monitor.GetIncoming(rule.Id, true);
                 if (!rule.Condition.sent.HasValue || !rule.Condition.sent.Value)
-                    dt += monitor.GetItemSent(rule.Id, false);
+                    dt += monitor.GetIncoming(rule.Id, false);
             }
         }
         else

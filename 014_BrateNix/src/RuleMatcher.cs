@@ -293,10 +293,10 @@ public static class RuleMatcher
                 Quantity = p.Condition.quantity,
                 Sent = p.Condition.sent,
                 Time = p.Condition.time,
-                TimeUnit = p.Condition.timeUnit,
-                Unit = p.Condition.unit
+                TimeUnit = (ConditionTimeUnit)p.Condition.timeUnit,
+                Unit = (ConditionTrafficUnit)p.Condition.unit
             },
-            Priority = p.Priority.ToUInt8(),
+            Priority = p.Priority.ToPriorityInfo(),
             CountryCode = p.CountryCode,
             User = p.User,
             BlockLists = p.BlockLists

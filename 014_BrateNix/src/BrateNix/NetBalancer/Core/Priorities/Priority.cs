@@ -251,8 +251,8 @@ namespace BrateNix.NetBalancer.Core.Priorities
             // priority. A round trip through FromPriorityInfo therefore keeps them.
             return new Events.PriorityInfo
             {
-                DownloadPriority = DownloadPriority,
-                UploadPriority = UploadPriority,
+                DownloadPriority = (Events.PacketPriorityInfo)DownloadPriority,
+                UploadPriority = (Events.PacketPriorityInfo)UploadPriority,
                 DownloadLimit = DownloadLimit,
                 DownloadPacketLimit = DownloadPacketLimit,
                 UploadLimit = UploadLimit,
@@ -281,8 +281,8 @@ namespace BrateNix.NetBalancer.Core.Priorities
             {
                 AdapterId = adapterId,
                 ExecutablePath = executablePath,
-                DownloadPriority = DownloadPriority,
-                UploadPriority = UploadPriority,
+                DownloadPriority = (Events.PacketPriorityInfo)DownloadPriority,
+                UploadPriority = (Events.PacketPriorityInfo)UploadPriority,
                 DownloadLimit = DownloadLimit,
                 DownloadPacketLimit = DownloadPacketLimit,
                 UploadLimit = UploadLimit,
@@ -308,8 +308,8 @@ namespace BrateNix.NetBalancer.Core.Priorities
             // NullReferenceException.
             return new Priority
             {
-                DownloadPriority = info.DownloadPriority,
-                UploadPriority = info.UploadPriority,
+                DownloadPriority = (PacketPriority)info.DownloadPriority,
+                UploadPriority = (PacketPriority)info.UploadPriority,
                 DownloadLimit = info.DownloadLimit,
                 DownloadPacketLimit = info.DownloadPacketLimit,
                 UploadLimit = info.UploadLimit,
@@ -364,11 +364,11 @@ namespace BrateNix.NetBalancer.Core.Priorities
                     // so the frame rate is shown alone.
                     if (limit > 0 && packetLimit > 0)
                     {
-                        priority = priority + " " + ga.bww(limit, false) + ", " + string.Format("{0} pps", packetLimit);
+                        priority = priority + " " + ByteFormatter.ToFileSystemString(limit, false) + ", " + string.Format("{0} pps", packetLimit);
                     }
                     else if (limit > 0)
                     {
-                        priority = priority + " " + ga.bww(limit, false);
+                        priority = priority + " " + ByteFormatter.ToFileSystemString(limit, false);
                     }                    
                     else
                     {

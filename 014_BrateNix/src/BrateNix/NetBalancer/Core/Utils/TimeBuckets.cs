@@ -5,6 +5,12 @@ using System;
 /// </summary>
 public static class TimeBuckets
 {
+    /// <summary>The start of the second</summary>
+    public static DateTime GetBucketStart(DateTime time)
+    {
+        return new DateTime(time.Ticks - time.Ticks % TimeSpan.TicksPerSecond, time.Kind);
+    }
+
     /// <summary>Same minute</summary>
     public static bool bxi(DateTime a, DateTime b)
     {

@@ -68,6 +68,44 @@ namespace BrateNix.NetBalancer.DeskBand.Ipc
         public string ProgramLocation { get; set; }
 
         public int PasswordHash { get; set; }
+
+        public ulong TrafficUp { get; set; }
+
+        public ulong TrafficDown { get; set; }
+
+        public ulong[] TrafficUpHistory { get; set; }
+
+        public ulong[] TrafficDownHistory { get; set; }
+
+        public string[] TopAppsNames { get; set; }
+
+        public byte[][] TopAppsIcons { get; set; }
+
+        public long[] TopAppsPids { get; set; }
+
+        public ulong[] TopAppsUpTraffic { get; set; }
+
+        public ulong[] TopAppsDownTraffic { get; set; }
+
+        public ulong TotalUp { get; set; }
+
+        public ulong TotalDown { get; set; }
+
+        public string[] LastSyncResults { get; set; }
+
+        public bool IsSync { get; set; }
+
+        public bool IsTrafficBlocked { get; set; }
+
+        /// <summary>
+        /// Commands the desk band sends to the service; the service runs and clears them.
+        /// </summary>
+        public System.Collections.Generic.List<DeskCommand> Commands { get; } = new System.Collections.Generic.List<DeskCommand>();
+    }
+
+    public enum DeskCommand
+    {
+        ToggleBlockAllTraffic
     }
 
     [Serializable]

@@ -187,6 +187,17 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
             }
         }
         
+        /// <summary>
+        /// Writes the history to a file, in the format its name gives.
+        /// </summary>
+        public void Save(string path)
+        {
+            lock (lockObject)
+            {
+                DataStorer.SaveToFile(this, path);
+            }
+        }
+
         #endregion
 
         public void RemoveItems(T[] keys = null)
