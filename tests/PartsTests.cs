@@ -41,10 +41,10 @@ namespace NetBalancer.Tests
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "// header\n1234 Hello {0} // note\n\n567 Two\\r\\nlines\n4321\n");
             LocalizedText.LoadFromFile(file);
-            Assert.Equal("Hello you", "fallback {0}".Localize(1234, "you"));
+            Assert.Equal("Hello you", LocalizedText.Localize("fallback {0}", 1234, "you"));
             Assert.Equal("Two" + Environment.NewLine + "lines", LocalizedText.LocalizeById(567, "x"));
-            Assert.Equal("", "x".Localize(4321));
-            Assert.Equal("fallback you", "fallback {0}".Localize(9999, "you"));
+            Assert.Equal("", LocalizedText.Localize("x", 4321));
+            Assert.Equal("fallback you", LocalizedText.Localize("fallback {0}", 9999, "you"));
         }
 
         private class Listener : ILocalizationListener
