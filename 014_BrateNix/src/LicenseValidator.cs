@@ -9,9 +9,13 @@ public static class LicenseValidator
 {
     private const int TrialDays = 30;
 
+    // The engine asks for every batch of packets; the trial store is read once a minute.
+    private static int cachedStatus;
+    private static DateTime statusReadAt = DateTime.MinValue;
+
     public static bool IsLicensed()
     {
-        var serial = RegistrySettings.GetValue<string>("LicenseSerial", null, false);
+        var serial = RegistrySettings.GetValue<string>("LicenseSerial", null, true);
         return serial != null && VerifySerial(GetUserName(), serial, false);
     }
 
@@ -19,6 +23,14 @@ public static class LicenseValidator
     /// The days left in the trial, 0 once it has run out or can't be read.
     /// </summary>
     public static int GetStatusCode()
+    {
+        if (DateTime.Now - statusReadAt < TimeSpan.FromMinutes(1))
+            return cachedStatus;
+        statusReadAt = DateTime.Now;
+        return cachedStatus = ReadStatusCode();
+    }
+
+    private static int ReadStatusCode()
     {
         try
         {
