@@ -160,9 +160,9 @@ public static partial class SqlExecutor
                 return "UPDATE connections SET stopped_at = @2 WHERE id = @1";
             case 12: // UpdateConnectionAdapter
                 return "UPDATE connections SET adapter_id = @2 WHERE id = @1";
-            case 13: // InsertTraffic
+            case 13: // InsertTraffic: the flow statistics pass the protocol's name as @4
                 return @"
-        INSERT OR IGNORE INTO protocols (id) VALUES (@3);
+        INSERT OR REPLACE INTO protocols (id, name) VALUES (@3, @4);
         INSERT INTO traffic (adapter_id, connection_id, protocol_id, direction, pid, at, up, down, packets)
         VALUES (@1, @2, @3, @4, @5, @6, @7, @8, @9)";
             case 14: // InsertTelemetry

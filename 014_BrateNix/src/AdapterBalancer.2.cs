@@ -70,20 +70,53 @@ public sealed partial class AdapterBalancer
     }
 
     /// <summary>
-    /// Parses a batch, finds each packet's connection and priority, and dispatches them.
+    /// Parses a batch, finds each packet's connection, application protocol and priority, and
+    /// dispatches them.
     /// </summary>
     private void HandlePacketsEvent(QueuedBatch batch, long receiptTime)
     {
         var states = new PacketState[batch.Count];
         for (var i = 0; i < batch.Count; i++)
         {
-            var state = this.packetInfoPool.Get();
-            state.HandlePacket(new NativeAdapterApi.EthRequest { AdapterHandle = this.adapterHandle, Packet = batch.Packets[i] }, this.adapter, receiptTime);
+            states[i] = this.packetInfoPool.Get();
+            states[i].HandlePacket(new NativeAdapterApi.EthRequest { AdapterHandle = this.adapterHandle, Packet = batch.Packets[i] }, this.adapter, receiptTime);
+        }
+        this.DetectProtocols(states);
+        foreach (var state in states)
+        {
             state.Timestamp = receiptTime;
             this.AssignPriority(state, receiptTime);
-            states[i] = state;
         }
         this.DispatchPackets(states, receiptTime);
+    }
+
+    /// <summary>
+    /// Asks the detection session for the application protocol of each packet, handing it the
+    /// frames one after another.
+    /// </summary>
+    private unsafe void DetectProtocols(PacketState[] states)
+    {
+        if (this.sessionHandle == IntPtr.Zero)
+            return;
+        var frames = states.Select(s =>
+        {
+            var buffer = (NativeAdapterApi.IntermediateBuffer)System.Runtime.InteropServices.Marshal.PtrToStructure(s.Source.Packet.Buffer, typeof(NativeAdapterApi.IntermediateBuffer));
+            return buffer.Buffer.Take((int)s.PacketLength).ToArray();
+        }).ToArray();
+        var data = frames.SelectMany(f => f).ToArray();
+        var offsets = new uint[frames.Length];
+        for (var i = 1; i < frames.Length; i++)
+            offsets[i] = offsets[i - 1] + (uint)frames[i - 1].Length;
+        fixed (byte* dataPtr = data)
+        fixed (uint* offsetsPtr = offsets)
+        {
+            var ids = DpiDetection.InspectManySafe(dataPtr, (ulong)data.Length, offsetsPtr, (uint)states.Length, this.sessionHandle);
+            if (ids == null)
+                return;
+            for (var i = 0; i < states.Length; i++)
+                states[i].Flags = ids[i];
+            DpiDetection.Free(ids);
+        }
     }
 
     /// <summary>

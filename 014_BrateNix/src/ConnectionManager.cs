@@ -16,6 +16,7 @@ public static class ConnectionManager
     private static readonly ConcurrentDictionary<string, NetworkConnection> Connections = new ConcurrentDictionary<string, NetworkConnection>();
     private static readonly ConcurrentDictionary<Guid, string> Urls = new ConcurrentDictionary<Guid, string>();
     private static readonly ConcurrentDictionary<Guid, bool> Blocked = new ConcurrentDictionary<Guid, bool>();
+    private static long lastSweep;
 
     public static event EventHandler<ProcessEventArgs> ItemRemoved;
 
@@ -104,6 +105,10 @@ public static class ConnectionManager
 
     private static void RemoveIdle(long now)
     {
+        // once a second at most
+        if (now - System.Threading.Interlocked.Read(ref lastSweep) < 1000)
+            return;
+        System.Threading.Interlocked.Exchange(ref lastSweep, now);
         foreach (var pair in Connections.Where(p => now - p.Value.LastActivity > IdleMilliseconds).ToArray())
         {
             NetworkConnection removed;

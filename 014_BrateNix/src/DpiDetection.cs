@@ -30,6 +30,26 @@ internal static class DpiDetection
 
     public static string[] ProtocolNames { get; }
 
+    /// <summary>
+    /// The library's protocol names, indexed by protocol id; none where the library is missing.
+    /// </summary>
+    static unsafe DpiDetection()
+    {
+        try
+        {
+            var count = GetProtocolsCount();
+            var names = GetAllProtocols();
+            var result = new string[count];
+            for (var i = 0; i < count; i++)
+                result[i] = Marshal.PtrToStringAnsi(new IntPtr(names[i]));
+            ProtocolNames = result;
+        }
+        catch (Exception)
+        {
+            ProtocolNames = new string[0];
+        }
+    }
+
     public static IntPtr TrySetupDetection()
     {
         try

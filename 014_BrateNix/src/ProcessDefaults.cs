@@ -11,7 +11,7 @@ using BrateNix.NetBalancer.Core.Processes;
 public static class ProcessDefaults
 {
     /// <summary>Stands for traffic whose process isn't known</summary>
-    public static readonly ProcessInfo Unknown = new ProcessInfo { pid = 0, name = "Unknown" };
+    public static readonly ProcessInfo Unknown = new ProcessInfo { pid = 0, name = AppConstants.ServiceTrafficName, ExecutablePath = AppConstants.ServiceTrafficName };
 
     private static List<ProcessInfo> processes = new List<ProcessInfo>();
 
@@ -41,13 +41,16 @@ public static class ProcessDefaults
 
     public static ProcessInfo GetProcess(long pid)
     {
+        if (pid == Unknown.pid)
+            return Unknown;
         return GetProcesses().FirstOrDefault(p => p.pid == pid) ?? GetRunningProcesses().FirstOrDefault(p => p.pid == pid);
     }
 
+    /// <summary>The process's path, or what stands for it: its name, or the service traffic</summary>
     public static string GetExecutablePath(int pid)
     {
-        var process = GetProcess(pid);
-        return process == null ? null : process.ExecutablePath ?? process.name;
+        var process = GetProcess(pid) ?? Unknown;
+        return process.ExecutablePath ?? process.name;
     }
 
     /// <summary>

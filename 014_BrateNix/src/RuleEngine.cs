@@ -87,7 +87,7 @@ public class RuleEngine
     {
         // History is recorded from the monitor's current data before the monitor is started again.
         CollectTraffic();
-        monitor.ResetAllLimits();
+        monitor.StartTrafficMonitor();
     }
 
     public BrateNix.NetBalancer.Core.TrafficData<Guid>[] GetTrafficData()

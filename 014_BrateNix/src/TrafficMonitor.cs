@@ -6,14 +6,15 @@ using BrateNix.NetBalancer.Core;
 
 /// <summary>
 /// Counts traffic per key (process, executable, connection or rule): bytes and packets of the
-/// current window, which the engine reads for limits and history and resets each second, and the
-/// bytes in total since the monitor started.
+/// limit window, which the engine checks limits against and resets each second; bytes and packets
+/// since the last read, which go to the history; and the bytes in total.
 /// </summary>
 public class TrafficMonitor<T>
 {
     private class Counters
     {
-        public ulong WindowIn, WindowOut, PacketsIn, PacketsOut, TotalIn, TotalOut;
+        public ulong WindowIn, WindowOut, WindowPacketsIn, WindowPacketsOut;
+        public ulong ReadIn, ReadOut, PacketsIn, PacketsOut, TotalIn, TotalOut;
     }
 
     private readonly ConcurrentDictionary<T, Counters> counters;
@@ -43,39 +44,43 @@ public class TrafficMonitor<T>
             if (outbound)
             {
                 c.WindowOut += length;
+                c.WindowPacketsOut++;
+                c.ReadOut += length;
                 c.PacketsOut++;
                 c.TotalOut += length;
             }
             else
             {
                 c.WindowIn += length;
+                c.WindowPacketsIn++;
+                c.ReadIn += length;
                 c.PacketsIn++;
                 c.TotalIn += length;
             }
         }
     }
 
-    /// <summary>Bytes of the key in one direction in the current window</summary>
+    /// <summary>Bytes of the key in one direction in the limit window</summary>
     public ulong GetIncoming(T id, bool outbound)
     {
         Counters c;
         return id != null && counters.TryGetValue(id, out c) ? (outbound ? c.WindowOut : c.WindowIn) : 0;
     }
 
-    /// <summary>Packets of the key in one direction in the current window</summary>
+    /// <summary>Packets of the key in one direction in the limit window</summary>
     public ulong GetOutgoing(T id, bool outbound)
     {
         Counters c;
-        return id != null && counters.TryGetValue(id, out c) ? (outbound ? c.PacketsOut : c.PacketsIn) : 0;
+        return id != null && counters.TryGetValue(id, out c) ? (outbound ? c.WindowPacketsOut : c.WindowPacketsIn) : 0;
     }
 
-    /// <summary>The bytes of the current window</summary>
+    /// <summary>The bytes since the last read</summary>
     public TrafficData<T>[] GetTraffic()
     {
-        return counters.Select(p => new TrafficData<T> { Id = p.Key, Incoming = p.Value.WindowIn, Outgoing = p.Value.WindowOut }).ToArray();
+        return counters.Select(p => new TrafficData<T> { Id = p.Key, Incoming = p.Value.ReadIn, Outgoing = p.Value.ReadOut }).ToArray();
     }
 
-    /// <summary>The packets of the current window</summary>
+    /// <summary>The packets since the last read</summary>
     public PacketData<T>[] GetPackets()
     {
         return counters.Select(p => new PacketData<T> { Id = p.Key, In = p.Value.PacketsIn, Out = p.Value.PacketsOut }).ToArray();
@@ -86,20 +91,34 @@ public class TrafficMonitor<T>
         return counters.Select(p => new TrafficData<T> { Id = p.Key, Incoming = p.Value.TotalIn, Outgoing = p.Value.TotalOut }).ToArray();
     }
 
-    /// <summary>The bytes of the current window, which then starts again</summary>
+    /// <summary>The bytes since the last read, which then start again</summary>
     public TrafficData<T>[] ReadWithReset()
     {
-        var result = GetTraffic();
-        ResetAllLimits();
+        var result = counters.Select(p =>
+        {
+            lock (p.Value)
+            {
+                var data = new TrafficData<T> { Id = p.Key, Incoming = p.Value.ReadIn, Outgoing = p.Value.ReadOut };
+                p.Value.ReadIn = p.Value.ReadOut = p.Value.PacketsIn = p.Value.PacketsOut = 0;
+                return data;
+            }
+        }).ToArray();
         return result;
     }
 
-    /// <summary>Starts a new window for every key</summary>
+    /// <summary>Starts a new read and a new limit window</summary>
+    public void StartTrafficMonitor()
+    {
+        ReadWithReset();
+        ResetAllLimits();
+    }
+
+    /// <summary>Starts a new limit window for every key</summary>
     public void ResetAllLimits()
     {
         foreach (var c in counters.Values)
             lock (c)
-                c.WindowIn = c.WindowOut = c.PacketsIn = c.PacketsOut = 0;
+                c.WindowIn = c.WindowOut = c.WindowPacketsIn = c.WindowPacketsOut = 0;
     }
 
     public void ResetLimits()
@@ -107,7 +126,7 @@ public class TrafficMonitor<T>
         ResetAllLimits();
     }
 
-    /// <summary>Starts a new window for the given keys</summary>
+    /// <summary>Starts a new limit window for the given keys</summary>
     public void ResetLimits(IEnumerable<T> ids)
     {
         foreach (var id in ids)
@@ -119,7 +138,7 @@ public class TrafficMonitor<T>
         Counters c;
         if (id != null && counters.TryGetValue(id, out c))
             lock (c)
-                c.WindowIn = c.WindowOut = c.PacketsIn = c.PacketsOut = 0;
+                c.WindowIn = c.WindowOut = c.WindowPacketsIn = c.WindowPacketsOut = 0;
     }
 
     /// <summary>Forgets the given keys, or every key when ids is null</summary>

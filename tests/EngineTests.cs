@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BrateNix.NetBalancer.Core.Adapters;
+using BrateNix.NetBalancer.Core.Utils.TrafficHistory;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Control;
+using Xunit;
+
+namespace NetBalancer.Tests
+{
+    public class EngineTests
+    {
+        private static readonly byte[] Me = { 2, 0, 0, 0, 0, 1 }, Router = { 2, 0, 0, 0, 0, 2 };
+
+        /// <summary>An Ethernet + IPv4 + TCP/UDP frame with the given payload length</summary>
+        private static byte[] Frame(bool outbound, byte protocol, ushort localPort, ushort remotePort, int payload)
+        {
+            var ipLength = 20 + (protocol == 6 ? 20 : 8) + payload;
+            var frame = new byte[14 + ipLength];
+            Array.Copy(outbound ? Me : Router, 0, frame, 6, 6);
+            Array.Copy(outbound ? Router : Me, 0, frame, 0, 6);
+            frame[12] = 0x08;
+            byte[] local = { 192, 168, 1, 5 }, remote = { 10, 1, 2, 3 };
+            frame[14] = 0x45;
+            frame[16] = (byte)(ipLength >> 8);
+            frame[17] = (byte)ipLength;
+            frame[22] = 64;
+            frame[23] = protocol;
+            Array.Copy(outbound ? local : remote, 0, frame, 26, 4);
+            Array.Copy(outbound ? remote : local, 0, frame, 30, 4);
+            ushort src = outbound ? localPort : remotePort, dst = outbound ? remotePort : localPort;
+            frame[34] = (byte)(src >> 8);
+            frame[35] = (byte)src;
+            frame[36] = (byte)(dst >> 8);
+            frame[37] = (byte)dst;
+            if (protocol == 6)
+                frame[46] = 0x50;
+            return frame;
+        }
+
+        private static string Pcap(IEnumerable<byte[]> frames)
+        {
+            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".pcap");
+            using (var writer = new BinaryWriter(File.Create(file)))
+            {
+                writer.Write(0xa1b2c3d4u);
+                writer.Write((ushort)2);
+                writer.Write((ushort)4);
+                writer.Write(0);
+                writer.Write(0);
+                writer.Write(65535);
+                writer.Write(1);
+                foreach (var frame in frames)
+                {
+                    writer.Write(0);
+                    writer.Write(0);
+                    writer.Write(frame.Length);
+                    writer.Write(frame.Length);
+                    writer.Write(frame);
+                }
+            }
+            return file;
+        }
+
+        [Fact]
+        public void MonitoringAnAdapterPassesAndCountsItsPackets()
+        {
+            var frames = new[]
+            {
+                Frame(true, 6, 50000, 443, 100), Frame(false, 6, 50000, 443, 1000), Frame(false, 6, 50000, 443, 1000),
+                Frame(true, 17, 40000, 53, 30), Frame(false, 17, 40000, 53, 90)
+            };
+            RegistrySettings.SetValue("DriverPcapFile", Pcap(frames));
+            var adapter = NetworkAdapter.AllAdapters.First();
+            long before = NativeAdapterApi.SentToAdapter + NativeAdapterApi.SentToStack;
+
+            AdaptersManager.InitBalancing();
+            AdaptersManager.SetAdapterMonitoring(adapter.Id, true);
+            for (var i = 0; i < 100 && NativeAdapterApi.SentToAdapter + NativeAdapterApi.SentToStack - before < frames.Length; i++)
+                Thread.Sleep(100);
+
+            try
+            {
+                Assert.Equal(frames.Length, NativeAdapterApi.SentToAdapter + NativeAdapterApi.SentToStack - before);
+                var totals = AdaptersManager.GetTrafficTotals(adapter);
+                Assert.Equal((ulong)frames.Where(f => f[6] == 2 && f[11] == 1).Sum(f => f.Length), totals.Aggregate(0UL, (s, t) => s + t.Outgoing));
+                Assert.Equal((ulong)frames.Where(f => f[11] == 2).Sum(f => f.Length), totals.Aggregate(0UL, (s, t) => s + t.Incoming));
+                Assert.True(adapter.IsMonitored);
+
+                // the history takes the second's traffic on the next update round
+                Func<ulong> history = () => AdaptersManager.GetTrafficHistory(adapter, TimeUnit.Second, 10)
+                    .Where(d => d != null).SelectMany(d => d.Items).Aggregate(0UL, (s, t) => s + t.In + t.Out);
+                for (var i = 0; i < 50 && history() == 0; i++)
+                    Thread.Sleep(100);
+                Assert.Equal((ulong)frames.Sum(f => f.Length), history());
+            }
+            finally
+            {
+                AdaptersManager.SetAdapterMonitoring(adapter.Id, false);
+                AdaptersManager.StopBalancing(false);
+            }
+            Assert.False(adapter.IsMonitored);
+
+            // stopping writes the flows to the database, named by their well-known ports
+            Func<List<string>> stored = () => FSharpAsync.RunSynchronously(SqlExecutor.QueryRowsAsync(
+                "SELECT DISTINCT protocols.name FROM traffic JOIN protocols ON protocols.id = traffic.protocol_id", FSharpList<object>.Empty), null, null)
+                .Select(r => (string)r[0]).ToList();
+            for (var i = 0; i < 50 && stored().Count < 2; i++)
+                Thread.Sleep(100);
+            Assert.Contains("HTTPS", stored());
+            Assert.Contains("DNS", stored());
+        }
+    }
+}
