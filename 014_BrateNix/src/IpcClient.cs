@@ -141,7 +141,7 @@ public static class IpcClient
         var clientProv = new BinaryClientFormatterSinkProvider();
 
         _clientChannel = new IpcChannel(props, clientProv, serverProv);
-        ChannelServices.RegisterChannel(_clientChannel, true);
+        ChannelServices.RegisterChannel(_clientChannel, Type.GetType("Mono.Runtime") == null);
 
         _ipcLink = (IpcLink)Activator.GetObject(typeof(IpcLink),
                                                 String.Format("ipc://{0}/{1}",

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
@@ -25,7 +26,7 @@ public static class IpcHost
         var bcfsp = new System.Runtime.Remoting.Channels.BinaryClientFormatterSinkProvider();
         var c = new IpcChannel(props, bcfsp, ipcSP);
 
-        ChannelServices.RegisterChannel( c,true );
+        ChannelServices.RegisterChannel( c, Type.GetType("Mono.Runtime") == null );
 
         RemotingConfiguration.RegisterWellKnownServiceType(typeof(IpcLink),
                                                            "IPCLink",

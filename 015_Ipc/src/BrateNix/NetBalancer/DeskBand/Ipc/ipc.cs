@@ -192,7 +192,7 @@ public static class DeskLinkServer
 
         var srvChannel = new IpcChannel(srvBinding, clntProvider, srvProvider);
 
-        ChannelServices.RegisterChannel(srvChannel, true);
+        ChannelServices.RegisterChannel(srvChannel, Type.GetType("Mono.Runtime") == null);
         RemotingConfiguration.RegisterWellKnownServiceType(
             typeof(DeskLink), DeskLinkClient.ServiceEndpointName, WellKnownObjectMode.Singleton);
     }
@@ -268,7 +268,7 @@ public static class DeskLinkClient
 
         channel = new IpcChannel(channelProperties, clientFormatterSink, serverFormatterSink);
 
-        ChannelServices.RegisterChannel(channel, true);
+        ChannelServices.RegisterChannel(channel, Type.GetType("Mono.Runtime") == null);
 
         instance = (DeskLink)Activator.GetObject(
             typeof(DeskLink),
