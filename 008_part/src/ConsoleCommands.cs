@@ -9,8 +9,8 @@ static class ConsoleCommands
 {
     public static void PrintSettings()
     {
-        SettingsInfo settings = ServiceHost.GetSettings();
-        SyncSettings sync = SyncCommands.LoadSettings();
+        SettingsInfo settings = IpcClient.Settings;
+        SyncSettings sync = IpcClient.SyncSettings;
 
         PrintNetworkAdapters();
 
@@ -32,14 +32,14 @@ static class ConsoleCommands
 
         PrintDatabase();
 
-        SyncSettingsInfo syncSettings = sync.GetInfo();
+        SyncSettingsInfo syncSettings = sync.Info;
         System.Console.WriteLine("[Sync]");
         System.Console.WriteLine("Enabled: {0}", syncSettings.Enabled);
         System.Console.WriteLine("Username: {0}", syncSettings.Username);
         // Only the presence of the hash is reported. The hash itself is never printed.
         System.Console.WriteLine("Password present: {0}", string.IsNullOrEmpty(syncSettings.PasswordHash) ? "No" : "Yes");
         System.Console.WriteLine("Reporting interval: {0} s", syncSettings.EventsReportingFrequency);
-        System.Console.WriteLine("Alert when sync is offline: {0}", sync.AlertWhenOffline);
+        System.Console.WriteLine("Alert when sync is offline: {0}", sync.AlertWhenSyncIsOffline);
         System.Console.WriteLine("Maximum events stored: {0}", syncSettings.MaxEvents);
         System.Console.WriteLine("Change sync ID when machine name changes: {0}", syncSettings.ChangeIdWhenMachineNameChanges);
         System.Console.WriteLine("Report connections: {0}", syncSettings.ReportConnections);
@@ -73,7 +73,7 @@ static class ConsoleCommands
     public static void PrintNetworkAdapters()
     {
         System.Console.WriteLine("[Network adapters]");
-        NetworkAdapter[] adapters = ServiceHost.GetNetworkAdapters();
+        NetworkAdapter[] adapters = IpcClient.GetAdapters();
 
         // An empty list prints the notice, the loop then does nothing and the blank separator line
         // is still written.
@@ -155,7 +155,7 @@ static class ConsoleCommands
     {
         // The settings are fetched here rather than passed in, so PrintSettings queries the
         // service a second time.
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         System.Console.WriteLine("[Database]");
         System.Console.WriteLine("Enabled: {0}", settings.DbEnabled);
         System.Console.WriteLine("Disk flushes interval: {0} seconds", settings.DbFlushInterval);
@@ -177,11 +177,11 @@ static class ConsoleCommands
     public static void SetDpiEnabled(bool enabled)
     {
         // Get settings.
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         // Change the value.
         settings.DpiEnabled = enabled;
         // Send the data.
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         if (enabled)
         {
             System.Console.WriteLine("DPI enabled.");
@@ -195,11 +195,11 @@ static class ConsoleCommands
     public static void SetTelemetryEnabled(bool enabled)
     {
         // Get settings.
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         // Change the value.
         settings.TelemetryEnabled = enabled;
         // Send the data.
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         if (enabled)
         {
             System.Console.WriteLine("Telemetry enabled.");
@@ -213,11 +213,11 @@ static class ConsoleCommands
     public static void SetDatabaseEnabled(bool enabled)
     {
         // Get settings.
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         // Change the value.
         settings.DbEnabled = enabled;
         // Send the data.
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         if (enabled)
         {
             System.Console.WriteLine("Database enabled.");
@@ -231,11 +231,11 @@ static class ConsoleCommands
     public static void SetVirtualConnectionsEnabled(bool enabled)
     {
         // Get settings.
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         // Change the value.
         settings.VirtualConnectionsEnabled = enabled;
         // Send the data.
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         if (enabled)
         {
             System.Console.WriteLine("Virtual connections enabled.");
@@ -248,9 +248,9 @@ static class ConsoleCommands
 
     public static void SetDiskFlushInterval(int value)
     {
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         settings.DbFlushInterval = value;
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         System.Console.WriteLine("Disk flushes interval set to {0} seconds", settings.DbFlushInterval);
     }
 
@@ -266,14 +266,14 @@ static class ConsoleCommands
             throw new ApplicationException("Interval 1 should be smaller then interval 2");
         if (resolution2 <= resolution1)
             throw new ApplicationException("Resolution 1 should be smaller then resolution 2");
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         // Example: 7 days becomes 7 * 86400 = 604800 seconds. More than 24855 days exceeds the int
         // range.
         settings.DbAggregationAge1 = age1 * 24 * 60 * 60;
         settings.DbAggregationResolution1 = resolution1;
         settings.DbAggregationAge2 = age2 * 24 * 60 * 60;
         settings.DbAggregationResolution2 = resolution2;
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         System.Console.WriteLine("Aggregation 1 interval set to {0:0} days", settings.DbAggregationAge1 / 86400);
         System.Console.WriteLine("Aggregation 1 resolution set to {0:0} seconds", settings.DbAggregationResolution1);
         System.Console.WriteLine("Aggregation 2 interval set to {0:0} days", settings.DbAggregationAge2 / 86400);
@@ -282,20 +282,20 @@ static class ConsoleCommands
 
     public static void SetDataPruningAge(int age)
     {
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         // Days to seconds, as in SetAggregation. 30 becomes 2592000, and more than 24855 days
         // exceeds the int range.
         settings.DbPruneAge = age * 24 * 60 * 60;
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         System.Console.WriteLine("Data pruning age set to {0:0} days", settings.DbPruneAge / 86400);
     }
 
     public static void SetTrafficInitialResolution(uint value)
     {
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         // For a uint the only value below 1 is 0, so a zero resolution is stored as 1 second.
         settings.TrafficResolution = (value < 1) ? 1 : value;
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         System.Console.WriteLine("Traffic initial resolution set to {0} seconds", settings.TrafficResolution);
     }
     #region Prioritization
@@ -308,20 +308,20 @@ static class ConsoleCommands
         bool param2 = bool.Parse(args[1]);
         // The argument may be either the order number as text or the exact adapter name. The first
         // adapter matching either one is used.
-        NetworkAdapter adapter = ServiceHost.GetNetworkAdapters().FirstOrDefault(a => a.NameOrderNumber.ToString() == param1 || a.Name == param1);
+        NetworkAdapter adapter = IpcClient.GetAdapters().FirstOrDefault(a => a.NameOrderNumber.ToString() == param1 || a.Name == param1);
         if (adapter == null)
         {
             System.Console.WriteLine("Cannot find adapter with order number or name '{0}'.", param1);
             return;
         }
-        ServiceHost.GetClient().SetAdapterMonitorState(adapter.OrderNumber, param2);
+        IpcClient.GetController().SetAdapterState(adapter.Id, param2);
         return;
     }
 
     public static void SetSeverity(string[] args)
     {
         int param1 = int.Parse(args[0]);
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         settings.LevelSeverity = param1;
 
         // The multiplier is optional. Without a second argument the stored multiplier is kept.
@@ -330,37 +330,37 @@ static class ConsoleCommands
             int param2 = int.Parse(args[1]);
             settings.SeverityMultiplier = param2;
         }
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         return;
     }
 
     public static void RestartService(string[] args)
     {
-        ServiceHost.GetClient().Restart();
+        IpcClient.GetController().Restart();
         return;
     }
 
     public static void ClearNetworkAdapter(string[] args)
     {
-        ServiceHost.GetClient().SetNetworkAdapter(null);
+        IpcClient.GetController().ResetAdapter(null);
         return;
     }
 
     public static void SetLogErrorsToEventLog(string[] args)
     {
         bool param1 = bool.Parse(args[0]);
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         settings.LogErrorsToSystemEventsLog = param1;
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         return;
     }
 
     public static void SetBalancingEnabledCommand(string[] args)
     {
         bool param1 = bool.Parse(args[0]);
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         settings.BalancingEnabled = param1;
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         ShowBalancingEnabledState(param1);
         return;
     }
@@ -374,11 +374,11 @@ static class ConsoleCommands
         bool param1 = bool.Parse(args[0]);
         int param2 = int.Parse(args[1]);
         string param3 = args[2];
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         settings.PriorityFileInterval = param2;
         settings.PriorityFile = param3;
         settings.UsePriorityFile = param1;
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         return;
     }
 
@@ -387,26 +387,26 @@ static class ConsoleCommands
         bool param1 = bool.Parse(args[0]);
         int param2 = int.Parse(args[1]);
         string param3 = args[2];
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         settings.RulesFileInterval = param2;
         settings.RulesFile = param3;
         settings.UseRulesFile = param1;
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         return;
     }
 
     public static void ReloadPriorityFile(string[] args)
     {
         // Without an argument the path configured in the service settings is reloaded.
-        string param1 = (args.Length > 0) ? args[0] : ServiceHost.GetSettings().PriorityFile;
-        ServiceHost.GetClient().UpdatePrioritiesFromFile(null, param1);
+        string param1 = (args.Length > 0) ? args[0] : IpcClient.Settings.PriorityFile;
+        IpcClient.GetController().AddProcessRule(null, param1);
         return;
     }
 
     public static void ReloadRulesFile(string[] args)
     {
-        string param1 = (args.Length > 0) ? args[0] : ServiceHost.GetSettings().RulesFile;
-        ServiceHost.GetClient().UpdateRulesFromFile(param1);
+        string param1 = (args.Length > 0) ? args[0] : IpcClient.Settings.RulesFile;
+        IpcClient.GetController().RemoveProcessRule(param1);
         return;
     }
 
@@ -415,27 +415,27 @@ static class ConsoleCommands
         bool param1 = bool.Parse(args[0]);
         int param2 = int.Parse(args[1]);
         string param3 = args[2];
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         settings.FiltersFileInterval = param2;
         settings.FiltersFile = param3;
         settings.UseFiltersFile = param1;
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         return;
     }
 
     public static void ReloadFiltersFile(string[] args)
     {
-        string param1 = (args.Length > 0) ? args[0] : ServiceHost.GetSettings().FiltersFile;
-        ServiceHost.GetClient().UpdateFiltersFromFile(param1);
+        string param1 = (args.Length > 0) ? args[0] : IpcClient.Settings.FiltersFile;
+        IpcClient.GetController().ToggleProcess(param1);
         return;
     }
 
     public static void SetDefaultPriority(string[] args)
     {
         Priority priority = ParsePriority(args);
-        SettingsInfo settings = ServiceHost.GetSettings();
-        settings.DefaultPriority = priority.GetInfo();
-        ServiceHost.GetClient().SetSettings(settings);
+        SettingsInfo settings = IpcClient.Settings;
+        settings.DefaultPriority = priority.ToPriorityInfo();
+        IpcClient.GetController().Settings = settings;
         return;
     }
 
@@ -448,7 +448,7 @@ static class ConsoleCommands
         AppPriority app = new AppPriority();
         app.ProcessName = args[0];
         app.Priority = ParsePriority(args.Skip(1).ToArray());
-        ServiceHost.GetClient().SetProcessPriority(app, null);
+        IpcClient.GetController().SetPriority(app, null);
     }
 
     /// <summary>
@@ -474,7 +474,7 @@ static class ConsoleCommands
 
         // Omitted values fall back to the current default priority's limits, not zero. This also
         // applies when building a per-application priority. Omitted packet counts fall back to 0.
-        PriorityInfo settingsCurrent = ServiceHost.GetSettings().DefaultPriority;
+        PriorityInfo settingsCurrent = IpcClient.Settings.DefaultPriority;
         ulong downloadLimit = settingsCurrent.DownloadLimit;
         ulong uploadLimit = settingsCurrent.UploadLimit;
         uint downloadDelay = 0;
@@ -516,31 +516,31 @@ static class ConsoleCommands
     {
         switch (downPriority)
         {
-            case PacketPriority.Delay:
+            case PacketPriority.Delayed:
                 // The cast keeps only the low 32 bits, so a value above uint.MaxValue does not
                 // arrive unchanged.
                 priority.DownloadDelay = (uint)downloadLimit;
                 priority.PacketCount = downloadDelay;
                 break;
-            case PacketPriority.Drop:
+            case PacketPriority.Dropped:
                 priority.DownloadDropRate = (decimal)downloadLimit;
                 break;
-            case PacketPriority.Limit:
+            case PacketPriority.Limited:
                 priority.DownloadLimit = downloadLimit;
                 break;
         }
         switch (upPriority)
         {
-            case PacketPriority.Delay:
+            case PacketPriority.Delayed:
                 priority.UploadDelay = (uint)uploadLimit;
                 // Both directions write the same PacketCount. When both are Delay, the upload
                 // count overwrites the download count because this switch runs second.
                 priority.PacketCount = uploadDelay;
                 break;
-            case PacketPriority.Drop:
+            case PacketPriority.Dropped:
                 priority.UploadDropRate = (decimal)uploadLimit;
                 break;
-            case PacketPriority.Limit:
+            case PacketPriority.Limited:
                 priority.UploadLimit = uploadLimit;
                 break;
         }
@@ -550,7 +550,7 @@ static class ConsoleCommands
     {
         string key = args[0];
         string value = args[1];
-        ServiceHost.StoreValue(key, value);
+        IpcClient.GetController().SetSetting(key, value);
     }
 
     public static void SetPreferredLatency(string[] args)
@@ -561,9 +561,9 @@ static class ConsoleCommands
         {
             ms = ushort.Parse(args[0]);
         }
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         settings.PreferredLatency = ms;
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         System.Console.WriteLine("Set prefered latency to {0} ms", ms);
     }
 
@@ -572,15 +572,15 @@ static class ConsoleCommands
         // Only "fast" (any case) selects fast detection. A missing argument or any other word
         // selects accurate.
         bool isFast = args.Length != 0 && args[0].ToLowerInvariant() == "fast";
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         settings.FastTrafficDetection = isFast;
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
         System.Console.WriteLine($"Traffic detection set to \"{(isFast ? "fast" : "accurate")}\"");
     }
 
     public static void SetTrafficLimits(string[] args)
     {
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         // priorities
         bool limitDwn = bool.Parse(args[0]);
         settings.LimitDownloadTraffic = limitDwn;
@@ -594,19 +594,19 @@ static class ConsoleCommands
             ulong upLimit = ulong.Parse(args[3]);
             settings.UploadTrafficLimit = upLimit;
         }
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
     }
 
     public static void SetBandwidthRecalculate(string[] args)
     {
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         bool isRecalc = bool.Parse(args[0]);
         settings.BandwidthRecalculate = isRecalc;
         int value = int.Parse(args[1]);
         // Minutes to milliseconds, the inverse of the display in PrintBandwidth. Example: 30
         // becomes 1800000. More than 35791 minutes exceeds the int range.
         settings.BandwidthRecalculateInterval = value * 60 * 1000;
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
     }
     /// <summary>
     /// Shared by the settings display and the set command so both print the same wording.
@@ -619,9 +619,9 @@ static class ConsoleCommands
     public static void SetHighPriorityForAck(string[] args)
     {
         bool enabled = bool.Parse(args[0]);
-        SettingsInfo settings = ServiceHost.GetSettings();
+        SettingsInfo settings = IpcClient.Settings;
         settings.HighPriorityForAck = enabled;
-        ServiceHost.GetClient().SetSettings(settings);
+        IpcClient.GetController().Settings = settings;
     }
 
     /// <summary>
@@ -634,16 +634,16 @@ static class ConsoleCommands
         switch (stringPriorityLower)
         {
             case "dropped":
-                return (int)PacketPriority.Drop;
+                return (int)PacketPriority.Dropped;
             case "delayed":
-                return (int)PacketPriority.Delay;
+                return (int)PacketPriority.Delayed;
             case "limited":
-                return (int)PacketPriority.Limit;
+                return (int)PacketPriority.Limited;
             case "ignored":
-                // The word "ignored" maps to PcLimit, not to a value of the same name.
-                return (int)PacketPriority.PcLimit;
+                // The word "ignored" maps to Custom, not to a value of the same name.
+                return (int)PacketPriority.Custom;
             case "blocked":
-                return (int)PacketPriority.Block;
+                return (int)PacketPriority.Blocked;
             case "high":
                 return (int)PacketPriority.High;
             case "normal":

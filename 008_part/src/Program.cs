@@ -114,9 +114,9 @@ internal static class AgentMaintenance
                     string responseFromServer = reader.ReadToEnd();
 
                     if (
-                        VersionInfo.VersionToNumber(
+                        AppConstants.ParseVersion(
                         responseFromServer.Substring(0, responseFromServer.LastIndexOf('.'))) <=
-                        VersionInfo.VersionNumber)
+                        AppConstants.ApplicationVersionInt)
                     {
                         WriteLine("The application is already the newest version, exiting.");
                         return;
@@ -223,7 +223,7 @@ internal static class AgentMaintenance
 
     private static bool IsTrayInstalled()
     {
-        return System.IO.File.Exists(System.IO.Directory.GetParent(Assembly.GetExecutingAssembly().Location).FullName + "\\BrateNix.NetBalancer.UI.exe");
+        return System.IO.File.Exists(System.IO.Directory.GetParent(Assembly.GetExecutingAssembly().Location).FullName + "\\BrateNix.NetBalancer.Tray.exe");
     }
 
     private static string GetStatus()
@@ -272,26 +272,26 @@ internal static class AgentMaintenance
                 details = true;
         }
 
-        if(string.IsNullOrEmpty(description) && GetSyncSettings().Get().Enabled)
+        if(string.IsNullOrEmpty(description) && GetSyncSettings().Info.Enabled)
         {
-            description = "sync: " + GetSyncSettings().Get().Username;
+            description = "sync: " + GetSyncSettings().Info.Username;
         }
 
         ValueProvider<string[]> priorities = () => GetLicenseService().GetPriorityNames();
         ValueProvider<string[]> rules = () => GetLicenseService().GetRuleNames();
-        ValueProvider<string> settings = () => JsonSerializer.Serialize(ServiceHost.GetSettingsInfo(), true);
+        ValueProvider<string> settings = () => JsonExtensions.ToJson(IpcClient.Settings, true);
 
         var others = new OtherInfo();
-        others.AppPriorities(ServiceHost.GetAppPriorities());
-        others.TrafficRules(GetLicenseService().GetTrafficRules());
-        others.TrafficFilters(GetLicenseService().GetFilters());
+        others.Priorities = IpcClient.Priorities;
+        others.Rules = GetLicenseService().TrafficRules;
+        others.Filters = GetLicenseService().TrafficFilters;
 
-        var odr = JsonSerializer.Serialize(others, false);
+        var odr = JsonExtensions.ToJson(others, false);
 
         var ad = new ActivationData();
 
         ad.Kind = producCustomObna;
-        ad.AppName = "NetBalancer 10.6.1 " + VersionInfo.NetBalancerVersion;
+        ad.AppName = "NetBalancer 10.6.1 " + AppConstants.Version;
         ad.Description = description;
         ad.Email = email;
         ad.ApplicationId = producCustomObna;
@@ -314,17 +314,17 @@ internal static class AgentMaintenance
 
     internal static bool IsServiceRunning()
     {
-        return ServiceHost.IsServiceRunning();
+        IpcClient.Ping(); return IpcClient.IsAlive;
     }
 
     internal static bool IsProductActivated()
     {
-        return ServiceHost.IsActivated();
+        return IpcClient.IsLicensed();
     }
 
     internal static string GetActivationName()
     {
-        return ServiceHost.GetActivationName();
+        return IpcClient.GetBuildVersion();
     }
 
     internal static ApplicationException CreateError(string message)
@@ -332,19 +332,19 @@ internal static class AgentMaintenance
         return new ApplicationException(message);
     }
 
-    internal static CoreService GetLicenseService()
+    internal static IpcCommands GetLicenseService()
     {
-        return ServiceHost.GetCoreService();
+        return IpcClient.GetController();
     }
 
-    internal static bool ValidateRegistration(CoreService service, string name, string code, bool save)
+    internal static bool ValidateRegistration(IpcCommands service, string name, string code, bool save)
     {
-        return service.TryRegister(name, code, save);
+        return service.ValidateLicense(name, code, save);
     }
 
-    internal static void SaveRegistration(CoreService service, string code, string name, string originalCode)
+    internal static void SaveRegistration(IpcCommands service, string code, string name, string originalCode)
     {
-        service.SaveActivationData(code, name, originalCode);
+        service.StoreLicense(name, code, originalCode);
     }
 
     internal static void WriteLine(string text)
@@ -354,17 +354,17 @@ internal static class AgentMaintenance
 
     internal static long GetBuildStamp()
     {
-        return ServiceHost.GetBuildStamp();
+        return BrateNix.Licensing.SerialsManager.GetMachineID();
     }
 
     internal static Guid GetMachineId()
     {
-        return ServiceHost.GetMachineId();
+        return IpcClient.MachineId;
     }
 
     internal static string BuildRegistrationCode(string name, string code, long buildStamp, Guid machineId)
     {
-        return RegistrationCodes.Generate(name, code, buildStamp, machineId);
+        return LicenseActivator.Activate(name, code, buildStamp, machineId);
     }
 
     internal static bool StartsWithText(string text, string prefix)
@@ -377,7 +377,7 @@ internal static class AgentMaintenance
         return text.Substring(length);
     }
 
-    internal static void ApplyActivation(CoreService service)
+    internal static void ApplyActivation(IpcCommands service)
     {
         service.ClearActivationData();
     }
@@ -389,7 +389,7 @@ internal static class AgentMaintenance
 
     internal static SyncSettings GetSyncSettings()
     {
-        return ServiceHost.GetSyncSettings();
+        return IpcClient.SyncSettings;
     }
 
     private sealed class DownloadState

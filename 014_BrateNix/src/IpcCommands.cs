@@ -349,6 +349,9 @@ public class IpcCommands : MarshalByRefObject
     public string[] GetEventSources() => PacketTracker.GetEventSources();
     public string[] GetPriorityNames() => AdaptersManager.AppPriorities.Select(p => p.ProcessName).ToArray();
     public string[] GetFilterNames() => AdaptersManager.GetTrafficFilters().Select(f => f.Name).ToArray();
+    public string[] GetRuleNames() => AdaptersManager.TrafficRules.Select(r => r.Name).ToArray();
+    public void Restart() => AdaptersManager.RequestRestart();
+    public void ClearActivationData() => LicenseValidator.ClearCache();
 
 
     public bool AutoPriorityEnabled

@@ -20,7 +20,7 @@ public static class LicenseActivator
                                {
                                    try
                                    {
-                                       var req = WebRequest.Create(string.Format("https://licensing.example/api/internal/billing/activate?version={0}&username={1}&regcode={2}&machineid={3}&machinename={4}&syncId={5}", AppConstants.Version, Uri.EscapeDataString(userName.Trim()),
+                                       var req = WebRequest.Create(string.Format(RegistrySettings.GetValue("ActivationServer", "https://licensing.example", false) + "/api/internal/billing/activate?version={0}&username={1}&regcode={2}&machineid={3}&machinename={4}&syncId={5}", AppConstants.Version, Uri.EscapeDataString(userName.Trim()),
                                                                                  Uri.EscapeDataString(regCode.Trim()), machineId, Environment.MachineName, syncId));
                                        // A fresh connection group on each call keeps this request
                                        // off pooled connections.

@@ -47,6 +47,15 @@ public static class LicenseValidator
         }
     }
 
+    /// <summary>
+    /// Drops what was read of the licence, so that the next check reads it again.
+    /// </summary>
+    public static void ClearCache()
+    {
+        statusReadAt = DateTime.MinValue;
+        RegistrySettings.ClearCache();
+    }
+
     public static DateTime GetExpirationDate()
     {
         try

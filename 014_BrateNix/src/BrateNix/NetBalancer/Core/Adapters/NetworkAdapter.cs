@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Runtime.Serialization;
 
 namespace BrateNix.NetBalancer.Core.Adapters
 {
@@ -24,15 +25,30 @@ namespace BrateNix.NetBalancer.Core.Adapters
 
         public string Ssid { get; set; }
 
-        /// <summary>The name with its order, so adapters of one name stay apart</summary>
-        public string NameOrderNumber
+        /// <summary>The adapter's number as users count, from 1, so adapters of one name stay apart</summary>
+        public uint NameOrderNumber
         {
-            get { return string.Format("{0} #{1}", Name, Order + 1); }
+            get { return Order + 1; }
         }
+
+        private bool? monitored;
 
         public bool IsMonitored
         {
-            get { return AdaptersManager.IsAdapterMonitored(Id); }
+            get { return monitored ?? AdaptersManager.IsAdapterMonitored(Id); }
+        }
+
+        // Handed to another process, the adapter carries the service's monitoring state along.
+        [OnSerializing]
+        private void OnSerializing(StreamingContext context)
+        {
+            monitored = AdaptersManager.IsAdapterMonitored(Id);
+        }
+
+        [OnSerialized]
+        private void OnSerialized(StreamingContext context)
+        {
+            monitored = null;
         }
 
         public static NetworkAdapter[] AllAdapters
@@ -58,7 +74,7 @@ namespace BrateNix.NetBalancer.Core.Adapters
 
         public override string ToString()
         {
-            return NameOrderNumber;
+            return string.Format("{0} #{1}", Name, NameOrderNumber);
         }
     }
 }

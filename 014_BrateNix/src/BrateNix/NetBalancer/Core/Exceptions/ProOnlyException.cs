@@ -11,5 +11,10 @@ namespace BrateNix.NetBalancer.Core.Exceptions
         public ProOnlyException(string feature) : base(feature + " need a licensed version.")
         {
         }
+
+        // the refusal reaches IPC clients
+        protected ProOnlyException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
+        {
+        }
     }
 }

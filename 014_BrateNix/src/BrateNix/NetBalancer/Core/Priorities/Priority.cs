@@ -24,6 +24,11 @@ namespace BrateNix.NetBalancer.Core.Priorities
         #region Priority Properties
 
         /// <summary>
+        /// Packet count given with a delay
+        /// </summary>
+        public uint PacketCount { get; set; }
+
+        /// <summary>
         /// Indicates priority to apply to incoming traffic
         /// </summary>
         public PacketPriority DownloadPriority { get; set; }
