@@ -1,6 +1,7 @@
 // Stand-in for the maker's servers that nbcmd reaches (not available here), on this machine: the
 // activation server always refuses, and the report server keeps each report it receives as a file
-// in a folder. Run as: StandInServers.exe <prefix such as http://localhost:8090/> <report folder>
+// in a folder; with a third prefix, the sync relay (StandInRelay) answers there too. Run as:
+// StandInServers.exe <prefix such as http://localhost:8090/> <report folder> [relay prefix]
 using System;
 using System.IO;
 using System.Net;
@@ -55,6 +56,8 @@ public static class StandInServers
     public static void Main(string[] args)
     {
         Start(args[0], args[1]);
+        if (args.Length > 2)
+            new StandInRelay(args[2]);
         Thread.Sleep(Timeout.Infinite);
     }
 }

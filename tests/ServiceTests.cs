@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using BrateNix.NetBalancer.Core.Utils;
+using Events;
 using System.Security;
 using System.Threading;
 using BrateNix.NetBalancer.DeskBand.Ipc;
@@ -43,9 +45,13 @@ namespace NetBalancer.Tests
             }
         }
 
+        private static bool connected;
+
         private static void Connect()
         {
-            IpcClient.Connect();
+            if (!connected)
+                IpcClient.Connect();
+            connected = true;
             for (var i = 0; i < 100; i++)
             {
                 try
@@ -83,6 +89,60 @@ namespace NetBalancer.Tests
                 }
                 Assert.Equal(AppConstants.ServiceName, holder.WindowsServerName);
 
+                Assert.True(service.Stop());
+            }
+        }
+
+        // GetSyncState tells each change once, so a condition is asked once a round
+        private static void Wait(Func<bool> condition)
+        {
+            var met = condition();
+            for (var i = 0; i < 100 && !met; i++)
+            {
+                Thread.Sleep(200);
+                met = condition();
+            }
+            Assert.True(met, string.Join(" | ", IpcClient.GetSyncItems().Select(i => i.Reply)));
+        }
+
+        [Fact]
+        public void SyncReportsToTheRelayAndRunsTheCommandsItsSettingsAccept()
+        {
+            var relay = new StandInRelay("http://localhost:8091/");
+            using (var service = new RunningService())
+            {
+                Connect();
+                var sync = IpcClient.SyncSettings;
+                sync.Info.AppServers = new[] { "localhost:8091" };
+                sync.Info.Enabled = true;
+                sync.AlertWhenSyncIsOffline = true;
+                IpcClient.PollInterval = 1;
+                IpcClient.GetController().SyncSettings = sync;
+
+                Wait(() => relay.Reports.Count > 0);
+                Assert.Equal(IpcClient.MachineId, relay.Reports.First().MachineId);
+                Assert.Contains(relay.Reports.First().Events, e => e is PingEvent);
+                Assert.Contains(IpcClient.GetSyncItems(), i => i.Reply == "OkReply");
+
+                relay.Commands.Enqueue(new ChangeDefaultPriorityCommand { DefaultPriority = new PriorityInfo { DownloadPriority = PacketPriorityInfo.Limited, DownloadLimit = 777 } });
+                Wait(() => IpcClient.Settings.DefaultPriority.DownloadLimit == 777);
+
+                sync.Info.AcceptAdminCommands = false;
+                IpcClient.GetController().SyncSettings = sync;
+                relay.Commands.Enqueue(new ChangeDefaultPriorityCommand { DefaultPriority = new PriorityInfo { DownloadLimit = 888 } });
+                Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<AdminCommandResultEvent>().Any(e => e.Message == "Refused by the sync settings."));
+                Assert.Equal(777UL, IpcClient.Settings.DefaultPriority.DownloadLimit);
+
+                // the state goes offline when the relay stops answering, and online when it is back
+                Wait(() => IpcClient.GetSyncState().MachineState == SyncMachineState.WentOnline);
+                relay.Stop();
+                Wait(() => IpcClient.GetSyncState().MachineState == SyncMachineState.WentOffline);
+                relay = new StandInRelay("http://localhost:8091/");
+                Wait(() => IpcClient.GetSyncState().MachineState == SyncMachineState.WentOnline);
+
+                sync.Info.Enabled = false;
+                IpcClient.GetController().SyncSettings = sync;
+                relay.Stop();
                 Assert.True(service.Stop());
             }
         }

@@ -2,13 +2,18 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
 using BrateNix.NetBalancer.Core;
+using BrateNix.NetBalancer.Core.Priorities;
 using BrateNix.NetBalancer.Core.Utils;
 using Events;
 
 /// <summary>
-/// The cloud sync engine's record of this machine: the events waiting to be reported while sync is
-/// on, and the history of reports.
+/// The cloud sync engine: while sync is on, the waiting events go as an EventsReport (JSON over HTTP)
+/// to the relay that SyncSettings names, every PollInterval seconds; the reply is kept in the history,
+/// and the commands it carries run where the Accept* settings allow.
 /// </summary>
 public static class PacketTracker
 {
@@ -25,9 +30,177 @@ public static class PacketTracker
 
     public static DateTime LastEventTime { get; private set; }
 
+    private static readonly AutoResetEvent ReportRequested = new AutoResetEvent(false);
+    private static Thread reporter;
+
     public static void Enable(bool reportNow)
     {
         IsEnabled = true;
+        lock (History)
+        {
+            if (reporter == null)
+            {
+                reporter = new Thread(ReportLoop) { IsBackground = true, Name = "Sync" };
+                reporter.Start();
+            }
+        }
+        if (reportNow)
+            ReportRequested.Set();
+    }
+
+    private static void ReportLoop()
+    {
+        while (true)
+        {
+            ReportRequested.WaitOne(TimeSpan.FromSeconds(Math.Max(1, ConfigStore.PollInterval)));
+            var paused = CoreSettings.SyncSettings.PausedUntil;
+            if (!ReportingEnabled || (paused.HasValue && paused > DateTime.UtcNow))
+                continue;
+            try
+            {
+                Report();
+            }
+            catch (Exception ex)
+            {
+                ErrorReporter2.Report(ex);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Sends the waiting events with a ping to the current relay. A relay that can't be reached gets
+    /// the events again next time, from the next server.
+    /// </summary>
+    public static void Report()
+    {
+        var sync = CoreSettings.SyncSettings;
+        var events = new List<Event>();
+        Event e;
+        while (events.Count < sync.Info.MaxEvents && Events.TryDequeue(out e))
+            events.Add(e);
+        var report = new EventsReport
+        {
+            Username = sync.Info.Username,
+            PasswordHash = sync.Info.PasswordHash,
+            PasswordHash2 = sync.Info.PasswordHash2,
+            MachineId = CoreSettings.MachineId,
+            MachineName = Environment.MachineName,
+            AppVersion = AppConstants.ApplicationVersionInt,
+            Events = events.Concat(new[] { new PingEvent { QueuedEventCount = Events.Count, Time = DateTime.UtcNow, MachineId = CoreSettings.MachineId } }).ToArray(),
+            UtcTime = DateTime.UtcNow
+        };
+        var body = report.ToJson();
+        var item = new SyncItem { Time = DateTime.Now, EventsCount = report.Events.Length, ReportSize = body.Length, IsSync = true };
+        Reply reply;
+        try
+        {
+            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                reply = client.UploadString("http://" + SyncSettings.CurrentServerAddres + ":" + SyncSettings.CurrentServerPort + "/", body).FromJson<Reply>();
+            }
+        }
+        catch (Exception ex)
+        {
+            events.ForEach(Events.Enqueue);
+            SyncSettings.SwitchServer();
+            item.Reply = ex.Message;
+            AddHistory(item);
+            return;
+        }
+        item.Reply = reply.GetType().Name + (reply.Message == null ? "" : ": " + reply.Message);
+        AddHistory(item);
+
+        if (reply is OkReply)
+            ConfigStore.LastSyncTime = DateTime.UtcNow;
+        if (reply is MaxElementsChanged)
+            sync.Info.MaxEvents = ((MaxElementsChanged)reply).MaxEventsAllowed;
+        if (reply is TooManyElementsReply)
+            sync.Info.MaxEvents = ((TooManyElementsReply)reply).MaxEventsAllowed;
+        if (reply is TooFrequentlyReportingReply)
+            ConfigStore.PollInterval = Math.Max(ConfigStore.PollInterval, ((TooFrequentlyReportingReply)reply).IntervalNotLessThat);
+        if (reply is TooManyElementsReply || reply is TooFrequentlyReportingReply)
+            events.ForEach(Events.Enqueue);
+
+        foreach (var command in reply.Commands)
+        {
+            string result;
+            try
+            {
+                result = Execute(command, sync);
+            }
+            catch (Exception ex)
+            {
+                result = ex.Message;
+            }
+            Send(new AdminCommandResultEvent { Command = command.GetType().Name, Message = result });
+        }
+    }
+
+    private static void AddHistory(SyncItem item)
+    {
+        lock (History)
+            History.Add(item);
+    }
+
+    /// <summary>
+    /// Runs one command of the relay; what it changes on this machine needs its Accept* setting.
+    /// </summary>
+    private static string Execute(Command command, SyncSettings sync)
+    {
+        const string refused = "Refused by the sync settings.";
+        var controller = new IpcCommands();
+        if (command is StopSyncCommand)
+            sync.PauseReason = ((StopSyncCommand)command).Reason;
+        if (command is StopSyncUntilCommand)
+            sync.PausedUntil = ((StopSyncUntilCommand)command).Until;
+        else if (command is StopSyncForCommand)
+            sync.PausedUntil = DateTime.UtcNow.AddSeconds(((StopSyncForCommand)command).Period);
+        else if (command is StopSyncCommand)
+            sync.PausedUntil = DateTime.MaxValue;
+        else if (command is ReportNowCommand || command is SyncNowCommand)
+            ReportRequested.Set();
+        else if (command is TemporaryFrequencyCommand)
+            ConfigStore.PollInterval = ((TemporaryFrequencyCommand)command).Frequency;
+        else if (command is ReportTimeoutCommand)
+            sync.Info.ReportTimeout = ((ReportTimeoutCommand)command).NewTimeout;
+        else if (command is ChangeAppServersAddressesCommand)
+        {
+            sync.Info.AppServers = ((ChangeAppServersAddressesCommand)command).Addresses;
+            SyncSettings.ResetServerIndex();
+        }
+        else if (command is SetSettingsCommand || command is ChangeDefaultPriorityCommand || command is ChangePriorityCommand ||
+                 command is ResetAllPrioritiesCommand)
+        {
+            if (!sync.Info.AcceptAdminCommands)
+                return refused;
+            if (command is SetSettingsCommand)
+                CoreSettings.Settings = ((SetSettingsCommand)command).Settings;
+            else if (command is ChangeDefaultPriorityCommand)
+            {
+                var settings = CoreSettings.Settings;
+                settings.DefaultPriority = ((ChangeDefaultPriorityCommand)command).DefaultPriority;
+                CoreSettings.Settings = settings;
+            }
+            else if (command is ChangePriorityCommand)
+            {
+                var info = ((ChangePriorityCommand)command).Priority;
+                controller.SetPriority(new AppPriority { ProcessName = info.ExecutablePath, Priority = Priority.FromPriorityInfo(info) },
+                    info.AdapterId.HasValue ? BrateNix.NetBalancer.Core.Adapters.NetworkAdapter.GetAdapterById(info.AdapterId.Value) : null);
+            }
+            else
+                controller.ResetPriorities();
+        }
+        else if (command is ConsoleCommand)
+        {
+            if (!sync.Info.AcceptConsoleCommands)
+                return refused;
+            var console = (ConsoleCommand)command;
+            System.Diagnostics.Process.Start(console.Executable, console.Parameters);
+        }
+        else
+            return "Not supported.";
+        return "Done.";
     }
 
     public static void Disable()
@@ -145,5 +318,6 @@ public static class ConfigStore
 
     public static DateTime? LastSyncTime;
 
+    /// <summary>Whether the relay was last seen online; SyncSettings.ComputeSyncState keeps it</summary>
     public static bool SyncFailed;
 }

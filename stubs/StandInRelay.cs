@@ -1,0 +1,53 @@
+// Stand-in for the sync relay (a server that commands other machines; not available here): it keeps
+// each EventsReport it is sent and answers OkReply, carrying the commands queued for the machine.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Events;
+
+public class StandInRelay
+{
+    private readonly HttpListener listener = new HttpListener();
+    public readonly ConcurrentQueue<EventsReport> Reports = new ConcurrentQueue<EventsReport>();
+    public readonly ConcurrentQueue<Command> Commands = new ConcurrentQueue<Command>();
+
+    public StandInRelay(string prefix)
+    {
+        listener.Prefixes.Add(prefix);
+        listener.Start();
+        new Thread(() =>
+        {
+            try
+            {
+                while (listener.IsListening)
+                    Answer(listener.GetContext());
+            }
+            catch (Exception)
+            {
+                // stopped
+            }
+        }) { IsBackground = true }.Start();
+    }
+
+    private void Answer(HttpListenerContext context)
+    {
+        using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+            Reports.Enqueue(reader.ReadToEnd().FromJson<EventsReport>());
+        var reply = new OkReply();
+        Command command;
+        while (Commands.TryDequeue(out command))
+            reply.Commands = reply.Commands.Concat(new[] { command }).ToArray();
+        var bytes = Encoding.UTF8.GetBytes(reply.ToJson());
+        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+        context.Response.Close();
+    }
+
+    public void Stop()
+    {
+        listener.Close();
+    }
+}
