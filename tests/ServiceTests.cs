@@ -121,7 +121,11 @@ namespace NetBalancer.Tests
 
                 Wait(() => relay.Reports.Count > 0);
                 Assert.Equal(IpcClient.MachineId, relay.Reports.First().MachineId);
-                Assert.Contains(relay.Reports.First().Events, e => e is PingEvent);
+                var kinds = relay.Reports.First().Events.Select(e => e.GetType()).ToArray();
+                Assert.Contains(typeof(PingEvent), kinds);
+                Assert.Contains(typeof(SystemInfoEvent), kinds);
+                Assert.Contains(typeof(InternalIpChangedEvent), kinds);
+                Assert.Contains(typeof(CpuLoadEvent), kinds);
                 Assert.Contains(IpcClient.GetSyncItems(), i => i.Reply == "OkReply");
 
                 relay.Commands.Enqueue(new ChangeDefaultPriorityCommand { DefaultPriority = new PriorityInfo { DownloadPriority = PacketPriorityInfo.Limited, DownloadLimit = 777 } });

@@ -77,7 +77,7 @@ public static partial class AdaptersManager
     private static void OnPriorityChanged(object sender, AdapterEventArgs e)
     {
         var balancer = FindMonitor(e.AdapterId);
-        if (balancer == null)
+        if (balancer == null || !CoreSettings.SyncSettings.Info.ReportPriorities)
             return;
         PacketTracker.Send(new Events.PriorityChangedEvent
         {

@@ -6,6 +6,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using BrateNix.NetBalancer.Core;
+using BrateNix.NetBalancer.Core.Connections;
 using BrateNix.NetBalancer.Core.Priorities;
 using BrateNix.NetBalancer.Core.Utils;
 using Events;
@@ -74,6 +75,7 @@ public static class PacketTracker
     public static void Report()
     {
         var sync = CoreSettings.SyncSettings;
+        Collect(sync.Info);
         var events = new List<Event>();
         Event e;
         while (events.Count < sync.Info.MaxEvents && Events.TryDequeue(out e))
@@ -134,6 +136,80 @@ public static class PacketTracker
                 result = ex.Message;
             }
             Send(new AdminCommandResultEvent { Command = command.GetType().Name, Message = result });
+        }
+    }
+
+    private static bool systemInfoSent;
+    private static string lastIps;
+    private static Dictionary<Guid, NetworkConnection> lastConnections = new Dictionary<Guid, NetworkConnection>();
+    private static System.Diagnostics.PerformanceCounter cpu;
+
+    /// <summary>
+    /// Queues what the sync settings ask to report and that changed since the last report: the
+    /// system once, the internal addresses, the connections opened and closed, the CPU load.
+    /// </summary>
+    private static void Collect(SyncSettingsInfo info)
+    {
+        if (info.ReportSystemInfo && !systemInfoSent)
+        {
+            Send(new SystemInfoEvent
+            {
+                OsName = Environment.OSVersion.Platform.ToString(),
+                OsVersion = Environment.OSVersion.VersionString,
+                OsBits = Environment.Is64BitOperatingSystem ? 64 : 32,
+                CurrentFramework = Environment.Version.ToString()
+            });
+            systemInfoSent = true;
+        }
+
+        if (info.ReportInternalIp)
+        {
+            var addresses = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
+                .SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address).ToArray();
+            var ips = new InternalIpChangedEvent
+            {
+                IpV4 = addresses.Where(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).Select(a => a.ToString()).ToArray(),
+                IpV6 = addresses.Where(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6).Select(a => a.ToString()).ToArray()
+            };
+            var key = string.Join(",", ips.IpV4.Concat(ips.IpV6));
+            if (key != lastIps)
+                Send(ips);
+            lastIps = key;
+        }
+
+        if (info.ReportConnections)
+        {
+            var now = ConnectionManager.GetConnections()
+                .Where(c => info.ReportLoopbackConnections || c.RemoteAddress == null || !IPAddress.IsLoopback(c.RemoteAddress))
+                .GroupBy(c => c.Id).ToDictionary(g => g.Key, g => g.First());
+            foreach (var c in now.Values.Where(c => !lastConnections.ContainsKey(c.Id)))
+                Send(new ConnectionOpenedEvent { Connection = new ConnectionInfo
+                {
+                    Id = c.Id,
+                    Protocol = (NetworkProtocol)((c.Protocol == 6 ? 0 : 1) + (c.LocalAddress != null && c.LocalAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? 2 : 0)),
+                    Pid = c.Process == null ? 0 : c.Process.pid,
+                    LocalAddress = c.LocalAddress == null ? null : c.LocalAddress.GetAddressBytes(),
+                    LocalPort = c.LocalPort,
+                    RemoteAddress = c.RemoteAddress == null ? null : c.RemoteAddress.GetAddressBytes(),
+                    RemotePort = c.RemotePort
+                } });
+            foreach (var id in lastConnections.Keys.Where(id => !now.ContainsKey(id)))
+                Send(new ConnectionClosedEvent { ConnectionId = id });
+            lastConnections = now;
+        }
+
+        if (info.ReportCpuLoads)
+        {
+            try
+            {
+                if (cpu == null)
+                    cpu = new System.Diagnostics.PerformanceCounter("Processor", "% Processor Time", "_Total");
+                Send(new CpuLoadEvent { Load = cpu.NextValue() });
+            }
+            catch (Exception ex)
+            {
+                ErrorReporter2.Report(ex);
+            }
         }
     }
 
