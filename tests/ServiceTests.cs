@@ -113,7 +113,8 @@ namespace NetBalancer.Tests
             {
                 Connect();
                 var sync = IpcClient.SyncSettings;
-                sync.Info.AppServers = new[] { "localhost:8091" };
+                // the first server doesn't answer: the reports go to the next
+                sync.Info.AppServers = new[] { "localhost:8099", "localhost:8091" };
                 sync.Info.Enabled = true;
                 sync.AlertWhenSyncIsOffline = true;
                 IpcClient.PollInterval = 1;

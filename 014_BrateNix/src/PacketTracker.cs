@@ -245,8 +245,18 @@ public static class PacketTracker
             sync.Info.AppServers = ((ChangeAppServersAddressesCommand)command).Addresses;
             SyncSettings.ResetServerIndex();
         }
+        else if (command is SyncSettingsCommand)
+            sync.Info = ((SyncSettingsCommand)command).Info;
+        else if (command is ChangeSyncPwdHash)
+            sync.Info.PasswordHash = ((ChangeSyncPwdHash)command).NewHash;
+        else if (command is ActivationCommand)
+        {
+            var activation = (ActivationCommand)command;
+            if (!LicenseValidator.VerifySerial(activation.Name, activation.RegistrationCode, true))
+                return "The registration code is not valid.";
+        }
         else if (command is SetSettingsCommand || command is ChangeDefaultPriorityCommand || command is ChangePriorityCommand ||
-                 command is ResetAllPrioritiesCommand)
+                 command is ResetAllPrioritiesCommand || command is DataResolutionCommand || command is BlockListsCommand)
         {
             if (!sync.Info.AcceptAdminCommands)
                 return refused;
@@ -264,8 +274,39 @@ public static class PacketTracker
                 controller.SetPriority(new AppPriority { ProcessName = info.ExecutablePath, Priority = Priority.FromPriorityInfo(info) },
                     info.AdapterId.HasValue ? BrateNix.NetBalancer.Core.Adapters.NetworkAdapter.GetAdapterById(info.AdapterId.Value) : null);
             }
+            else if (command is DataResolutionCommand)
+            {
+                var settings = CoreSettings.Settings;
+                settings.TrafficResolution = ((DataResolutionCommand)command).TimeResolution;
+                CoreSettings.Settings = settings;
+            }
+            else if (command is BlockListsCommand)
+            {
+                BlockListManager.Clear();
+                foreach (var list in ((BlockListsCommand)command).Lists)
+                    BlockListManager.AddBlockList(list);
+            }
             else
                 controller.ResetPriorities();
+        }
+        else if (command is PasswordChangeCommand)
+        {
+            if (!sync.Info.AcceptPasswordChangesCommand)
+                return refused;
+            PasswordProtection.StorePassword(((PasswordChangeCommand)command).NewPassword);
+        }
+        else if (command is ShutdownCommand || command is RebootCommand)
+        {
+            if (!sync.Info.AcceptShutdownCommands)
+                return refused;
+            System.Diagnostics.Process.Start("shutdown", command is RebootCommand ? "/r /t 0" : "/s /t 0");
+        }
+        else if (command is AutoUpdateDeskAppCommand)
+        {
+            if (!sync.Info.AcceptAutomaticUpdatesCommand)
+                return refused;
+            System.Diagnostics.Process.Start(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "nbcmd.exe"),
+                "au 10" + (((AutoUpdateDeskAppCommand)command).Forced ? " force" : ""));
         }
         else if (command is ConsoleCommand)
         {
