@@ -127,16 +127,19 @@ namespace NetBalancer.Tests
                 Assert.Contains(typeof(SystemInfoEvent), kinds);
                 Assert.Contains(typeof(InternalIpChangedEvent), kinds);
                 Assert.Contains(typeof(CpuLoadEvent), kinds);
+                Assert.Contains(typeof(MonitorStartProcessEvent), kinds);
                 Assert.Contains(IpcClient.GetSyncItems(), i => i.Reply == "OkReply");
 
                 relay.Commands.Enqueue(new ChangeDefaultPriorityCommand { DefaultPriority = new PriorityInfo { DownloadPriority = PacketPriorityInfo.Limited, DownloadLimit = 777 } });
                 Wait(() => IpcClient.Settings.DefaultPriority.DownloadLimit == 777);
 
                 sync.Info.AcceptAdminCommands = false;
+                sync.Info.ReportProcesses = false;
                 IpcClient.GetController().SyncSettings = sync;
                 relay.Commands.Enqueue(new ChangeDefaultPriorityCommand { DefaultPriority = new PriorityInfo { DownloadLimit = 888 } });
                 Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<AdminCommandResultEvent>().Any(e => e.Message == "Refused by the sync settings."));
                 Assert.Equal(777UL, IpcClient.Settings.DefaultPriority.DownloadLimit);
+                Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<MonitorStopProcessEvent>().Any());
 
                 // the state goes offline when the relay stops answering, and online when it is back
                 Wait(() => IpcClient.GetSyncState().MachineState == SyncMachineState.WentOnline);

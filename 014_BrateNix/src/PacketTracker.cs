@@ -146,7 +146,8 @@ public static class PacketTracker
 
     /// <summary>
     /// Queues what the sync settings ask to report and that changed since the last report: the
-    /// system once, the internal addresses, the connections opened and closed, the CPU load.
+    /// system once, the internal addresses, the kinds of data whose reporting started or stopped,
+    /// the connections opened and closed, the CPU load.
     /// </summary>
     private static void Collect(SyncSettingsInfo info)
     {
@@ -177,22 +178,30 @@ public static class PacketTracker
             lastIps = key;
         }
 
+        Announce("connections", info.ReportConnections, () => new MonitorStartConnectionEvent { Connections = ConnectionManager.GetConnections().Select(ToInfo).ToArray() }, new MonitorStopConnectionEvent());
+        Announce("processes", info.ReportProcesses, () => new MonitorStartProcessEvent
+        {
+            Processes = ProcessDefaults.GetRunningProcesses().Select(p => new Events.ProcessInfo { ProcessId = p.pid, Path = p.ExecutablePath, ExeName = System.IO.Path.GetFileName(p.ExecutablePath) }).ToArray()
+        }, new MonitorStopProcessEvent());
+        Announce("priorities", info.ReportPriorities, () => new MonitorStartPriorityEvent
+        {
+            DefaultPriority = CoreSettings.Settings.DefaultPriority,
+            Priorities = AdaptersManager.AppPriorities.Select(p => p.Priority.ToAppPriorityInfo(null, p.ProcessName)).ToArray()
+        }, new MonitorStopPriorityEvent());
+        Announce("rules", info.ReportRules, () => new MonitorStartRulesEvent { Rules = (AdaptersManager.TrafficRules ?? new BrateNix.NetBalancer.Core.Rules.TrafficRule[0]).ToRuleInfos() }, new MonitorStopRulesEvent());
+        // TrafficFilter has FilterInfo's fields
+        Announce("filters", info.ReportFilters, () => new MonitorStartFiltersEvent { Filters = Newtonsoft.Json.JsonConvert.DeserializeObject<FilterInfo[]>(AdaptersManager.GetTrafficFilters().ToJson(false)) }, new MonitorStopFiltersEvent());
+        Announce("urls", info.ReportUrls, () => new MonitorStartUrlsEvent(), new MonitorStopUrlsEvent());
+        Announce("icons", info.ReportIcons, () => new MonitorStartIconsEvent(), new MonitorStopIconsEvent());
+        Announce("loads", info.ReportCpuLoads, () => new MonitorStartCpuLoadsEvent(), new MonitorStopCpuLoadsEvent());
+
         if (info.ReportConnections)
         {
             var now = ConnectionManager.GetConnections()
                 .Where(c => info.ReportLoopbackConnections || c.RemoteAddress == null || !IPAddress.IsLoopback(c.RemoteAddress))
                 .GroupBy(c => c.Id).ToDictionary(g => g.Key, g => g.First());
             foreach (var c in now.Values.Where(c => !lastConnections.ContainsKey(c.Id)))
-                Send(new ConnectionOpenedEvent { Connection = new ConnectionInfo
-                {
-                    Id = c.Id,
-                    Protocol = (NetworkProtocol)((c.Protocol == 6 ? 0 : 1) + (c.LocalAddress != null && c.LocalAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? 2 : 0)),
-                    Pid = c.Process == null ? 0 : c.Process.pid,
-                    LocalAddress = c.LocalAddress == null ? null : c.LocalAddress.GetAddressBytes(),
-                    LocalPort = c.LocalPort,
-                    RemoteAddress = c.RemoteAddress == null ? null : c.RemoteAddress.GetAddressBytes(),
-                    RemotePort = c.RemotePort
-                } });
+                Send(new ConnectionOpenedEvent { Connection = ToInfo(c) });
             foreach (var id in lastConnections.Keys.Where(id => !now.ContainsKey(id)))
                 Send(new ConnectionClosedEvent { ConnectionId = id });
             lastConnections = now;
@@ -211,6 +220,42 @@ public static class PacketTracker
                 ErrorReporter2.Report(ex);
             }
         }
+    }
+
+    private static readonly Dictionary<string, bool> Reporting = new Dictionary<string, bool>();
+
+    /// <summary>
+    /// Tells the relay when the reporting of a kind of data starts (with what there is now) or stops.
+    /// </summary>
+    private static void Announce(string kind, bool on, Func<MonitorStartEvent> start, MonitorStopEvent stop)
+    {
+        bool was;
+        Reporting.TryGetValue(kind, out was);
+        if (on == was)
+            return;
+        try
+        {
+            Send(on ? start() : stop);
+            Reporting[kind] = on;
+        }
+        catch (Exception ex)
+        {
+            ErrorReporter2.Report(ex);
+        }
+    }
+
+    private static ConnectionInfo ToInfo(NetworkConnection c)
+    {
+        return new ConnectionInfo
+        {
+            Id = c.Id,
+            Protocol = (NetworkProtocol)((c.Protocol == 6 ? 0 : 1) + (c.LocalAddress != null && c.LocalAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? 2 : 0)),
+            Pid = c.Process == null ? 0 : c.Process.pid,
+            LocalAddress = c.LocalAddress == null ? null : c.LocalAddress.GetAddressBytes(),
+            LocalPort = c.LocalPort,
+            RemoteAddress = c.RemoteAddress == null ? null : c.RemoteAddress.GetAddressBytes(),
+            RemotePort = c.RemotePort
+        };
     }
 
     private static void AddHistory(SyncItem item)
