@@ -16,7 +16,7 @@ namespace NetBalancer.Tests
         private static readonly byte[] Me = { 2, 0, 0, 0, 0, 1 }, Router = { 2, 0, 0, 0, 0, 2 };
 
         /// <summary>An Ethernet + IPv4 + TCP/UDP frame with the given payload length</summary>
-        private static byte[] Frame(bool outbound, byte protocol, ushort localPort, ushort remotePort, int payload)
+        internal static byte[] Frame(bool outbound, byte protocol, ushort localPort, ushort remotePort, int payload)
         {
             var ipLength = 20 + (protocol == 6 ? 20 : 8) + payload;
             var frame = new byte[14 + ipLength];
@@ -41,7 +41,7 @@ namespace NetBalancer.Tests
             return frame;
         }
 
-        private static string Pcap(IEnumerable<byte[]> frames)
+        internal static string Pcap(IEnumerable<byte[]> frames)
         {
             var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".pcap");
             using (var writer = new BinaryWriter(File.Create(file)))

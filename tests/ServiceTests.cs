@@ -141,6 +141,17 @@ namespace NetBalancer.Tests
                 Assert.Equal(777UL, IpcClient.Settings.DefaultPriority.DownloadLimit);
                 Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<MonitorStopProcessEvent>().Any());
 
+                // traffic through a balanced adapter is reported per connection, process and protocol
+                var frames = new[] { EngineTests.Frame(true, 6, 50000, 443, 100), EngineTests.Frame(false, 6, 50000, 443, 1000) };
+                IpcClient.GetController().SetSetting("DriverPcapFile", EngineTests.Pcap(frames));
+                IpcClient.GetController().SetAdapterState(IpcClient.GetAdapters().First().Id, true);
+                Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<ConnectionDataEvent>().Any());
+                var events = relay.Reports.SelectMany(r => r.Events).ToArray();
+                Assert.Equal((ulong)frames.Sum(f => f.Length), events.OfType<ConnectionDataEvent>().Aggregate(0UL, (sum, e) => sum + e.Data.Downloaded + e.Data.Uploaded));
+                Assert.Contains(events, e => e is ConnectionOpenedEvent);
+                Assert.Contains(events, e => e is ProtocolDataEvent && ((ProtocolDataEvent)e).Data.Protocol == 6);
+                IpcClient.GetController().SetAdapterState(IpcClient.GetAdapters().First().Id, false);
+
                 // the state goes offline when the relay stops answering, and online when it is back
                 Wait(() => IpcClient.GetSyncState().MachineState == SyncMachineState.WentOnline);
                 relay.Stop();

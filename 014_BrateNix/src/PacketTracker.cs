@@ -75,7 +75,14 @@ public static class PacketTracker
     public static void Report()
     {
         var sync = CoreSettings.SyncSettings;
-        Collect(sync.Info);
+        try
+        {
+            Collect(sync.Info);
+        }
+        catch (Exception ex)
+        {
+            ErrorReporter2.Report(ex);
+        }
         var events = new List<Event>();
         Event e;
         while (events.Count < sync.Info.MaxEvents && Events.TryDequeue(out e))
@@ -207,6 +214,8 @@ public static class PacketTracker
             lastConnections = now;
         }
 
+        CollectTraffic(info);
+
         if (info.ReportCpuLoads)
         {
             try
@@ -220,6 +229,75 @@ public static class PacketTracker
                 ErrorReporter2.Report(ex);
             }
         }
+    }
+
+    private static Dictionary<string, ulong[]> lastTotals = new Dictionary<string, ulong[]>();
+
+    private static ulong Since(Dictionary<string, ulong[]> last, string key, int index, ulong now)
+    {
+        ulong[] before;
+        return last.TryGetValue(key, out before) && before[index] <= now ? now - before[index] : now;
+    }
+
+    /// <summary>
+    /// The traffic since the last report, per connection, process and protocol, and per filter.
+    /// </summary>
+    private static void CollectTraffic(SyncSettingsInfo info)
+    {
+        var resolution = (uint)Math.Max(1, ConfigStore.PollInterval);
+        var connections = ConnectionManager.GetConnections().GroupBy(c => c.Id).ToDictionary(g => g.Key, g => g.First());
+        var totals = new Dictionary<string, ulong[]>();
+        var deltas = new List<Tuple<int, NetworkConnection, ConnectionData>>();
+        foreach (var adapter in BrateNix.NetBalancer.Core.Adapters.NetworkAdapter.AllAdapters)
+        {
+            var monitor = AdaptersManager.FindMonitor(adapter.Id);
+            if (monitor == null)
+                continue;
+            foreach (var t in monitor.ConnectionMonitor.GetTotals())
+            {
+                var key = adapter.Id + "/" + t.Id;
+                totals[key] = new[] { t.Incoming, t.Outgoing };
+                var data = new ConnectionData
+                {
+                    AdapterId = adapter.Id, ConnId = t.Id, Time = DateTime.UtcNow, TimeResolution = resolution,
+                    Downloaded = Since(lastTotals, key, 0, t.Incoming), Uploaded = Since(lastTotals, key, 1, t.Outgoing)
+                };
+                NetworkConnection connection;
+                connections.TryGetValue(t.Id, out connection);
+                if (data.Downloaded + data.Uploaded > 0)
+                    deltas.Add(Tuple.Create(adapter.Id, connection, data));
+            }
+        }
+
+        if (info.ReportConnectionsTraffic)
+            foreach (var d in deltas)
+                Send(new ConnectionDataEvent { Data = d.Item3 });
+        if (info.ReportProcessTrafByPid)
+            foreach (var g in deltas.GroupBy(d => Tuple.Create(d.Item1, d.Item2 == null || d.Item2.Process == null ? 0L : d.Item2.Process.pid)))
+                Send(new PidDataEvent { Data = new PidData
+                {
+                    AdapterId = g.Key.Item1, Pid = g.Key.Item2, TimeResolution = resolution,
+                    Downloaded = (ulong)g.Sum(d => (decimal)d.Item3.Downloaded), Uploaded = (ulong)g.Sum(d => (decimal)d.Item3.Uploaded)
+                } });
+        if (info.ReportProtocolsTraf)
+            foreach (var g in deltas.GroupBy(d => Tuple.Create(d.Item1, d.Item2 == null ? (ushort)0 : d.Item2.Protocol)))
+                Send(new ProtocolDataEvent { Data = new ProtocolData
+                {
+                    AdapterId = g.Key.Item1, Protocol = g.Key.Item2, TimeResolution = resolution,
+                    Downloaded = (ulong)g.Sum(d => (decimal)d.Item3.Downloaded), Uploaded = (ulong)g.Sum(d => (decimal)d.Item3.Uploaded)
+                } });
+
+        foreach (var f in AdaptersManager.GetFilterStats())
+            totals["filter/" + f.Id] = new[] { f.Packets, f.Bytes };
+        if (info.ReportFiltersTraf)
+        {
+            var filters = AdaptersManager.GetFilterStats()
+                .Select(f => new FilterData { FilterId = f.Id, TimeResolution = resolution, Packets = Since(lastTotals, "filter/" + f.Id, 0, f.Packets), Bytes = Since(lastTotals, "filter/" + f.Id, 1, f.Bytes) })
+                .Where(f => f.Packets > 0).ToArray();
+            if (filters.Length > 0)
+                Send(new FilterDataEvent { Data = filters });
+        }
+        lastTotals = totals;
     }
 
     private static readonly Dictionary<string, bool> Reporting = new Dictionary<string, bool>();
