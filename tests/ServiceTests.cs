@@ -128,7 +128,7 @@ namespace NetBalancer.Tests
                 Assert.Contains(typeof(InternalIpChangedEvent), kinds);
                 Assert.Contains(typeof(CpuLoadEvent), kinds);
                 Assert.Contains(typeof(MonitorStartProcessEvent), kinds);
-                Assert.Contains(IpcClient.GetSyncItems(), i => i.Reply == "OkReply");
+                Wait(() => IpcClient.GetSyncItems().Any(i => i.Reply == "OkReply"));
 
                 relay.Commands.Enqueue(new ChangeDefaultPriorityCommand { DefaultPriority = new PriorityInfo { DownloadPriority = PacketPriorityInfo.Limited, DownloadLimit = 777 } });
                 Wait(() => IpcClient.Settings.DefaultPriority.DownloadLimit == 777);
