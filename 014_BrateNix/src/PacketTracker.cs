@@ -150,6 +150,7 @@ public static class PacketTracker
     private static string lastIps;
     private static Dictionary<Guid, NetworkConnection> lastConnections = new Dictionary<Guid, NetworkConnection>();
     private static System.Diagnostics.PerformanceCounter cpu;
+    private static readonly HashSet<Guid> ReportedUrls = new HashSet<Guid>();
 
     /// <summary>
     /// Queues what the sync settings ask to report and that changed since the last report: the
@@ -215,6 +216,20 @@ public static class PacketTracker
         }
 
         CollectTraffic(info);
+
+        if (info.ReportUrls)
+            foreach (var c in ConnectionManager.GetConnections())
+            {
+                string url;
+                if (ConnectionManager.TryGetWebUrl(c.Id, out url) && ReportedUrls.Add(c.Id))
+                    Send(new UrlEvent { Info = new UrlInfo
+                    {
+                        Time = DateTime.UtcNow, Url = url, Protocol = c.Protocol, Blocked = c.IsBlocked,
+                        LocalIp = c.LocalAddress == null ? null : c.LocalAddress.ToString(), LocalPort = c.LocalPort,
+                        RemoteIp = c.RemoteAddress == null ? null : c.RemoteAddress.ToString(), RemotePort = c.RemotePort,
+                        Process = c.Process == null ? null : new UrlProcess { Pid = c.Process.pid, Path = c.Process.ExecutablePath }
+                    } });
+            }
 
         if (info.ReportCpuLoads)
         {
