@@ -29,6 +29,8 @@ namespace NetBalancer.Tests
                     UseShellExecute = false
                 };
                 info.EnvironmentVariables["MONO_IOMAP"] = "all";
+                // a registry of its own (Mono keeps it under HOME), apart from the tests' in-process engine
+                info.EnvironmentVariables["HOME"] = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
                 process = Process.Start(info);
             }
 
