@@ -93,7 +93,7 @@ namespace NetBalancer.Tests
                 // the history takes the second's traffic on the next update round
                 Func<ulong> history = () => AdaptersManager.GetTrafficHistory(adapter, TimeUnit.Second, 10)
                     .Where(d => d != null).SelectMany(d => d.Items).Aggregate(0UL, (s, t) => s + t.In + t.Out);
-                for (var i = 0; i < 50 && history() == 0; i++)
+                for (var i = 0; i < 50 && history() != (ulong)frames.Sum(f => f.Length); i++)
                     Thread.Sleep(100);
                 Assert.Equal((ulong)frames.Sum(f => f.Length), history());
             }

@@ -19,7 +19,8 @@ public static class ProcessDefaults
     {
         if (!force && processes.Count > 0)
             return;
-        processes = System.Diagnostics.Process.GetProcesses().Select(FromProcess).ToList();
+        // a process that ends while the list is read is left out
+        processes = System.Diagnostics.Process.GetProcesses().Select(FromProcess).Where(p => p != null).ToList();
     }
 
     public static List<ProcessInfo> GetProcesses()
@@ -109,7 +110,15 @@ public static class ProcessDefaults
 
     private static ProcessInfo FromProcess(System.Diagnostics.Process process)
     {
-        var info = new ProcessInfo { pid = process.Id, name = process.ProcessName };
+        ProcessInfo info;
+        try
+        {
+            info = new ProcessInfo { pid = process.Id, name = process.ProcessName };
+        }
+        catch (InvalidOperationException)
+        {
+            return null;
+        }
         try
         {
             info.ExecutablePath = process.MainModule.FileName;
