@@ -60,9 +60,6 @@ namespace NetBalancer.Tests
             info.EnvironmentVariables["HOME"] = Home;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["SERVICE_DIR"] = dir;
-            // while a display is set, Mono hands shell-executed programs such as `net` to the desktop's opener
-            if (args.Length > 0 && (args[0] == "start" || args[0] == "stop"))
-                info.EnvironmentVariables.Remove("DISPLAY");
             info.EnvironmentVariables["PATH"] = Path.GetFullPath(Path.Combine(dir, "../../../../stubs")) + ":" + Environment.GetEnvironmentVariable("PATH");
             using (var process = Process.Start(info))
             {
