@@ -134,6 +134,8 @@ namespace NetBalancer.Tests
 
                 relay.Commands.Enqueue(new ChangeDefaultPriorityCommand { DefaultPriority = new PriorityInfo { DownloadPriority = PacketPriorityInfo.Limited, DownloadLimit = 777 } });
                 Wait(() => IpcClient.Settings.DefaultPriority.DownloadLimit == 777);
+                relay.Commands.Enqueue(new SetFiltersCommand { Filters = new[] { new FilterInfo { Name = "from-relay", Enabled = true } } });
+                Wait(() => IpcClient.GetController().TrafficFilters.Any(f => f.Name == "from-relay"));
 
                 sync.Info.AcceptAdminCommands = false;
                 sync.Info.ReportProcesses = false;

@@ -394,7 +394,8 @@ public static class PacketTracker
                 return "The registration code is not valid.";
         }
         else if (command is SetSettingsCommand || command is ChangeDefaultPriorityCommand || command is ChangePriorityCommand ||
-                 command is ResetAllPrioritiesCommand || command is DataResolutionCommand || command is BlockListsCommand)
+                 command is ResetAllPrioritiesCommand || command is DataResolutionCommand || command is BlockListsCommand ||
+                 command is SetFiltersCommand)
         {
             if (!sync.Info.AcceptAdminCommands)
                 return refused;
@@ -418,6 +419,9 @@ public static class PacketTracker
                 settings.TrafficResolution = ((DataResolutionCommand)command).TimeResolution;
                 CoreSettings.Settings = settings;
             }
+            else if (command is SetFiltersCommand)
+                // TrafficFilter has FilterInfo's fields
+                controller.TrafficFilters = Newtonsoft.Json.JsonConvert.DeserializeObject<BrateNix.NetBalancer.Core.Filters.TrafficFilter[]>(((SetFiltersCommand)command).Filters.ToJson(false));
             else if (command is BlockListsCommand)
             {
                 BlockListManager.Clear();
