@@ -136,6 +136,10 @@ namespace NetBalancer.Tests
                 Wait(() => IpcClient.Settings.DefaultPriority.DownloadLimit == 777);
                 relay.Commands.Enqueue(new SetFiltersCommand { Filters = new[] { new FilterInfo { Name = "from-relay", Enabled = true } } });
                 Wait(() => IpcClient.GetController().TrafficFilters.Any(f => f.Name == "from-relay"));
+                // rules are taken in too; without a licence their first reading is refused
+                relay.Commands.Enqueue(new SetRulesCommand { Rules = new[] { new RuleInfo { Name = "from-relay", RemotePort = "80" } } });
+                Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<AdminCommandResultEvent>().Any(e => e.Command == "SetRulesCommand"));
+                Assert.Throws<BrateNix.NetBalancer.Core.Exceptions.ProOnlyException>(() => IpcClient.GetController().TrafficRules);
 
                 sync.Info.AcceptAdminCommands = false;
                 sync.Info.ReportProcesses = false;

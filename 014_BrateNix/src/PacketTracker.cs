@@ -337,6 +337,32 @@ public static class PacketTracker
         }
     }
 
+    /// <summary>
+    /// A rule as the relay sends it; the reverse of RuleMatcher.ToRuleInfos.
+    /// </summary>
+    private static BrateNix.NetBalancer.Core.Rules.TrafficRule ToRule(RuleInfo p)
+    {
+        return new BrateNix.NetBalancer.Core.Rules.TrafficRule
+        {
+            Id = p.Id, Name = p.Name, Enabled = p.Enabled, AdapterId = p.AdapterId, Ssid = p.Ssid,
+            ProcessName = p.ProcessName, CommandLine = p.CommandLine, Pid = p.Pid, FilterId = p.FilterId,
+            LocalIp = p.LocalIp, LocalPort = p.LocalPort, RemoteIp = p.RemoteIp, RemotePort = p.RemotePort,
+            Protocol = p.Protocol, Dscp = p.Dscp, Time = p.Time, DayWeek = p.DayWeek, DayMonth = p.DayMonth,
+            Month = p.Month, Url = p.Url, User = p.User, CountryCode = p.CountryCode, BlockLists = p.BlockLists,
+            Priority = p.Priority == null ? null : Priority.FromPriorityInfo(p.Priority),
+            Condition = p.Condition == null ? new BrateNix.NetBalancer.Core.Rules.TrafficRuleCondition() : new BrateNix.NetBalancer.Core.Rules.TrafficRuleCondition
+            {
+                enabled = p.Condition.Enabled,
+                moreThan = p.Condition.MoreThan,
+                quantity = p.Condition.Quantity,
+                sent = p.Condition.Sent,
+                time = p.Condition.Time,
+                timeUnit = (BrateNix.NetBalancer.Core.Utils.TrafficHistory.TimeUnit)p.Condition.TimeUnit,
+                unit = (BrateNix.NetBalancer.Core.Rules.TrafficUnit)p.Condition.Unit
+            }
+        };
+    }
+
     private static ConnectionInfo ToInfo(NetworkConnection c)
     {
         return new ConnectionInfo
@@ -395,7 +421,7 @@ public static class PacketTracker
         }
         else if (command is SetSettingsCommand || command is ChangeDefaultPriorityCommand || command is ChangePriorityCommand ||
                  command is ResetAllPrioritiesCommand || command is DataResolutionCommand || command is BlockListsCommand ||
-                 command is SetFiltersCommand)
+                 command is SetFiltersCommand || command is SetRulesCommand)
         {
             if (!sync.Info.AcceptAdminCommands)
                 return refused;
@@ -419,6 +445,8 @@ public static class PacketTracker
                 settings.TrafficResolution = ((DataResolutionCommand)command).TimeResolution;
                 CoreSettings.Settings = settings;
             }
+            else if (command is SetRulesCommand)
+                controller.TrafficRules = ((SetRulesCommand)command).Rules.Select(ToRule).ToArray();
             else if (command is SetFiltersCommand)
                 // TrafficFilter has FilterInfo's fields
                 controller.TrafficFilters = Newtonsoft.Json.JsonConvert.DeserializeObject<BrateNix.NetBalancer.Core.Filters.TrafficFilter[]>(((SetFiltersCommand)command).Filters.ToJson(false));
