@@ -136,6 +136,8 @@ namespace NetBalancer.Tests
                 Wait(() => IpcClient.Settings.DefaultPriority.DownloadLimit == 777);
                 relay.Commands.Enqueue(new SetFiltersCommand { Filters = new[] { new FilterInfo { Name = "from-relay", Enabled = true } } });
                 Wait(() => IpcClient.GetController().TrafficFilters.Any(f => f.Name == "from-relay"));
+                relay.Commands.Enqueue(new AddEditFilters { FilterData = new[] { new FilterInfo { Id = Guid.NewGuid(), Name = "added", Enabled = true } } });
+                Wait(() => IpcClient.GetController().TrafficFilters.Select(f => f.Name).OrderBy(n => n).SequenceEqual(new[] { "added", "from-relay" }));
                 // rules are taken in too; without a licence their first reading is refused
                 relay.Commands.Enqueue(new SetRulesCommand { Rules = new[] { new RuleInfo { Name = "from-relay", RemotePort = "80" } } });
                 Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<AdminCommandResultEvent>().Any(e => e.Command == "SetRulesCommand"));

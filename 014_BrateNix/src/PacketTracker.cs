@@ -421,7 +421,8 @@ public static class PacketTracker
         }
         else if (command is SetSettingsCommand || command is ChangeDefaultPriorityCommand || command is ChangePriorityCommand ||
                  command is ResetAllPrioritiesCommand || command is DataResolutionCommand || command is BlockListsCommand ||
-                 command is SetFiltersCommand || command is SetRulesCommand)
+                 command is SetFiltersCommand || command is SetFilters || command is AddEditFilters ||
+                 command is SetRulesCommand || command is SetRules || command is AddEditRules)
         {
             if (!sync.Info.AcceptAdminCommands)
                 return refused;
@@ -445,11 +446,24 @@ public static class PacketTracker
                 settings.TrafficResolution = ((DataResolutionCommand)command).TimeResolution;
                 CoreSettings.Settings = settings;
             }
-            else if (command is SetRulesCommand)
-                controller.TrafficRules = ((SetRulesCommand)command).Rules.Select(ToRule).ToArray();
-            else if (command is SetFiltersCommand)
+            else if (command is SetRulesCommand || command is SetRules || command is AddEditRules)
+            {
+                var rules = (command is SetRulesCommand ? ((SetRulesCommand)command).Rules
+                    : command is SetRules ? ((SetRules)command).RuleData : ((AddEditRules)command).RuleData).Select(ToRule).ToArray();
+                // added and edited rules replace those of the same Id
+                if (command is AddEditRules)
+                    rules = controller.TrafficRules.Where(r => rules.All(n => n.Id != r.Id)).Concat(rules).ToArray();
+                controller.TrafficRules = rules;
+            }
+            else if (command is SetFiltersCommand || command is SetFilters || command is AddEditFilters)
+            {
                 // TrafficFilter has FilterInfo's fields
-                controller.TrafficFilters = Newtonsoft.Json.JsonConvert.DeserializeObject<BrateNix.NetBalancer.Core.Filters.TrafficFilter[]>(((SetFiltersCommand)command).Filters.ToJson(false));
+                var filters = Newtonsoft.Json.JsonConvert.DeserializeObject<BrateNix.NetBalancer.Core.Filters.TrafficFilter[]>((command is SetFiltersCommand
+                    ? ((SetFiltersCommand)command).Filters : command is SetFilters ? ((SetFilters)command).FilterData : ((AddEditFilters)command).FilterData).ToJson(false));
+                if (command is AddEditFilters)
+                    filters = controller.TrafficFilters.Where(f => filters.All(n => n.Id != f.Id)).Concat(filters).ToArray();
+                controller.TrafficFilters = filters;
+            }
             else if (command is BlockListsCommand)
             {
                 BlockListManager.Clear();
