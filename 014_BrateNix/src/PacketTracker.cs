@@ -255,7 +255,7 @@ public static class PacketTracker
     }
 
     /// <summary>
-    /// The traffic since the last report, per connection, process and protocol, and per filter.
+    /// The traffic since the last report, per connection, process and protocol, and per rule and filter.
     /// </summary>
     private static void CollectTraffic(SyncSettingsInfo info)
     {
@@ -301,6 +301,18 @@ public static class PacketTracker
                     AdapterId = g.Key.Item1, Protocol = g.Key.Item2, TimeResolution = resolution,
                     Downloaded = (ulong)g.Sum(d => (decimal)d.Item3.Downloaded), Uploaded = (ulong)g.Sum(d => (decimal)d.Item3.Uploaded)
                 } });
+
+        var ruleTotals = AdaptersManager.GetAllConnectionTotals();
+        foreach (var r in ruleTotals)
+            totals["rule/" + r.Id] = new[] { r.Incoming, r.Outgoing };
+        if (info.ReportRulesTraf)
+        {
+            var rules = ruleTotals
+                .Select(r => new RuleData { RuleId = r.Id, TimeResolution = resolution, Downloaded = Since(lastTotals, "rule/" + r.Id, 0, r.Incoming), Uploaded = Since(lastTotals, "rule/" + r.Id, 1, r.Outgoing) })
+                .Where(r => r.Downloaded + r.Uploaded > 0).ToArray();
+            if (rules.Length > 0)
+                Send(new RuleDataEvent { Data = rules });
+        }
 
         foreach (var f in AdaptersManager.GetFilterStats())
             totals["filter/" + f.Id] = new[] { f.Packets, f.Bytes };
