@@ -159,6 +159,7 @@ public static class PacketTracker
     /// </summary>
     private static void Collect(SyncSettingsInfo info)
     {
+        var connections = ConnectionManager.GetConnections();
         if (info.ReportSystemInfo && !systemInfoSent)
         {
             Send(new SystemInfoEvent
@@ -186,7 +187,7 @@ public static class PacketTracker
             lastIps = key;
         }
 
-        Announce("connections", info.ReportConnections, () => new MonitorStartConnectionEvent { Connections = ConnectionManager.GetConnections().Select(ToInfo).ToArray() }, new MonitorStopConnectionEvent());
+        Announce("connections", info.ReportConnections, () => new MonitorStartConnectionEvent { Connections = connections.Select(ToInfo).ToArray() }, new MonitorStopConnectionEvent());
         Announce("processes", info.ReportProcesses, () => new MonitorStartProcessEvent
         {
             Processes = ProcessDefaults.GetRunningProcesses().Select(p => new Events.ProcessInfo { ProcessId = p.pid, Path = p.ExecutablePath, ExeName = System.IO.Path.GetFileName(p.ExecutablePath) }).ToArray()
@@ -197,15 +198,14 @@ public static class PacketTracker
             Priorities = AdaptersManager.AppPriorities.Select(p => p.Priority.ToAppPriorityInfo(null, p.ProcessName)).ToArray()
         }, new MonitorStopPriorityEvent());
         Announce("rules", info.ReportRules, () => new MonitorStartRulesEvent { Rules = (AdaptersManager.TrafficRules ?? new BrateNix.NetBalancer.Core.Rules.TrafficRule[0]).ToRuleInfos() }, new MonitorStopRulesEvent());
-        // TrafficFilter has FilterInfo's fields
-        Announce("filters", info.ReportFilters, () => new MonitorStartFiltersEvent { Filters = Newtonsoft.Json.JsonConvert.DeserializeObject<FilterInfo[]>(AdaptersManager.GetTrafficFilters().ToJson(false)) }, new MonitorStopFiltersEvent());
+        Announce("filters", info.ReportFilters, () => new MonitorStartFiltersEvent { Filters = Reshape<FilterInfo[]>(AdaptersManager.GetTrafficFilters()) }, new MonitorStopFiltersEvent());
         Announce("urls", info.ReportUrls, () => new MonitorStartUrlsEvent(), new MonitorStopUrlsEvent());
         Announce("icons", info.ReportIcons, () => new MonitorStartIconsEvent(), new MonitorStopIconsEvent());
         Announce("loads", info.ReportCpuLoads, () => new MonitorStartCpuLoadsEvent(), new MonitorStopCpuLoadsEvent());
 
         if (info.ReportConnections)
         {
-            var now = ConnectionManager.GetConnections()
+            var now = connections
                 .Where(c => info.ReportLoopbackConnections || c.RemoteAddress == null || !IPAddress.IsLoopback(c.RemoteAddress))
                 .GroupBy(c => c.Id).ToDictionary(g => g.Key, g => g.First());
             foreach (var c in now.Values.Where(c => !lastConnections.ContainsKey(c.Id)))
@@ -215,10 +215,10 @@ public static class PacketTracker
             lastConnections = now;
         }
 
-        CollectTraffic(info);
+        CollectTraffic(info, connections);
 
         if (info.ReportUrls)
-            foreach (var c in ConnectionManager.GetConnections())
+            foreach (var c in connections)
             {
                 string url;
                 if (ConnectionManager.TryGetWebUrl(c.Id, out url) && ReportedUrls.Add(c.Id))
@@ -248,19 +248,25 @@ public static class PacketTracker
 
     private static Dictionary<string, ulong[]> lastTotals = new Dictionary<string, ulong[]>();
 
-    private static ulong Since(Dictionary<string, ulong[]> last, string key, int index, ulong now)
+    /// <summary>
+    /// Keeps the two totals under the key for the next report and gives what each grew by since the
+    /// last one (all of it when it is new or was reset).
+    /// </summary>
+    private static ulong[] Delta(Dictionary<string, ulong[]> totals, string key, ulong first, ulong second)
     {
+        var now = totals[key] = new[] { first, second };
         ulong[] before;
-        return last.TryGetValue(key, out before) && before[index] <= now ? now - before[index] : now;
+        lastTotals.TryGetValue(key, out before);
+        return now.Select((value, i) => before != null && before[i] <= value ? value - before[i] : value).ToArray();
     }
 
     /// <summary>
     /// The traffic since the last report, per connection, process and protocol, and per rule and filter.
     /// </summary>
-    private static void CollectTraffic(SyncSettingsInfo info)
+    private static void CollectTraffic(SyncSettingsInfo info, List<NetworkConnection> list)
     {
         var resolution = (uint)Math.Max(1, ConfigStore.PollInterval);
-        var connections = ConnectionManager.GetConnections().GroupBy(c => c.Id).ToDictionary(g => g.Key, g => g.First());
+        var connections = list.GroupBy(c => c.Id).ToDictionary(g => g.Key, g => g.First());
         var totals = new Dictionary<string, ulong[]>();
         var deltas = new List<Tuple<int, NetworkConnection, ConnectionData>>();
         foreach (var adapter in BrateNix.NetBalancer.Core.Adapters.NetworkAdapter.AllAdapters)
@@ -270,12 +276,11 @@ public static class PacketTracker
                 continue;
             foreach (var t in monitor.ConnectionMonitor.GetTotals())
             {
-                var key = adapter.Id + "/" + t.Id;
-                totals[key] = new[] { t.Incoming, t.Outgoing };
+                var delta = Delta(totals, adapter.Id + "/" + t.Id, t.Incoming, t.Outgoing);
                 var data = new ConnectionData
                 {
                     AdapterId = adapter.Id, ConnId = t.Id, Time = DateTime.UtcNow, TimeResolution = resolution,
-                    Downloaded = Since(lastTotals, key, 0, t.Incoming), Uploaded = Since(lastTotals, key, 1, t.Outgoing)
+                    Downloaded = delta[0], Uploaded = delta[1]
                 };
                 NetworkConnection connection;
                 connections.TryGetValue(t.Id, out connection);
@@ -302,28 +307,22 @@ public static class PacketTracker
                     Downloaded = (ulong)g.Sum(d => (decimal)d.Item3.Downloaded), Uploaded = (ulong)g.Sum(d => (decimal)d.Item3.Uploaded)
                 } });
 
-        var ruleTotals = AdaptersManager.GetAllConnectionTotals();
-        foreach (var r in ruleTotals)
-            totals["rule/" + r.Id] = new[] { r.Incoming, r.Outgoing };
-        if (info.ReportRulesTraf)
+        // the totals are kept whether reported or not, so a report switched on later starts from now
+        var rules = AdaptersManager.GetAllConnectionTotals().Select(r =>
         {
-            var rules = ruleTotals
-                .Select(r => new RuleData { RuleId = r.Id, TimeResolution = resolution, Downloaded = Since(lastTotals, "rule/" + r.Id, 0, r.Incoming), Uploaded = Since(lastTotals, "rule/" + r.Id, 1, r.Outgoing) })
-                .Where(r => r.Downloaded + r.Uploaded > 0).ToArray();
-            if (rules.Length > 0)
-                Send(new RuleDataEvent { Data = rules });
-        }
+            var delta = Delta(totals, "rule/" + r.Id, r.Incoming, r.Outgoing);
+            return new RuleData { RuleId = r.Id, TimeResolution = resolution, Downloaded = delta[0], Uploaded = delta[1] };
+        }).Where(r => r.Downloaded + r.Uploaded > 0).ToArray();
+        if (info.ReportRulesTraf && rules.Length > 0)
+            Send(new RuleDataEvent { Data = rules });
 
-        foreach (var f in AdaptersManager.GetFilterStats())
-            totals["filter/" + f.Id] = new[] { f.Packets, f.Bytes };
-        if (info.ReportFiltersTraf)
+        var filters = AdaptersManager.GetFilterStats().Select(f =>
         {
-            var filters = AdaptersManager.GetFilterStats()
-                .Select(f => new FilterData { FilterId = f.Id, TimeResolution = resolution, Packets = Since(lastTotals, "filter/" + f.Id, 0, f.Packets), Bytes = Since(lastTotals, "filter/" + f.Id, 1, f.Bytes) })
-                .Where(f => f.Packets > 0).ToArray();
-            if (filters.Length > 0)
-                Send(new FilterDataEvent { Data = filters });
-        }
+            var delta = Delta(totals, "filter/" + f.Id, f.Packets, f.Bytes);
+            return new FilterData { FilterId = f.Id, TimeResolution = resolution, Packets = delta[0], Bytes = delta[1] };
+        }).Where(f => f.Packets > 0).ToArray();
+        if (info.ReportFiltersTraf && filters.Length > 0)
+            Send(new FilterDataEvent { Data = filters });
         lastTotals = totals;
     }
 
@@ -373,6 +372,14 @@ public static class PacketTracker
                 unit = (BrateNix.NetBalancer.Core.Rules.TrafficUnit)p.Condition.Unit
             }
         };
+    }
+
+    /// <summary>
+    /// TrafficFilter has FilterInfo's fields: one is read as the other through JSON.
+    /// </summary>
+    private static T Reshape<T>(object value)
+    {
+        return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(value.ToJson(false));
     }
 
     private static ConnectionInfo ToInfo(NetworkConnection c)
@@ -469,9 +476,8 @@ public static class PacketTracker
             }
             else if (command is SetFiltersCommand || command is SetFilters || command is AddEditFilters)
             {
-                // TrafficFilter has FilterInfo's fields
-                var filters = Newtonsoft.Json.JsonConvert.DeserializeObject<BrateNix.NetBalancer.Core.Filters.TrafficFilter[]>((command is SetFiltersCommand
-                    ? ((SetFiltersCommand)command).Filters : command is SetFilters ? ((SetFilters)command).FilterData : ((AddEditFilters)command).FilterData).ToJson(false));
+                var filters = Reshape<BrateNix.NetBalancer.Core.Filters.TrafficFilter[]>(command is SetFiltersCommand
+                    ? ((SetFiltersCommand)command).Filters : command is SetFilters ? ((SetFilters)command).FilterData : ((AddEditFilters)command).FilterData);
                 if (command is AddEditFilters)
                     filters = controller.TrafficFilters.Where(f => filters.All(n => n.Id != f.Id)).Concat(filters).ToArray();
                 controller.TrafficFilters = filters;
