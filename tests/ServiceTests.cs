@@ -17,7 +17,7 @@ namespace NetBalancer.Tests
         /// Runs the service program under mono-service, as the README says, until disposed; disposing
         /// stops it with SIGTERM, which runs OnStop.
         /// </summary>
-        private sealed class RunningService : IDisposable
+        public sealed class RunningService : IDisposable
         {
             private readonly Process process;
 
@@ -49,7 +49,7 @@ namespace NetBalancer.Tests
 
         private static bool connected;
 
-        private static void Connect()
+        internal static void Connect()
         {
             if (!connected)
                 IpcClient.Connect();
@@ -82,11 +82,12 @@ namespace NetBalancer.Tests
                 var link = (IpcLink)Activator.GetObject(typeof(IpcLink), "ipc://NetBalancer/IPCLink");
                 Assert.Throws<SecurityException>(() => link.GetController(12345));
 
-                DeskLinkClient.Connect();
+                if (DeskClient.IsInited) DeskClient.Unregister();
+                DeskClient.Init("Test");
                 InfoHolder holder = null;
-                for (var i = 0; i < 50 && holder == null; i++)
+                for (var i = 0; i < 50 && holder?.WindowsServerName == null; i++)
                 {
-                    holder = DeskLinkClient.GetLink().AcquireInfo();
+                    holder = DeskClient.GetLink().GetHolder(null);
                     Thread.Sleep(100);
                 }
                 Assert.Equal(AppConstants.ServiceName, holder.WindowsServerName);

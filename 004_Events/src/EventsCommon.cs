@@ -864,6 +864,11 @@ namespace Events
         public string FiltersFile { get; set; }
         public int FiltersFileInterval { get; set; }
         public bool BalancingEnabled { get; set; }
+
+        /// <summary>The tray's global hotkeys that toggle balancing and the blocking of all traffic.</summary>
+        public string BalancingToggleHotkey { get; set; }
+
+        public string BlockTrafficHotkey { get; set; }
         public bool DpiEnabled { get; set; }
         public bool VirtualConnectionsEnabled { get; set; }
         public bool TelemetryEnabled { get; set; }

@@ -472,7 +472,7 @@ public static partial class AdaptersManager
             // Syncs history; only lastest syncs
             SyncItem[] lastSyncs = PacketTracker.GetLastSyncs(10);
             InfoHolder.Instance.LastSyncs = lastSyncs.Select(p => p.Time).ToArray();
-            InfoHolder.Instance.LastSyncResults = lastSyncs.Select(p => p.Reply).ToArray();
+            InfoHolder.Instance.LastSyncResults = lastSyncs.Select(p => p.Reply.StartsWith(nameof(Events.OkReply)) ? 0 : p.Reply.Split(':')[0].EndsWith("Reply") ? 1 : 2).ToArray();
 
             // Top apps
             HistoryData adapterProc = minutes.FirstOrDefault();

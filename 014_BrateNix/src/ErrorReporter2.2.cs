@@ -25,6 +25,11 @@ public static partial class ErrorReporter2
         }
     }
 
+    public static void LogError(this Exception e)
+    {
+        e.Report();
+    }
+
     public static void Error(Exception e, string where)
     {
         if (IsReportingEnabled)

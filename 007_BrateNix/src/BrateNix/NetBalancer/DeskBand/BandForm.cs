@@ -484,7 +484,17 @@ namespace BrateNix.NetBalancer.DeskBand
 
             public static void IsChanged(nint handle, out float dx, out float dy)
             {
-                var dc = GetWindowDC(handle);
+                nint dc;
+                try
+                {
+                    dc = GetWindowDC(handle);
+                }
+                catch (TypeLoadException)
+                {
+                    // no user32 (Mono): the screen's own resolution
+                    dx = dy = 96;
+                    return;
+                }
                 try
                 {
                     using var g = Graphics.FromHdc(dc);

@@ -304,10 +304,14 @@ namespace BrateNix.NetBalancer.DeskBand
                 var form = CreateBandFormMenu(handle);
                 var bandMenu = new ToolStripMenuItem(LocalizatorBand.Tr("Traffic window", 2732));
 
-                // Adding an item to another menu removes it from its old owner, so the count drops
-                // each pass and item 0 is always the next one.
+                // Each item is taken out of the old menu before it goes into the new one (Mono's Add
+                // leaves it in both), so the count drops each pass and item 0 is always the next one.
                 while (form.Items.Count > 0)
-                    bandMenu.DropDownItems.Add(form.Items[0]);
+                {
+                    var item = form.Items[0];
+                    form.Items.RemoveAt(0);
+                    bandMenu.DropDownItems.Add(item);
+                }
 
                 contextMenu.Items.Add(bandMenu);
 
@@ -1128,8 +1132,17 @@ namespace BrateNix.NetBalancer.DeskBand
 
             var appBarData = new AppBarData();
 
-            // The structure is passed zeroed, as built by new.
-            SHAppBarMessage((int)AbMsg.AbmGettaskbarpos, ref appBarData);
+            // The structure is passed zeroed, as built by new. Without shell32 (Mono) there is no
+            // taskbar to ask: a bottom one of no height.
+            try
+            {
+                SHAppBarMessage((int)AbMsg.AbmGettaskbarpos, ref appBarData);
+            }
+            catch (TypeLoadException)
+            {
+                autoHide = false;
+                return;
+            }
             switch (appBarData.uEdge)
             {
                 case (int)AbEdge.AbeBottom:

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
 
-namespace BrateNix.NetBalancer.DeskBand.DeskManager
+namespace BrateNix.NetBalancer.DeskBand
 {
     [Obfuscation(Exclude = true)]
     public static class TrayDeskband
@@ -13,7 +13,7 @@ namespace BrateNix.NetBalancer.DeskBand.DeskManager
         /// CLSID of the band object. It is passed by ref because the COM signature takes a GUID
         /// pointer, and it must match the key checked in BandObjectIsRegistered.
         /// </summary>
-        private static Guid deskId = new Guid("D40CC722-4667-413D-AB48-4BA5AECE27FC");
+        private static Guid deskId = new Guid("776C70C9-8C1B-4B50-AF4A-D2D21D712380");
 
         public static void ShowBandObject()
         {
@@ -104,7 +104,7 @@ namespace BrateNix.NetBalancer.DeskBand.DeskManager
             try
             {
                 // Only the presence of the class key is checked; its contents are never read.
-                using (RegistryKey key = Registry.ClassesRoot.OpenSubKey("CLSID\\{D40CC722-4667-413D-AB48-4BA5AECE27FC}"))
+                using (RegistryKey key = Registry.ClassesRoot.OpenSubKey("CLSID\\{776C70C9-8C1B-4B50-AF4A-D2D21D712380}"))
                 {
                     if (key != null)
                         return true;

@@ -24,6 +24,8 @@ namespace BrateNix.NetBalancer.Core.Filters
         public TransportFilter TransportFilter { get; set; }
         public string Name { get; set; }
         public bool Enabled { get; set; }
+        /// <summary>The tray's global hotkey that turns the filter on and off.</summary>
+        public string Hotkey { get; set; }
         public int[] Time { get; set; }
         public bool[] DayWeek { get; set; }
         public bool[] DayMonth { get; set; }

@@ -35,6 +35,8 @@ namespace BrateNix.NetBalancer.Core.Rules
         public Guid Id { get; set; }
         public string Name { get; set; }
         public bool Enabled { get; set; }
+        /// <summary>The tray's global hotkey that turns the rule on and off.</summary>
+        public string Hotkey { get; set; }
         public int? AdapterId { get; set; }
         public string Ssid { get; set; }
 

@@ -127,6 +127,8 @@ namespace BrateNix.NetBalancer.Core.Utils
             Settings.PreferredLatency = RegistrySettings.GetValue("PreferredLatency", Settings.PreferredLatency);
 
             Settings.BalancingEnabled = RegistrySettings.GetValue("BalancingEnabled", Settings.BalancingEnabled);
+            Settings.BalancingToggleHotkey = RegistrySettings.GetValue("BalancingToggleHotkey", Settings.BalancingToggleHotkey);
+            Settings.BlockTrafficHotkey = RegistrySettings.GetValue("BlockTrafficHotkey", Settings.BlockTrafficHotkey);
 
             Settings.DpiEnabled = SettingsReader.GetSetting("dpi_enabled", Settings.DpiEnabled);
             Settings.VirtualConnectionsEnabled = SettingsReader.GetSetting("virtual_connections_enabled", Settings.VirtualConnectionsEnabled);
@@ -238,6 +240,8 @@ namespace BrateNix.NetBalancer.Core.Utils
             RegistrySettings.SetValue("PreferredLatency", Settings.PreferredLatency);
 
             RegistrySettings.SetValue("BalancingEnabled", Settings.BalancingEnabled);
+            RegistrySettings.SetValue("BalancingToggleHotkey", Settings.BalancingToggleHotkey ?? string.Empty);
+            RegistrySettings.SetValue("BlockTrafficHotkey", Settings.BlockTrafficHotkey ?? string.Empty);
 
             SettingsReader.SetSetting("dpi_enabled", Settings.DpiEnabled);
             SettingsReader.SetSetting("virtual_connections_enabled", Settings.VirtualConnectionsEnabled);

@@ -16,7 +16,7 @@ namespace BrateNix.NetBalancer.DeskBand.Ipc
     {
         private static readonly InfoHolder instance = new InfoHolder();
 
-        private InfoHolder()
+        public InfoHolder()
         {
             this.WasRead = true;
         }
@@ -73,9 +73,9 @@ namespace BrateNix.NetBalancer.DeskBand.Ipc
 
         public ulong TrafficDown { get; set; }
 
-        public ulong[] TrafficUpHistory { get; set; }
+        public ulong[] TrafficUpHistory { get; set; } = new ulong[0];
 
-        public ulong[] TrafficDownHistory { get; set; }
+        public ulong[] TrafficDownHistory { get; set; } = new ulong[0];
 
         public string[] TopAppsNames { get; set; }
 
@@ -91,11 +91,21 @@ namespace BrateNix.NetBalancer.DeskBand.Ipc
 
         public ulong TotalDown { get; set; }
 
-        public string[] LastSyncResults { get; set; }
+        /// <summary>
+        /// Per sync: 0 answered OK, 1 answered otherwise, 2 not answered.
+        /// </summary>
+        public int[] LastSyncResults { get; set; }
 
         public bool IsSync { get; set; }
 
         public bool IsTrafficBlocked { get; set; }
+
+        /// <summary>
+        /// The VPN connection: connected, connecting (null) or not; the service reports none.
+        /// </summary>
+        public bool? IsVpnConnected { get; set; } = false;
+
+        public string VpnServer { get; set; }
 
         /// <summary>
         /// Commands the desk band sends to the service; the service runs and clears them.
@@ -125,6 +135,38 @@ namespace BrateNix.NetBalancer.DeskBand.Ipc
             InfoHolder.Instance.WasRead = true;
 
             return InfoHolder.Instance;
+        }
+
+        /// <summary>
+        /// Takes the desk band's commands for the service to run and hands it the latest info.
+        /// </summary>
+        public InfoHolder GetHolder(System.Collections.Generic.List<DeskCommand> commands)
+        {
+            if (commands != null)
+            {
+                InfoHolder.Instance.Commands.AddRange(commands);
+            }
+
+            InfoHolder.Instance.WasRead = true;
+            return InfoHolder.Instance;
+        }
+
+        public bool IsPasswordProtected()
+        {
+            return this.HasPassword();
+        }
+
+        /// <summary>
+        /// Stops the service; a missing or wrong password, where one is set, is refused.
+        /// </summary>
+        public void StopService(string password)
+        {
+            if (this.HasPassword() && (password == null || password.GetHashCode() != HashGate.ExpectedHash))
+            {
+                throw new System.Security.SecurityException();
+            }
+
+            this.StopServiceIfAuthorized(password);
         }
 
         public bool HasPassword()
@@ -180,7 +222,7 @@ public static class DeskLinkServer
     {
         IDictionary srvBinding = new Hashtable();
         srvBinding["name"] = "DeskbandIpc";
-        srvBinding["portName"] = DeskLinkClient.ChannelPortName;
+        srvBinding["portName"] = DeskClient.ChannelPortName;
         srvBinding["typeFilterLevel"] = TypeFilterLevel.Low;
         srvBinding["authorizedGroup"] = GetWorldAccountName();
         srvBinding["exclusiveAddressUse"] = false;
@@ -194,7 +236,7 @@ public static class DeskLinkServer
 
         ChannelServices.RegisterChannel(srvChannel, Type.GetType("Mono.Runtime") == null);
         RemotingConfiguration.RegisterWellKnownServiceType(
-            typeof(DeskLink), DeskLinkClient.ServiceEndpointName, WellKnownObjectMode.Singleton);
+            typeof(DeskLink), DeskClient.ServiceEndpointName, WellKnownObjectMode.Singleton);
     }
 
     public static string GetWorldAccountName()
@@ -212,7 +254,9 @@ public static class DeskLinkServer
     }
 }
 
-public static class DeskLinkClient
+namespace BrateNix.NetBalancer.DeskBand.Ipc
+{
+public static class DeskClient
 {
     public const string ChannelPortName = "DeskBandChannel";
     public const string ServiceEndpointName = "DeskLink";
@@ -254,10 +298,10 @@ public static class DeskLinkClient
         }
     }
 
-    public static void Connect()
+    public static void Init(string name)
     {
         IDictionary channelProperties = new Hashtable();
-        channelProperties["name"] = ChannelPortName + "CLIENT";
+        channelProperties["name"] = ChannelPortName + name;
         channelProperties["typeFilterLevel"] = TypeFilterLevel.Low;
         channelProperties["authorizedGroup"] = DeskLinkServer.GetWorldAccountName();
 
@@ -275,7 +319,7 @@ public static class DeskLinkClient
             string.Format("ipc://{0}/{1}", ChannelPortName, ServiceEndpointName));
     }
 
-    public static bool IsConnected
+    public static bool IsInited
     {
         get
         {
@@ -283,7 +327,7 @@ public static class DeskLinkClient
         }
     }
 
-    public static void Disconnect()
+    public static void Unregister()
     {
         ChannelServices.UnregisterChannel(channel);
 
@@ -294,4 +338,5 @@ public static class DeskLinkClient
             typeof(DeskLink),
             string.Format("ipc://{0}/{1}", string.Empty, string.Empty));
     }
+}
 }
