@@ -1,24 +1,27 @@
 using System;
 using System.Windows.Forms;
 
-/// <summary>
-/// The tray program: its icon, its messages, and the global hotkeys of the service's settings, rules and
-/// filters, checked again every few seconds.
-/// </summary>
-static class Program
+namespace BrateNix.NetBalancer.Tray
 {
-    [STAThread]
-    private static void Main()
+    /// <summary>
+    /// The tray program: its icon, its messages, and the global hotkeys of the service's settings, rules
+    /// and filters, checked again every few seconds.
+    /// </summary>
+    static class Program
     {
-        IpcClient.Connect();
-        using (var icon = new NotifyIcon { Icon = ImageLoader.GetTrayIcon(), Text = "NetBalancer", Visible = true })
+        [STAThread]
+        private static void Main()
         {
-            var notifier = new TrayNotifier(icon);
-            var timer = new Timer { Interval = 5000 };
-            timer.Tick += (sender, args) => HotkeyManager.CheckForNewHotkeys(notifier);
-            HotkeyManager.CheckForNewHotkeys(notifier);
-            timer.Start();
-            Application.Run();
+            IpcClient.Connect();
+            using (var icon = new NotifyIcon { Icon = ImageLoader.GetTrayIcon(), Text = "NetBalancer", Visible = true })
+            {
+                var notifier = new TrayNotifier(icon);
+                var timer = new Timer { Interval = 5000 };
+                timer.Tick += (sender, args) => HotkeyManager.CheckForNewHotkeys(notifier);
+                HotkeyManager.CheckForNewHotkeys(notifier);
+                timer.Start();
+                Application.Run();
+            }
         }
     }
 }
