@@ -7,7 +7,7 @@ using System.Windows.Forms;
 /// <summary>
 /// Control that works with the list of known ports.
 /// </summary>
-public class PortListControl : UserControl
+public partial class PortListControl : UserControl
 {
     #region Known ports stuff.
     /// <summary>

@@ -69,7 +69,7 @@ public partial class SvgLinkLabel : LinkLabel
 
     private bool clearImageOnHover = true;
 
-    private Cursor handCursor = new Cursor(SvgLinkLabel.LoadCursor(IntPtr.Zero, IDC_HAND));
+    private Cursor handCursor = SvgLinkLabel.SystemHandCursor();
 
     public SvgLinkLabel()
     {

@@ -21,7 +21,7 @@ namespace sb.UIControls
         private BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>[] displayedData;
         private BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>[] sourceData;
         private int secondsPerUnit;
-        private CurveItem uploadCurve;
+        private LineItem uploadCurve;
         private BarItem downloadBars;
         private BarItem uploadBars;
         private bool showBars;
@@ -31,7 +31,7 @@ namespace sb.UIControls
         private bool mouseInside;
         private bool paused;
         private System.Windows.Forms.Timer blinkTimer;
-        private CurveItem downloadCurve;
+        private LineItem downloadCurve;
         private bool pausedLabelVisible;
         private string processFilter;
 
@@ -43,16 +43,16 @@ namespace sb.UIControls
             this.secondsPerUnit = 1;
             this.pausedLabelVisible = true;
             this.ata();
-            base.g(false);
-            base.a(new ZedGraphControl.c(this.OnChartMouseMove));
+            base.IsEnableZoom = false;
+            base.MouseMoveEvent += new ZedGraphControl.ZedMouseEventHandler(this.OnChartMouseMove);
             base.MouseEnter += new EventHandler(this.OnChartMouseEnter);
             base.MouseLeave += new EventHandler(this.OnChartMouseLeave);
-            base.e(new ZedGraphControl.i(this.OnContextMenuBuilding));
+            base.ContextMenuBuilder += new ZedGraphControl.ContextMenuBuilderEventHandler(this.OnContextMenuBuilding);
             base.MouseClick += new MouseEventHandler(this.OnChartMouseClick);
             this.blinkTimer = new Timer();
             this.blinkTimer.Interval = 500;
             this.blinkTimer.Tick += new EventHandler(this.OnBlinkTimerTick);
-            this.Paused = fq.a<bool>("TraficChartStopped", false);
+            this.Paused = RegistrySettings.GetValue<bool>("TraficChartStopped", false);
         }
 
         private void OnChartMouseClick(object sender, MouseEventArgs e)
@@ -63,25 +63,25 @@ namespace sb.UIControls
 
         private bool OnChartMouseMove(ZedGraphControl sender, MouseEventArgs e)
         {
-            if (!fq.a<bool>("TraficChartStats", true) && !fq.a<bool>("TraficChartDetails", true))
+            if (!RegistrySettings.GetValue<bool>("TraficChartStats", true) && !RegistrySettings.GetValue<bool>("TraficChartDetails", true))
             {
                 return false;
             }
             PointF pf = new PointF((float) e.X, (float) e.Y);
-            GraphPane pane = sender.ab().b(pf);
+            GraphPane pane = sender.MasterPane.FindPane(pf);
             int num = this.hoverIndex;
             if (pane != null)
             {
                 double num2;
                 double num3;
-                pane.a(pf, out num2, out num3);
+                pane.ReverseTransform(pf, out num2, out num3);
                 this.hoverIndex = (int) num2;
             }
             else
             {
                 this.hoverIndex = -1;
             }
-            if (fq.a<bool>("TraficChartDetails", true) && (num != this.hoverIndex))
+            if (RegistrySettings.GetValue<bool>("TraficChartDetails", true) && (num != this.hoverIndex))
             {
                 base.Invalidate();
             }
@@ -90,7 +90,7 @@ namespace sb.UIControls
 
         private void OnChartMouseLeave(object sender, EventArgs e)
         {
-            if (!fq.a<bool>("TraficChartStats", true) && !fq.a<bool>("TraficChartDetails", true))
+            if (!RegistrySettings.GetValue<bool>("TraficChartStats", true) && !RegistrySettings.GetValue<bool>("TraficChartDetails", true))
             {
                 return;
             }
@@ -101,7 +101,7 @@ namespace sb.UIControls
 
         private void OnChartMouseEnter(object sender, EventArgs e)
         {
-            if (!fq.a<bool>("TraficChartStats", true) && !fq.a<bool>("TraficChartDetails", true))
+            if (!RegistrySettings.GetValue<bool>("TraficChartStats", true) && !RegistrySettings.GetValue<bool>("TraficChartDetails", true))
             {
                 return;
             }
@@ -112,7 +112,7 @@ namespace sb.UIControls
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            float num = ((global::c) base.ab().a(0)).o();
+            float num = base.MasterPane[0].CalcScaleFactor();
             Graphics graphics = e.Graphics;
             Font fo = new Font(FontFamily.GenericSansSerif, (float) (11f * num));
             SolidBrush brush = new SolidBrush(DownColor);
@@ -134,7 +134,7 @@ namespace sb.UIControls
             {
                 return;
             }
-            graphics.SetClip(base.ac().c(graphics));
+            graphics.SetClip(base.GraphPane.Chart.Rect);
             if (base.Width >= 260)
             {
                 this.DrawStatistics(fo, graphics, brush2, brush, num);
@@ -149,7 +149,7 @@ namespace sb.UIControls
         private void DrawFilterCaption(Font fo, Graphics graphics, float num)
         {
             string text = GetProcessName(this.processFilter);
-            Image image = Fs.a(this.processFilter, ProcessInfo.a.Small);
+            Image image = FileIconCache.GetIconBitmap(this.processFilter, IconSize.SmallIcon);
             int x = (int) (285f * num);
             int y = (int) (8f * num);
             graphics.DrawImage(image, x, y);
@@ -158,32 +158,32 @@ namespace sb.UIControls
 
         private void DrawStatistics(Font fo, Graphics graphics, SolidBrush brush, SolidBrush brush2, float num)
         {
-            if (fq.a<bool>("TraficChartStats", true))
+            if (RegistrySettings.GetValue<bool>("TraficChartStats", true))
             {
-                float num2 = num * (((global::c) base.ab()).h().c() + 90f);
-                float num3 = num * (((global::c) base.ab()).h().c() + 180f);
-                float num4 = num * (((global::c) base.ab()).h().c() + 270f);
-                graphics.DrawString(Dc.a("Current", 0x270, new object[0]), fo, Brushes.Black, num2, num * 50f);
-                graphics.DrawString(Dc.a("Average", 0x271, new object[0]), fo, Brushes.Black, num2, num * 70f);
-                graphics.DrawString(Dc.a("Maximum", 0x272, new object[0]), fo, Brushes.Black, num2, num * 90f);
-                graphics.DrawString(Dc.a("Total", 0x273, new object[0]), fo, Brushes.Black, num2, num * 110f);
-                graphics.DrawString(fr.a(this.currentDownload) + Dc.a("/s", 0x791, new object[0]), fo, brush2, num3, num * 50f);
-                graphics.DrawString(fr.a((long)this.averageDownload) + Dc.a("/s", 0x791, new object[0]), fo, brush2, num3, num * 70f);
-                graphics.DrawString(fr.a(this.maximumDownload) + Dc.a("/s", 0x791, new object[0]), fo, brush2, num3, num * 90f);
-                graphics.DrawString(fr.a(this.totalDownload), fo, brush2, num3, num * 110f);
-                graphics.DrawString(fr.a(this.currentUpload) + Dc.a("/s", 0x791, new object[0]), fo, brush, num4, num * 50f);
-                graphics.DrawString(fr.a((long)this.averageUpload) + Dc.a("/s", 0x791, new object[0]), fo, brush, num4, num * 70f);
-                graphics.DrawString(fr.a(this.maximumUpload) + Dc.a("/s", 0x791, new object[0]), fo, brush, num4, num * 90f);
-                graphics.DrawString(fr.a(this.totalUpload), fo, brush, num4, num * 110f);
+                float num2 = num * (base.MasterPane.Rect.Left + 90f);
+                float num3 = num * (base.MasterPane.Rect.Left + 180f);
+                float num4 = num * (base.MasterPane.Rect.Left + 270f);
+                graphics.DrawString(Localizer.Localize("Current", 0x270, new object[0]), fo, Brushes.Black, num2, num * 50f);
+                graphics.DrawString(Localizer.Localize("Average", 0x271, new object[0]), fo, Brushes.Black, num2, num * 70f);
+                graphics.DrawString(Localizer.Localize("Maximum", 0x272, new object[0]), fo, Brushes.Black, num2, num * 90f);
+                graphics.DrawString(Localizer.Localize("Total", 0x273, new object[0]), fo, Brushes.Black, num2, num * 110f);
+                graphics.DrawString(TrafficUnits.Format(this.currentDownload) + Localizer.Localize("/s", 0x791, new object[0]), fo, brush2, num3, num * 50f);
+                graphics.DrawString(TrafficUnits.Format((long)this.averageDownload) + Localizer.Localize("/s", 0x791, new object[0]), fo, brush2, num3, num * 70f);
+                graphics.DrawString(TrafficUnits.Format(this.maximumDownload) + Localizer.Localize("/s", 0x791, new object[0]), fo, brush2, num3, num * 90f);
+                graphics.DrawString(TrafficUnits.Format(this.totalDownload), fo, brush2, num3, num * 110f);
+                graphics.DrawString(TrafficUnits.Format(this.currentUpload) + Localizer.Localize("/s", 0x791, new object[0]), fo, brush, num4, num * 50f);
+                graphics.DrawString(TrafficUnits.Format((long)this.averageUpload) + Localizer.Localize("/s", 0x791, new object[0]), fo, brush, num4, num * 70f);
+                graphics.DrawString(TrafficUnits.Format(this.maximumUpload) + Localizer.Localize("/s", 0x791, new object[0]), fo, brush, num4, num * 90f);
+                graphics.DrawString(TrafficUnits.Format(this.totalUpload), fo, brush, num4, num * 110f);
             }
         }
 
         private void DrawDetails(SolidBrush brush, Font fo, SolidBrush brush2, float num, Graphics graphics)
         {
-            if (fq.a<bool>("TraficChartDetails", true))
+            if (RegistrySettings.GetValue<bool>("TraficChartDetails", true))
             {
                 int num2 = (this.hoverIndex >= 0) ? this.hoverIndex : 0;
-                float posX = base.ac().a((double) num2, 0.0, x.AxisXYScale).X;
+                float posX = base.GraphPane.GeneralTransform((double) num2, 0.0, CoordType.AxisXYScale).X;
                 if (this.mouseInside)
                 {
                     float num4 = num * 32f;
@@ -200,41 +200,41 @@ namespace sb.UIControls
                     if (data != null)
                     {
                         float num6 = posX - (num * 350f);
-                        if (num6 < (num * (((global::c) base.ab()).h().c() + 390f)))
+                        if (num6 < (num * (base.MasterPane.Rect.Left + 390f)))
                         {
-                            num6 = num * (((global::c) base.ab()).h().c() + 390f);
+                            num6 = num * (base.MasterPane.Rect.Left + 390f);
                         }
                         int num7 = (int) num6;
                         int num8 = (int) (num7 + (num * 150f));
                         int num9 = (int) (num8 + (num * 100f));
-                        DateTime time = data.b();
+                        DateTime time = data.Date;
                         graphics.DrawString($"{time.ToLongTimeString()} - {time.ToShortDateString()}", fo, Brushes.Blue, (float) num8, (float) ((int) (50f * num)));
                         StringFormat format = new StringFormat
                         {
                             Trimming = StringTrimming.EllipsisCharacter
                         };
                         StringFormat format2 = format;
-                        var re = (from p in data.a() orderby p.b() + p.c() descending select p).Take(6).ToArray<TrafficItem<string>>();
+                        var re = (from p in data.Items orderby p.In + p.Out descending select p).Take(6).ToArray<TrafficItem<string>>();
                         if (re.Length > 0)
                         {
                             int index = 0;
                             int num11 = (int) (num * (70 + (index * 20)));
                             foreach (TrafficItem<string> item in re)
                             {
-                                string text2 = GetProcessName(item.a());
-                                Image image = Fs.a(item.a(), ProcessInfo.a.Small);
+                                string text2 = GetProcessName(item.ID);
+                                Image image = FileIconCache.GetIconBitmap(item.ID, IconSize.SmallIcon);
                                 graphics.DrawImage(image, (int) (num7 - (20f * num)), num11);
                                 graphics.DrawString(text2, fo, Brushes.Black, new RectangleF((float) num7, (float) num11, 145f * num, 17f * num), format2);
-                                graphics.DrawString(fr.a(item.b() / this.secondsPerUnit) + Dc.a("/s", 0x791, new object[0]), fo, brush2, (float) num8, (float) num11);
-                                graphics.DrawString(fr.a(item.c() / this.secondsPerUnit) + Dc.a("/s", 0x791, new object[0]), fo, brush, (float) num9, (float) num11);
+                                graphics.DrawString(TrafficUnits.Format((long) item.In / this.secondsPerUnit) + Localizer.Localize("/s", 0x791, new object[0]), fo, brush2, (float) num8, (float) num11);
+                                graphics.DrawString(TrafficUnits.Format((long) item.Out / this.secondsPerUnit) + Localizer.Localize("/s", 0x791, new object[0]), fo, brush, (float) num9, (float) num11);
                                 index++;
                                 num11 = (int) (num * (70 + (index * 0x17)));
                             }
                             if (index > 1)
                             {
                                 graphics.DrawLine(Pens.DimGray, (float) num8, (float) num11, num9 + (num * 80f), (float) num11);
-                                graphics.DrawString(fr.a(Enumerable.Sum(Enumerable.Select<TrafficItem<string>, long>(data.a(), i => i.b())) / this.secondsPerUnit) + Dc.a("/s", 0x791, new object[0]), fo, brush2, (float) num8, (float) (num11 + 3));
-                                graphics.DrawString(fr.a(Enumerable.Sum(Enumerable.Select<TrafficItem<string>, long>(data.a(), i => i.c())) / this.secondsPerUnit) + Dc.a("/s", 0x791, new object[0]), fo, brush, (float) num9, (float) (num11 + 3));
+                                graphics.DrawString(TrafficUnits.Format(Enumerable.Sum(Enumerable.Select<TrafficItem<string>, long>(data.Items, i => (long) i.In)) / this.secondsPerUnit) + Localizer.Localize("/s", 0x791, new object[0]), fo, brush2, (float) num8, (float) (num11 + 3));
+                                graphics.DrawString(TrafficUnits.Format(Enumerable.Sum(Enumerable.Select<TrafficItem<string>, long>(data.Items, i => (long) i.Out)) / this.secondsPerUnit) + Localizer.Localize("/s", 0x791, new object[0]), fo, brush, (float) num9, (float) (num11 + 3));
                             }
                         }
                     }
@@ -248,7 +248,7 @@ namespace sb.UIControls
             return str.Replace(" [Unknown]", "");
         }
 
-        private void OnContextMenuBuilding(ZedGraphControl control, ContextMenuStrip menu, Point mousePosition, ZedGraphControl.a state)
+        private void OnContextMenuBuilding(ZedGraphControl control, ContextMenuStrip menu, Point mousePosition, ZedGraphControl.ContextMenuObjectState state)
         {
             int i = 0;
             while (i < menu.Items.Count)
@@ -260,7 +260,7 @@ namespace sb.UIControls
                 }
                 else
                 {
-                    menu.Items[i].Text = Dc.a("Save As...", 0x25f, new object[0]);
+                    menu.Items[i].Text = Localizer.Localize("Save As...", 0x25f, new object[0]);
                     i++;
                 }
             }
@@ -271,58 +271,58 @@ namespace sb.UIControls
         public ToolStripItem[] asu()
         {
             List<ToolStripItem> source = new List<ToolStripItem>();
-            TimeUnit unit = fq.a<TimeUnit>("TraficChartTimeUnit", TimeUnit.Seconds);
-            int num = fq.a<int>("TraficChartTime", 60);
-            ToolStripMenuItem item3 = new ToolStripMenuItem(Dc.a("View", 0x27c, new object[0]));
+            TimeUnit unit = RegistrySettings.GetValue<TimeUnit>("TraficChartTimeUnit", TimeUnit.Second);
+            int num = RegistrySettings.GetValue<int>("TraficChartTime", 60);
+            ToolStripMenuItem item3 = new ToolStripMenuItem(Localizer.Localize("View", 0x27c, new object[0]));
             source.Add(item3);
-            string text = string.Format(Dc.a("Show Last {0} Seconds", 0x26a, new object[0]), 60);
+            string text = string.Format(Localizer.Localize("Show Last {0} Seconds", 0x26a, new object[0]), 60);
             ToolStripMenuItem item = new ToolStripMenuItem(text, null, delegate (object sender, EventArgs e) {
-                fq.b<TimeUnit>("TraficChartTimeUnit", TimeUnit.Seconds);
-                fq.b<int>("TraficChartTime", 60);
+                RegistrySettings.SetValue<TimeUnit>("TraficChartTimeUnit", TimeUnit.Second);
+                RegistrySettings.SetValue<int>("TraficChartTime", 60);
             }) {
-                Checked = (unit == TimeUnit.Seconds) && (num == 60)
+                Checked = (unit == TimeUnit.Second) && (num == 60)
             };
             item3.DropDownItems.Add(item);
-            string str2 = string.Format(Dc.a("Show Last {0} Minutes", 0x260, new object[0]), 60);
+            string str2 = string.Format(Localizer.Localize("Show Last {0} Minutes", 0x260, new object[0]), 60);
             item = new ToolStripMenuItem(str2, null, delegate (object sender, EventArgs e) {
-                fq.b<TimeUnit>("TraficChartTimeUnit", TimeUnit.Minutes);
-                fq.b<int>("TraficChartTime", 60);
+                RegistrySettings.SetValue<TimeUnit>("TraficChartTimeUnit", TimeUnit.Minute);
+                RegistrySettings.SetValue<int>("TraficChartTime", 60);
             }) {
-                Checked = (unit == TimeUnit.Minutes) && (num == 60)
+                Checked = (unit == TimeUnit.Minute) && (num == 60)
             };
             item3.DropDownItems.Add(item);
-            string str3 = string.Format(Dc.a("Show Last {0} Hours", 0x261, new object[0]), 0x18);
+            string str3 = string.Format(Localizer.Localize("Show Last {0} Hours", 0x261, new object[0]), 0x18);
             item = new ToolStripMenuItem(str3, null, delegate (object sender, EventArgs e) {
-                fq.b<TimeUnit>("TraficChartTimeUnit", TimeUnit.Hours);
-                fq.b<int>("TraficChartTime", 0x18);
+                RegistrySettings.SetValue<TimeUnit>("TraficChartTimeUnit", TimeUnit.Hour);
+                RegistrySettings.SetValue<int>("TraficChartTime", 0x18);
             }) {
-                Checked = (unit == TimeUnit.Hours) && (num == 0x18)
+                Checked = (unit == TimeUnit.Hour) && (num == 0x18)
             };
             item3.DropDownItems.Add(item);
-            string str4 = string.Format(Dc.a("Show Last {0} Days", 0x26b, new object[0]), 30);
+            string str4 = string.Format(Localizer.Localize("Show Last {0} Days", 0x26b, new object[0]), 30);
             item = new ToolStripMenuItem(str4, null, delegate (object sender, EventArgs e) {
-                fq.b<TimeUnit>("TraficChartTimeUnit", TimeUnit.Days);
-                fq.b<int>("TraficChartTime", 30);
+                RegistrySettings.SetValue<TimeUnit>("TraficChartTimeUnit", TimeUnit.Day);
+                RegistrySettings.SetValue<int>("TraficChartTime", 30);
             }) {
-                Checked = (unit == TimeUnit.Days) && (num == 30)
+                Checked = (unit == TimeUnit.Day) && (num == 30)
             };
             item3.DropDownItems.Add(item);
-            item = new ToolStripMenuItem(Dc.a("Custom Traffic Range...", 0x264, new object[0]), null, delegate (object sender, EventArgs e) {
+            item = new ToolStripMenuItem(Localizer.Localize("Custom Traffic Range...", 0x264, new object[0]), null, delegate (object sender, EventArgs e) {
                 new gA().ShowDialog();
             });
             item3.DropDownItems.Add(item);
             item3.DropDownItems.Add("-");
-            item = new ToolStripMenuItem(Dc.a("Show Statistics", 0x26c, new object[0]), null, new EventHandler(this.OnShowStatisticsClick)) {
-                Checked = fq.a<bool>("TraficChartStats", true)
+            item = new ToolStripMenuItem(Localizer.Localize("Show Statistics", 0x26c, new object[0]), null, new EventHandler(this.OnShowStatisticsClick)) {
+                Checked = RegistrySettings.GetValue<bool>("TraficChartStats", true)
             };
             item3.DropDownItems.Add(item);
-            item = new ToolStripMenuItem(Dc.a("Show Details", 0x26d, new object[0]), null, new EventHandler(this.OnShowDetailsClick)) {
-                Checked = fq.a<bool>("TraficChartDetails", true)
+            item = new ToolStripMenuItem(Localizer.Localize("Show Details", 0x26d, new object[0]), null, new EventHandler(this.OnShowDetailsClick)) {
+                Checked = RegistrySettings.GetValue<bool>("TraficChartDetails", true)
             };
             item3.DropDownItems.Add(item);
-            item = new ToolStripMenuItem(Dc.a("Normalize Graph", 0x518, new object[0]), null, new EventHandler(this.OnNormalizeClick)) {
-                Checked = fq.a<bool>("TraficChartNormalize", true),
-                Enabled = !fq.a<bool>("ShowGraphBars", false)
+            item = new ToolStripMenuItem(Localizer.Localize("Normalize Graph", 0x518, new object[0]), null, new EventHandler(this.OnNormalizeClick)) {
+                Checked = RegistrySettings.GetValue<bool>("TraficChartNormalize", true),
+                Enabled = !RegistrySettings.GetValue<bool>("ShowGraphBars", false)
             };
             item3.DropDownItems.Add(item);
             if (this.sourceData != null)
@@ -334,16 +334,16 @@ namespace sb.UIControls
                 }
             }
             source.Add(new ToolStripSeparator());
-            item = new ToolStripMenuItem(Dc.a("Copy", 0x275, new object[0]), null, new EventHandler(this.OnCopyClick));
+            item = new ToolStripMenuItem(Localizer.Localize("Copy", 0x275, new object[0]), null, new EventHandler(this.OnCopyClick));
             source.Add(item);
-            item = new ToolStripMenuItem(Dc.a("Copy Details", 0x276, new object[0]), null, new EventHandler(this.OnCopyDetailsClick));
+            item = new ToolStripMenuItem(Localizer.Localize("Copy Details", 0x276, new object[0]), null, new EventHandler(this.OnCopyDetailsClick));
             source.Add(item);
             source.Add(new ToolStripSeparator());
             item = new ToolStripMenuItem("Pause Graph", null, new EventHandler(this.OnPauseClick)) {
                 Checked = this.Paused
             };
             source.Add(item);
-            item = new ToolStripMenuItem(Dc.a("Reset Traffic...", 0x26e, new object[0]), null, new EventHandler(this.OnResetTrafficClick));
+            item = new ToolStripMenuItem(Localizer.Localize("Reset Traffic...", 0x26e, new object[0]), null, new EventHandler(this.OnResetTrafficClick));
             source.Add(item);
             return source.ToArray();
         }
@@ -351,16 +351,16 @@ namespace sb.UIControls
         private void TogglePause()
         {
             this.Paused = !this.Paused;
-            fq.b<bool>("TraficChartStopped", this.Paused);
+            RegistrySettings.SetValue<bool>("TraficChartStopped", this.Paused);
         }
 
         private ToolStripItem BuildFilterMenu()
         {
             try
             {
-                ToolStripMenuItem grp = new ToolStripMenuItem(Dc.a("Filter", 0x27a, new object[0]));
-                var source = (from p in this.sourceData where p != null select p).SelectMany<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, TrafficItem<string>>(p => p.a()).Where<TrafficItem<string>>(p => p != null).Select<TrafficItem<string>, string>(p => p.a()).Where<string>(p => p != null).Select<string, gP<string, string>>(p => new gP<string, string>(p.ToLower(), GetProcessName(p))).Distinct<gP<string, string>>().OrderBy<gP<string, string>, string>(p => p.a).ToList<gP<string, string>>();
-                ToolStripMenuItem item2 = new ToolStripMenuItem(Dc.a("Show All", 0x27b, new object[0]), null, new EventHandler(this.OnFilterItemClick))
+                ToolStripMenuItem grp = new ToolStripMenuItem(Localizer.Localize("Filter", 0x27a, new object[0]));
+                var source = (from p in this.sourceData where p != null select p).SelectMany<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, TrafficItem<string>>(p => p.Items).Where<TrafficItem<string>>(p => p != null).Select<TrafficItem<string>, string>(p => p.ID).Where<string>(p => p != null).Select(p => (Path: p.ToLower(), Name: GetProcessName(p))).Distinct().OrderBy(p => p.Path).ToList();
+                ToolStripMenuItem item2 = new ToolStripMenuItem(Localizer.Localize("Show All", 0x27b, new object[0]), null, new EventHandler(this.OnFilterItemClick))
                 {
                     Checked = this.processFilter == null
                 };
@@ -370,12 +370,12 @@ namespace sb.UIControls
                 }
                 grp.DropDownItems.Add(item2);
                 grp.DropDownItems.Add("-");
-                foreach (gP<string, string> gr in source)
+                foreach (var gr in source)
                 {
-                    Image image = Fs.a(gr.a, ProcessInfo.a.Small);
-                    item2 = new ToolStripMenuItem(gr.a, image, new EventHandler(this.OnFilterItemClick)) {
-                        Tag = gr.a,
-                        Checked = this.processFilter == gr.a
+                    Image image = FileIconCache.GetIconBitmap(gr.Path, IconSize.SmallIcon);
+                    item2 = new ToolStripMenuItem(gr.Name, image, new EventHandler(this.OnFilterItemClick)) {
+                        Tag = gr.Path,
+                        Checked = this.processFilter == gr.Path
                     };
                     if (item2.Checked)
                     {
@@ -387,7 +387,7 @@ namespace sb.UIControls
             }
             catch (Exception exception)
             {
-                fg.b(exception);
+                exception.Report();
             }
             return null;
         }
@@ -408,7 +408,7 @@ namespace sb.UIControls
 
         private void OnNormalizeClick(object sender, EventArgs e)
         {
-            fq.b<bool>("TraficChartNormalize", !fq.a<bool>("TraficChartNormalize", true));
+            RegistrySettings.SetValue<bool>("TraficChartNormalize", !RegistrySettings.GetValue<bool>("TraficChartNormalize", true));
             this.RefreshChart();
         }
 
@@ -419,9 +419,9 @@ namespace sb.UIControls
                 return;
             }
             string text = $"Date{'\t'}Time{'\t'}Downloaded, bytes{'\t'}Uploaded, bytes" + Environment.NewLine;
-            char[] array = (from p in this.displayedData where p != null orderby p.b() descending select p).SelectMany<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, char>(p => $"{p.b().ToShortDateString()}{'\t'}{p.b().ToLongTimeString()}{'\t'}{Enumerable.Sum<TrafficItem<string>>(p.a(), i => i.b())}{'\t'}{Enumerable.Sum<TrafficItem<string>>(p.a(), i => i.c())}{Environment.NewLine}").ToArray<char>();
+            char[] array = (from p in this.displayedData where p != null orderby p.Date descending select p).SelectMany<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, char>(p => $"{p.Date.ToShortDateString()}{'\t'}{p.Date.ToLongTimeString()}{'\t'}{Enumerable.Sum<TrafficItem<string>>(p.Items, i => (long) i.In)}{'\t'}{Enumerable.Sum<TrafficItem<string>>(p.Items, i => (long) i.Out)}{Environment.NewLine}").ToArray<char>();
             Clipboard.SetText(text + new string(array));
-            Fw.aui(Dc.a("Traffic information copied into clipboard. Now you can paste it into Excel or any other spreadsheet or text editor.", 0x277, new object[0]));
+            MessageBox.Show(Localizer.Localize("Traffic information copied into clipboard. Now you can paste it into Excel or any other spreadsheet or text editor.", 0x277, new object[0]));
         }
 
         private void OnCopyDetailsClick(object sender, EventArgs e)
@@ -431,26 +431,26 @@ namespace sb.UIControls
                 if (this.displayedData != null)
                 {
                     string text = $"Date{'\t'}Time{'\t'}Process{'\t'}Downloaded, bytes{'\t'}Uploaded, bytes{'\t'}Path" + Environment.NewLine;
-                    char[] array = (from p in this.displayedData where p != null orderby p.b() descending select p).SelectMany<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, gq<DateTime, TrafficItem<string>>>(p => from i in p.a() where i != null select new gq<DateTime, TrafficItem<string>>(p.b(), i)).SelectMany<gq<DateTime, TrafficItem<string>>, char>(p => $"{p.a.ToShortDateString()}{'\t'}{p.a.ToLongTimeString()}{'\t'}{p.a.a().Substring(p.a.a().LastIndexOf(@"\", StringComparison.Ordinal) + 1).Replace(" [Unknown]", "")}{'\t'}{p.a.b()}{'\t'}{p.a.c()}{'\t'}{p.a.a()}{Environment.NewLine}").ToArray<char>();
+                    char[] array = (from p in this.displayedData where p != null orderby p.Date descending select p).SelectMany(p => from i in p.Items where i != null select (Time: p.Date, Item: i)).SelectMany(p => $"{p.Time.ToShortDateString()}{'\t'}{p.Time.ToLongTimeString()}{'\t'}{p.Item.ID.Substring(p.Item.ID.LastIndexOf(@"\", StringComparison.Ordinal) + 1).Replace(" [Unknown]", "")}{'\t'}{p.Item.In}{'\t'}{p.Item.Out}{'\t'}{p.Item.ID}{Environment.NewLine}").ToArray<char>();
                     Clipboard.SetText(text + new string(array));
-                    Fw.aui(Dc.a("Traffic details copied into clipboard. Now you can paste it into Excel or any other spreadsheet or text editor.", 0x278, new object[0]));
+                    MessageBox.Show(Localizer.Localize("Traffic details copied into clipboard. Now you can paste it into Excel or any other spreadsheet or text editor.", 0x278, new object[0]));
                 }
             }
             catch (Exception exception)
             {
-                fg.b(exception);
+                exception.Report();
             }
         }
 
         private void OnShowStatisticsClick(object sender, EventArgs e)
         {
-            fq.b<bool>("TraficChartStats", !fq.a<bool>("TraficChartStats", true));
+            RegistrySettings.SetValue<bool>("TraficChartStats", !RegistrySettings.GetValue<bool>("TraficChartStats", true));
             base.Invalidate();
         }
 
         private void OnShowDetailsClick(object sender, EventArgs e)
         {
-            fq.b<bool>("TraficChartDetails", !fq.a<bool>("TraficChartDetails", true));
+            RegistrySettings.SetValue<bool>("TraficChartDetails", !RegistrySettings.GetValue<bool>("TraficChartDetails", true));
             base.Invalidate();
         }
 
@@ -459,40 +459,40 @@ namespace sb.UIControls
             this.TogglePause();
         }
 
-        private static Color UpColor => fq.a<Color>("UpColor", Color.Red);
+        private static Color UpColor => RegistrySettings.GetValue<Color>("UpColor", Color.Red);
 
-        private static Color DownColor => fq.a<Color>("DownColor", Color.Green);
+        private static Color DownColor => RegistrySettings.GetValue<Color>("DownColor", Color.Green);
 
         public void ata()
         {
-            base.ac().a().Clear();
-            ((global::c) base.ac()).c().a("");
-            ((ZedGraph.Label) base.ac().b().n()).a("");
-            ((ZedGraph.Label) base.ac().d().n()).a(string.Format("Traffic, {0}/s", new fv(fq.a<TrafficUnit>("TrafficUnits", TrafficUnit.KBytes))));
-            if (fq.a<bool>("ShowGraphBars", false))
+            base.GraphPane.CurveList.Clear();
+            base.GraphPane.Title.Text = "";
+            base.GraphPane.XAxis.Title.Text = "";
+            base.GraphPane.YAxis.Title.Text = (string.Format("Traffic, {0}/s", TrafficUnits.Name(RegistrySettings.GetValue<TrafficUnit>("TrafficUnits", TrafficUnit.KBytes))));
+            if (RegistrySettings.GetValue<bool>("ShowGraphBars", false))
             {
-                this.downloadBars = base.ac().c(Dc.a("Download", 0x25b, new object[0]), (double[]) null, (double[]) null, DownColor);
-                this.uploadBars = base.ac().c(Dc.a("Upload", 602, new object[0]), (double[]) null, (double[]) null, UpColor);
-                base.ac().i().a(SO.Centered);
-                base.ac().i().a((double) 1.5);
+                this.downloadBars = base.GraphPane.AddBar(Localizer.Localize("Download", 0x25b, new object[0]), (double[]) null, (double[]) null, DownColor);
+                this.uploadBars = base.GraphPane.AddBar(Localizer.Localize("Upload", 602, new object[0]), (double[]) null, (double[]) null, UpColor);
+                base.GraphPane.BarSettings.Type = BarType.Cluster;
+                base.GraphPane.BarSettings.MinClusterGap = 1.5f;
             }
             else
             {
-                this.downloadCurve = base.ac().a(Dc.a("Download", 0x25b, new object[0]), (A) null, DownColor, s.None);
-                this.downloadCurve.b().a(true);
-                this.downloadCurve.b().a(0.5f);
-                this.downloadCurve.b().b(true);
-                this.uploadCurve = base.ac().a(Dc.a("Upload", 602, new object[0]), (A) null, UpColor, s.None);
-                this.uploadCurve.b().a(true);
-                this.uploadCurve.b().a(0.5f);
-                this.uploadCurve.b().b(true);
+                this.downloadCurve = base.GraphPane.AddCurve(Localizer.Localize("Download", 0x25b, new object[0]), (IPointList) null, DownColor, SymbolType.None);
+                this.downloadCurve.Line.IsSmooth = true;
+                this.downloadCurve.Line.SmoothTension = 0.5f;
+                this.downloadCurve.Line.IsAntiAlias = true;
+                this.uploadCurve = base.GraphPane.AddCurve(Localizer.Localize("Upload", 602, new object[0]), (IPointList) null, UpColor, SymbolType.None);
+                this.uploadCurve.Line.IsSmooth = true;
+                this.uploadCurve.Line.SmoothTension = 0.5f;
+                this.uploadCurve.Line.IsAntiAlias = true;
             }
-            base.ac().b().b().k(true);
-            base.ac().b().b().c((double) 0.0);
-            base.ac().b().b().d((double) fq.a<int>("TraficChartTime", 60));
-            base.ac().b().b().f((double) 1.0);
-            base.ac().b().b().e((double) 1.0);
-            this.h();
+            base.GraphPane.XAxis.Scale.IsReverse = true;
+            base.GraphPane.XAxis.Scale.Min = 0.0;
+            base.GraphPane.XAxis.Scale.Max = (double) RegistrySettings.GetValue<int>("TraficChartTime", 60);
+            base.GraphPane.XAxis.Scale.MinorStep = 1.0;
+            base.GraphPane.XAxis.Scale.MajorStep = 1.0;
+            base.AxisChange();
         }
 
         public void a(BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>[] data)
@@ -514,32 +514,32 @@ namespace sb.UIControls
             {
                 this.displayedData = (from p in this.sourceData select p).Select<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>>(this.FilterByProcess).ToArray<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>>();
             }
-            int num = fq.a<int>("TraficChartTime", 60);
-            base.ac().b().b().d((double) num);
-            TimeUnit unit = fq.a<TimeUnit>("TraficChartTimeUnit", TimeUnit.Seconds);
+            int num = RegistrySettings.GetValue<int>("TraficChartTime", 60);
+            base.GraphPane.XAxis.Scale.Max = (double) num;
+            TimeUnit unit = RegistrySettings.GetValue<TimeUnit>("TraficChartTimeUnit", TimeUnit.Second);
             string str = GetRangeTitle(unit, num);
-            ((ZedGraph.Label) base.ac().d().n()).a(string.Format("{1}, {0}/s", new fv(fq.a<TrafficUnit>("TrafficUnits", TrafficUnit.KBytes)), str));
-            if ((this.showBars != fq.a<bool>("ShowGraphBars", false)) || (this.fillCurves != fq.a<bool>("FillTrafficCurves", true)))
+            base.GraphPane.YAxis.Title.Text = (string.Format("{1}, {0}/s", TrafficUnits.Name(RegistrySettings.GetValue<TrafficUnit>("TrafficUnits", TrafficUnit.KBytes)), str));
+            if ((this.showBars != RegistrySettings.GetValue<bool>("ShowGraphBars", false)) || (this.fillCurves != RegistrySettings.GetValue<bool>("FillTrafficCurves", true)))
             {
-                this.showBars = fq.a<bool>("ShowGraphBars", false);
-                this.fillCurves = fq.a<bool>("FillTrafficCurves", true);
+                this.showBars = RegistrySettings.GetValue<bool>("ShowGraphBars", false);
+                this.fillCurves = RegistrySettings.GetValue<bool>("FillTrafficCurves", true);
                 this.ata();
             }
             switch (unit)
             {
-                case TimeUnit.Seconds:
+                case TimeUnit.Second:
                     this.secondsPerUnit = 1;
                     break;
 
-                case TimeUnit.Minutes:
+                case TimeUnit.Minute:
                     this.secondsPerUnit = 60;
                     break;
 
-                case TimeUnit.Hours:
+                case TimeUnit.Hour:
                     this.secondsPerUnit = 0xe10;
                     break;
 
-                case TimeUnit.Days:
+                case TimeUnit.Day:
                     this.secondsPerUnit = 0x15180;
                     break;
             }
@@ -555,8 +555,8 @@ namespace sb.UIControls
             {
                 if (this.displayedData[0] != null)
                 {
-                    this.currentDownload = Enumerable.Sum(Enumerable.Select<TrafficItem<string>, long>(this.displayedData[0].a(), item => item.b())) / this.secondsPerUnit;
-                    this.currentUpload = Enumerable.Sum(Enumerable.Select<TrafficItem<string>, long>(this.displayedData[0].a(), item => item.c())) / this.secondsPerUnit;
+                    this.currentDownload = Enumerable.Sum(Enumerable.Select<TrafficItem<string>, long>(this.displayedData[0].Items, item => (long) item.In)) / this.secondsPerUnit;
+                    this.currentUpload = Enumerable.Sum(Enumerable.Select<TrafficItem<string>, long>(this.displayedData[0].Items, item => (long) item.Out)) / this.secondsPerUnit;
                 }
                 else
                 {
@@ -565,12 +565,12 @@ namespace sb.UIControls
                 BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>[] trafficDataArray = (from p in this.displayedData where p != null select p).ToArray<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>>();
                 if (trafficDataArray.Length > 0)
                 {
-                    this.averageDownload = Enumerable.Average(Enumerable.Select<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, long>(trafficDataArray, item => Enumerable.Sum<TrafficItem<string>>(item.a(), p => p.b()))) / this.secondsPerUnit;
-                    this.averageUpload = Enumerable.Average(Enumerable.Select<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, long>(trafficDataArray, item => Enumerable.Sum<TrafficItem<string>>(item.a(), p => p.c()))) / this.secondsPerUnit;
-                    this.maximumDownload = Enumerable.Max<long>(Enumerable.Select<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, long>(trafficDataArray, item => Enumerable.Sum<TrafficItem<string>>(item.a(), p => p.b()))) / this.secondsPerUnit;
-                    this.maximumUpload = Enumerable.Max<long>(Enumerable.Select<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, long>(trafficDataArray, item => Enumerable.Sum<TrafficItem<string>>(item.a(), p => p.c()))) / this.secondsPerUnit;
-                    this.totalDownload = Enumerable.Sum(Enumerable.Select<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, long>(trafficDataArray, item => Enumerable.Sum<TrafficItem<string>>(item.a(), p => p.b())));
-                    this.totalUpload = Enumerable.Sum(Enumerable.Select<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, long>(trafficDataArray, item => Enumerable.Sum<TrafficItem<string>>(item.a(), p => p.c())));
+                    this.averageDownload = Enumerable.Average(Enumerable.Select<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, long>(trafficDataArray, item => Enumerable.Sum<TrafficItem<string>>(item.Items, p => (long) p.In))) / this.secondsPerUnit;
+                    this.averageUpload = Enumerable.Average(Enumerable.Select<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, long>(trafficDataArray, item => Enumerable.Sum<TrafficItem<string>>(item.Items, p => (long) p.Out))) / this.secondsPerUnit;
+                    this.maximumDownload = Enumerable.Max<long>(Enumerable.Select<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, long>(trafficDataArray, item => Enumerable.Sum<TrafficItem<string>>(item.Items, p => (long) p.In))) / this.secondsPerUnit;
+                    this.maximumUpload = Enumerable.Max<long>(Enumerable.Select<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, long>(trafficDataArray, item => Enumerable.Sum<TrafficItem<string>>(item.Items, p => (long) p.Out))) / this.secondsPerUnit;
+                    this.totalDownload = Enumerable.Sum(Enumerable.Select<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, long>(trafficDataArray, item => Enumerable.Sum<TrafficItem<string>>(item.Items, p => (long) p.In)));
+                    this.totalUpload = Enumerable.Sum(Enumerable.Select<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, long>(trafficDataArray, item => Enumerable.Sum<TrafficItem<string>>(item.Items, p => (long) p.Out)));
                 }
                 else
                 {
@@ -578,25 +578,25 @@ namespace sb.UIControls
                     this.maximumDownload = this.maximumUpload = this.totalDownload = this.totalUpload = (long) 0;
                 }
             }
-            this.h();
+            base.AxisChange();
             base.Invalidate();
         }
 
         private static string GetRangeTitle(TimeUnit unit, int amount)
         {
-            string format = Dc.a("Traffic Last {0} Seconds", 0x262, new object[0]);
+            string format = Localizer.Localize("Traffic Last {0} Seconds", 0x262, new object[0]);
             switch (unit)
             {
-                case TimeUnit.Minutes:
-                    format = Dc.a("Traffic Last {0} Minutes", 0x25c, new object[0]);
+                case TimeUnit.Minute:
+                    format = Localizer.Localize("Traffic Last {0} Minutes", 0x25c, new object[0]);
                     break;
 
-                case TimeUnit.Hours:
-                    format = Dc.a("Traffic Last {0} Hours", 0x25d, new object[0]);
+                case TimeUnit.Hour:
+                    format = Localizer.Localize("Traffic Last {0} Hours", 0x25d, new object[0]);
                     break;
 
-                case TimeUnit.Days:
-                    format = Dc.a("Traffic Last {0} Days", 0x263, new object[0]);
+                case TimeUnit.Day:
+                    format = Localizer.Localize("Traffic Last {0} Days", 0x263, new object[0]);
                     break;
             }
             if (format.Contains("{0}"))
@@ -608,12 +608,12 @@ namespace sb.UIControls
 
         private void FillCurves()
         {
-            d items = (d) this.downloadCurve.o();
-            d list2 = (d) this.uploadCurve.o();
+            PointPairList items = (PointPairList) this.downloadCurve.Points;
+            PointPairList list2 = (PointPairList) this.uploadCurve.Points;
             items.Clear();
             list2.Clear();
-            bool flag = fq.a<bool>("TraficChartNormalize", true);
-            gQ<long, long>[] qArray = Enumerable.Select<BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>, gQ<long, long>>(this.displayedData, ToTotals).ToArray<gQ<long, long>>();
+            bool flag = RegistrySettings.GetValue<bool>("TraficChartNormalize", true);
+            (long Down, long Up)[] qArray = Enumerable.Select(this.displayedData, ToTotals).ToArray();
             for (int i = 0; i < qArray.Length; i++)
             {
                 if (flag && (i < (qArray.Length - 5)))
@@ -622,48 +622,48 @@ namespace sb.UIControls
                     long b = 0L;
                     for (int j = i; j < (i + 5); j++)
                     {
-                        a += qArray[j].a;
-                        b += qArray[j].a;
+                        a += qArray[j].Down;
+                        b += qArray[j].Up;
                     }
-                    qArray[i] = new gQ<long, long>(a / 5L, b / 5L);
+                    qArray[i] = (a / 5L, b / 5L);
                 }
-                items.Add((double) i, fr.b(((double) qArray[i].a) / ((double) this.secondsPerUnit)));
-                list2.Add((double) i, fr.b(((double) qArray[i].a) / ((double) this.secondsPerUnit)));
+                items.Add((double) i, TrafficUnits.ToUnit(((double) qArray[i].Down) / ((double) this.secondsPerUnit)));
+                list2.Add((double) i, TrafficUnits.ToUnit(((double) qArray[i].Up) / ((double) this.secondsPerUnit)));
             }
             if (this.fillCurves)
             {
                 Color white = Color.White;
                 Color black = Color.FromArgb(80, DownColor);
                 Color end = Color.FromArgb(80, UpColor);
-                this.downloadCurve.b().a(new Fill(white, black, 45f));
-                this.uploadCurve.b().a(new Fill(white, end, 45f));
+                this.downloadCurve.Line.Fill = new Fill(white, black, 45f);
+                this.uploadCurve.Line.Fill = new Fill(white, end, 45f);
             }
         }
 
-        private static gQ<long, long> ToTotals(BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string> data)
+        private static (long Down, long Up) ToTotals(BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string> data)
         {
             if (data != null)
             {
-                return new gQ<long, long>(Enumerable.Sum<TrafficItem<string>>(data.a(), item => item.b()), Enumerable.Sum<TrafficItem<string>>(data.a(), item => item.c()));
+                return (Enumerable.Sum<TrafficItem<string>>(data.Items, item => (long) item.In), Enumerable.Sum<TrafficItem<string>>(data.Items, item => (long) item.Out));
             }
-            return new gQ<long, long>(0L, 0L);
+            return (0L, 0L);
         }
 
         private void FillBars()
         {
-            this.downloadBars.q();
-            this.uploadBars.q();
+            this.downloadBars.Clear();
+            this.uploadBars.Clear();
             for (int i = 0; i < this.displayedData.Length; i++)
             {
                 if (this.displayedData[i] != null)
                 {
-                    this.downloadBars.a((double) i, fr.b((double) Enumerable.Sum<TrafficItem<string>>(this.displayedData[i].a(), item => item.b() / this.secondsPerUnit)));
-                    this.uploadBars.a((double) i, fr.b((double) Enumerable.Sum<TrafficItem<string>>(this.displayedData[i].a(), item => item.c() / this.secondsPerUnit)));
+                    this.downloadBars.AddPoint((double) i, TrafficUnits.ToUnit((double) Enumerable.Sum<TrafficItem<string>>(this.displayedData[i].Items, item => (long) item.In / this.secondsPerUnit)));
+                    this.uploadBars.AddPoint((double) i, TrafficUnits.ToUnit((double) Enumerable.Sum<TrafficItem<string>>(this.displayedData[i].Items, item => (long) item.Out / this.secondsPerUnit)));
                 }
                 else
                 {
-                    this.downloadBars.a((double) i, 0.0);
-                    this.uploadBars.a((double) i, 0.0);
+                    this.downloadBars.AddPoint((double) i, 0.0);
+                    this.uploadBars.AddPoint((double) i, 0.0);
                 }
             }
         }
@@ -675,8 +675,8 @@ namespace sb.UIControls
                 return null;
             }
             BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string> filtered = new BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>();
-            filtered.a(data.b());
-            filtered.a(Enumerable.Where<TrafficItem<string>>(data.a(), item => item != null && item.a() != null && item.a().ToLower() == this.processFilter).ToArray<TrafficItem<string>>());
+            filtered.Date = data.Date;
+            filtered.Items = (Enumerable.Where<TrafficItem<string>>(data.Items, item => item != null && item.ID != null && item.ID.ToLower() == this.processFilter).ToArray<TrafficItem<string>>());
             return filtered;
         }
 
@@ -695,7 +695,7 @@ namespace sb.UIControls
 
         private void OnBlinkTimerTick(object sender, EventArgs e)
         {
-            if (base.ab() == null)
+            if (base.MasterPane == null)
             {
                 this.Paused = false;
             }
@@ -703,7 +703,7 @@ namespace sb.UIControls
             {
                 this.pausedLabelVisible = !this.pausedLabelVisible;
                 float x = (base.Width / 2) - 10;
-                float num2 = ((global::c) base.ab().a(0)).o() * 9f;
+                float num2 = base.MasterPane[0].CalcScaleFactor() * 9f;
                 base.Invalidate(new Rectangle((int) x, (int) num2, 0x55, 15));
             }
         }
