@@ -1,5 +1,6 @@
 // Stand-in for the sync relay (a server that commands other machines; not available here): it keeps
-// each EventsReport it is sent and answers OkReply, carrying the commands queued for the machine.
+// each EventsReport it is sent and answers OkReply, carrying the commands queued for the machine; a
+// GET answers the address the caller is seen under (the external address lookup).
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -35,6 +36,14 @@ public class StandInRelay
 
     private void Answer(HttpListenerContext context)
     {
+        // a GET is the lookup of the address the caller is seen under
+        if (context.Request.HttpMethod == "GET")
+        {
+            var address = Encoding.UTF8.GetBytes(context.Request.RemoteEndPoint.Address.ToString());
+            context.Response.OutputStream.Write(address, 0, address.Length);
+            context.Response.Close();
+            return;
+        }
         using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
             Reports.Enqueue(reader.ReadToEnd().FromJson<EventsReport>());
         var reply = new OkReply();

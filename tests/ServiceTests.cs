@@ -17,6 +17,8 @@ namespace NetBalancer.Tests
         /// Runs the service program under mono-service, as the README says, until disposed; disposing
         /// stops it with SIGTERM, which runs OnStop.
         /// </summary>
+        internal static readonly string EventLog = "local:" + Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
         public sealed class RunningService : IDisposable
         {
             private readonly Process process;
@@ -29,6 +31,8 @@ namespace NetBalancer.Tests
                     UseShellExecute = false
                 };
                 info.EnvironmentVariables["MONO_IOMAP"] = "all";
+                // Mono keeps an event log only where it is told to
+                info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = EventLog;
                 // a registry of its own (Mono keeps it under HOME), apart from the tests' in-process engine
                 info.EnvironmentVariables["HOME"] = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
                 process = Process.Start(info);
@@ -119,19 +123,30 @@ namespace NetBalancer.Tests
                 // the first server doesn't answer: the reports go to the next
                 sync.Info.AppServers = new[] { "localhost:8099", "localhost:8091" };
                 sync.Info.Enabled = true;
+                // the external address is looked up at the relay
+                IpcClient.GetController().SetSetting("ExternalIpServer", "http://localhost:8091/");
                 sync.AlertWhenSyncIsOffline = true;
                 IpcClient.PollInterval = 1;
                 IpcClient.GetController().SyncSettings = sync;
 
                 Wait(() => relay.Reports.Count > 0);
                 Assert.Equal(IpcClient.MachineId, relay.Reports.First().MachineId);
-                var kinds = relay.Reports.First().Events.Select(e => e.GetType()).ToArray();
+                // the first reports carry the system, the addresses, the icons of the running programs, ...
+                Wait(() => relay.Reports.SelectMany(r => r.Events).Any(e => e is CpuLoadEvent));
+                var kinds = relay.Reports.SelectMany(r => r.Events).Select(e => e.GetType()).ToArray();
                 Assert.Contains(typeof(PingEvent), kinds);
                 Assert.Contains(typeof(SystemInfoEvent), kinds);
                 Assert.Contains(typeof(InternalIpChangedEvent), kinds);
                 Assert.Contains(typeof(CpuLoadEvent), kinds);
                 Assert.Contains(typeof(MonitorStartProcessEvent), kinds);
                 Wait(() => IpcClient.GetSyncItems().Any(i => i.Reply == "OkReply"));
+                Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<ExternalIpChangedEvent>().Any(e => System.Net.IPAddress.IsLoopback(System.Net.IPAddress.Parse(e.IpV4))));
+                Assert.Contains(relay.Reports.SelectMany(r => r.Events), e => e is IconInfoEvent);
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", EventLog);
+                System.Diagnostics.EventLog.WriteEntry("NetBalancer tests", "written while syncing");
+                Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<SysEventLogEvent>().Any(e => e.SysEventLog.Any(l => l.Message == "written while syncing")));
+                relay.Commands.Enqueue(new IconRequestCommand { ExecutablePath = typeof(NetBalancerService).Assembly.Location });
+                Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<AdminCommandResultEvent>().Any(e => e.Command == "IconRequestCommand" && e.Message == "Done."));
 
                 relay.Commands.Enqueue(new ChangeDefaultPriorityCommand { DefaultPriority = new PriorityInfo { DownloadPriority = PacketPriorityInfo.Limited, DownloadLimit = 777 } });
                 Wait(() => IpcClient.Settings.DefaultPriority.DownloadLimit == 777);

@@ -147,7 +147,12 @@ public static class PacketTracker
     }
 
     private static bool systemInfoSent;
+    // the events of one run of the service, until the relay asks for a new session
+    private static Guid sessionId = Guid.NewGuid();
     private static string lastIps;
+    private static string lastExternalIp;
+    private static readonly HashSet<string> ReportedIcons = new HashSet<string>();
+    private static DateTime lastEventLogEntry = DateTime.Now;
     private static Dictionary<Guid, NetworkConnection> lastConnections = new Dictionary<Guid, NetworkConnection>();
     private static System.Diagnostics.PerformanceCounter cpu;
     private static readonly HashSet<Guid> ReportedUrls = new HashSet<Guid>();
@@ -185,6 +190,46 @@ public static class PacketTracker
             if (key != lastIps)
                 Send(ips);
             lastIps = key;
+        }
+
+        // the address this machine is seen under outside, from the lookup server of the setting ExternalIpServer
+        var lookup = RegistrySettings.GetValue<string>("ExternalIpServer", null, false);
+        if (info.ReportExternalIp && lookup != null)
+        {
+            string ip;
+            using (var client = new WebClient())
+                ip = client.DownloadString(lookup).Trim();
+            if (ip != lastExternalIp)
+                Send(new ExternalIpChangedEvent { IpV4 = ip });
+            lastExternalIp = ip;
+        }
+
+        if (info.ReportIcons)
+            foreach (var path in ProcessDefaults.GetRunningProcesses().Select(p => p.ExecutablePath).Where(p => !string.IsNullOrEmpty(p)).Distinct())
+            {
+                var hash = FileIconCache.GetIconHash(path);
+                if (ReportedIcons.Add(hash))
+                    Send(new IconInfoEvent { IconHash = hash, IconBytes = FileIconCache.GetIconBytes(path) });
+            }
+
+        if (info.ReportSysEventLog)
+        {
+            try
+            {
+                // the entries of the system's application log written since the last report
+                var entries = new System.Diagnostics.EventLog("Application").Entries.Cast<System.Diagnostics.EventLogEntry>()
+                    .Where(entry => entry.TimeWritten > lastEventLogEntry)
+                    .Select(entry => new SysEventLogData { TimeWritten = entry.TimeWritten, Source = entry.Source, Message = entry.Message }).ToArray();
+                if (entries.Length > 0)
+                {
+                    Send(new SysEventLogEvent { SysEventLog = entries });
+                    lastEventLogEntry = entries.Max(entry => entry.TimeWritten);
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorReporter2.Report(ex);
+            }
         }
 
         Announce("connections", info.ReportConnections, () => new MonitorStartConnectionEvent { Connections = connections.Select(ToInfo).ToArray() }, new MonitorStopConnectionEvent());
@@ -432,6 +477,36 @@ public static class PacketTracker
             sync.Info = ((SyncSettingsCommand)command).Info;
         else if (command is ChangeSyncPwdHash)
             sync.Info.PasswordHash = ((ChangeSyncPwdHash)command).NewHash;
+        else if (command is RestartSyncCommand)
+        {
+            sync.PausedUntil = null;
+            sync.PauseReason = null;
+        }
+        else if (command is UseNextAddressCommand)
+            SyncSettings.SwitchServer(((UseNextAddressCommand)command).Address);
+        else if (command is RefreshSessionCommand)
+            sessionId = Guid.NewGuid();
+        else if (command is SendCurrentSessionOnlyCommand)
+        {
+            // the waiting events of other sessions are dropped
+            var current = ((SendCurrentSessionOnlyCommand)command).CurrentSessionId;
+            var waiting = new List<Event>();
+            Event e;
+            while (Events.TryDequeue(out e))
+                waiting.Add(e);
+            waiting.Where(w => w.SessionId == current).ToList().ForEach(Events.Enqueue);
+        }
+        else if (command is CancelAllPendingCommands)
+        {
+            // each command runs as it comes: none is pending
+        }
+        else if (command is IconRequestCommand)
+        {
+            var path = ((IconRequestCommand)command).ExecutablePath;
+            Send(new IconInfoEvent { IconHash = FileIconCache.GetIconHash(path), IconBytes = FileIconCache.GetIconBytes(path) });
+        }
+        else if (command is RemoveActivationCommand)
+            LicenseValidator.SaveRegistration(string.Empty, null, string.Empty);
         else if (command is ActivationCommand)
         {
             var activation = (ActivationCommand)command;
@@ -441,7 +516,8 @@ public static class PacketTracker
         else if (command is SetSettingsCommand || command is ChangeDefaultPriorityCommand || command is ChangePriorityCommand ||
                  command is ResetAllPrioritiesCommand || command is DataResolutionCommand || command is BlockListsCommand ||
                  command is SetFiltersCommand || command is SetFilters || command is AddEditFilters ||
-                 command is SetRulesCommand || command is SetRules || command is AddEditRules)
+                 command is SetRulesCommand || command is SetRules || command is AddEditRules ||
+                 command is ResetPrioritiesCommand || command is ResetAllSettingsCommand || command is ExecuteAdminCmd)
         {
             if (!sync.Info.AcceptAdminCommands)
                 return refused;
@@ -488,6 +564,12 @@ public static class PacketTracker
                 foreach (var list in ((BlockListsCommand)command).Lists)
                     BlockListManager.AddBlockList(list);
             }
+            else if (command is ResetPrioritiesCommand && ((ResetPrioritiesCommand)command).AdapterId.HasValue)
+                controller.ClearAdapterPriorities(BrateNix.NetBalancer.Core.Adapters.NetworkAdapter.GetAdapterById(((ResetPrioritiesCommand)command).AdapterId.Value));
+            else if (command is ResetAllSettingsCommand)
+                CoreSettings.ResetSettings();
+            else if (command is ExecuteAdminCmd)
+                System.Diagnostics.Process.Start(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "nbcmd.exe"), ((ExecuteAdminCmd)command).Args);
             else
                 controller.ResetPriorities();
         }
@@ -497,11 +579,14 @@ public static class PacketTracker
                 return refused;
             PasswordProtection.StorePassword(((PasswordChangeCommand)command).NewPassword);
         }
-        else if (command is ShutdownCommand || command is RebootCommand)
+        else if (command is ShutdownCommand || command is RebootCommand || command is LockCommand)
         {
             if (!sync.Info.AcceptShutdownCommands)
                 return refused;
-            System.Diagnostics.Process.Start("shutdown", command is RebootCommand ? "/r /t 0" : "/s /t 0");
+            if (command is LockCommand)
+                System.Diagnostics.Process.Start("rundll32.exe", "user32.dll,LockWorkStation");
+            else
+                System.Diagnostics.Process.Start("shutdown", command is RebootCommand ? "/r /t 0" : "/s /t 0");
         }
         else if (command is AutoUpdateDeskAppCommand)
         {
@@ -510,12 +595,23 @@ public static class PacketTracker
             System.Diagnostics.Process.Start(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "nbcmd.exe"),
                 "au 10" + (((AutoUpdateDeskAppCommand)command).Forced ? " force" : ""));
         }
-        else if (command is ConsoleCommand)
+        else if (command is ConsoleCommand || command is InstallerCommandBase)
         {
             if (!sync.Info.AcceptConsoleCommands)
                 return refused;
-            var console = (ConsoleCommand)command;
-            System.Diagnostics.Process.Start(console.Executable, console.Parameters);
+            if (command is ConsoleCommand)
+                System.Diagnostics.Process.Start(((ConsoleCommand)command).Executable, ((ConsoleCommand)command).Parameters);
+            else if (command is UninstallAppCommand)
+                System.Diagnostics.Process.Start("cmd.exe", "/c " + ((UninstallAppCommand)command).UninstallString);
+            else
+            {
+                // the setup is fetched into the temporary folder and run with its arguments
+                var install = (InstallAppCommand)command;
+                var setup = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetFileName(new Uri(install.SetUpFileUrl).LocalPath));
+                using (var client = new WebClient())
+                    client.DownloadFile(install.SetUpFileUrl, setup);
+                System.Diagnostics.Process.Start(setup, install.InstallationArguments);
+            }
         }
         else
             return "Not supported.";
@@ -538,6 +634,7 @@ public static class PacketTracker
             return;
         e.Time = DateTime.UtcNow;
         e.MachineId = CoreSettings.MachineId;
+        e.SessionId = sessionId;
         Events.Enqueue(e);
         LastEventTime = DateTime.Now;
     }
