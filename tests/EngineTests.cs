@@ -76,6 +76,8 @@ namespace NetBalancer.Tests
             RegistrySettings.SetValue("DriverPcapFile", Pcap(frames));
             var adapter = NetworkAdapter.AllAdapters.First();
             long before = NativeAdapterApi.SentToAdapter + NativeAdapterApi.SentToStack;
+            // the adapter's saved history may hold a service's traffic of a few seconds ago
+            var started = DateTime.Now;
 
             AdaptersManager.InitBalancing();
             AdaptersManager.SetAdapterMonitoring(adapter.Id, true);
@@ -92,7 +94,7 @@ namespace NetBalancer.Tests
 
                 // the history takes the second's traffic on the next update round
                 Func<ulong> history = () => AdaptersManager.GetTrafficHistory(adapter, TimeUnit.Second, 10)
-                    .Where(d => d != null).SelectMany(d => d.Items).Aggregate(0UL, (s, t) => s + t.In + t.Out);
+                    .Where(d => d != null && d.Date >= started).SelectMany(d => d.Items).Aggregate(0UL, (s, t) => s + t.In + t.Out);
                 for (var i = 0; i < 50 && history() != (ulong)frames.Sum(f => f.Length); i++)
                     Thread.Sleep(100);
                 Assert.Equal((ulong)frames.Sum(f => f.Length), history());
