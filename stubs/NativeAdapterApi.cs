@@ -1,7 +1,8 @@
 // Stand-in for the kernel packet-filter driver (NBDRV) and its native API, which these machines
 // lack. It lists this machine's network interfaces as adapters, keeps each adapter's mode and
 // the filter table, hands the engine the Ethernet frames of a pcap file (registry value
-// "DriverPcapFile", read when an adapter goes into tunnel mode), and counts what the engine
+// "DriverPcapFile", read when an adapter goes into tunnel mode; each frame comes at its captured
+// time after the first), and counts what the engine
 // sends back to the adapter or up to the stack. Packets the engine keeps or drops are simply
 // never sent back.
 using System;
@@ -278,8 +279,8 @@ public static unsafe class NativeAdapterApi
     }
 
     /// <summary>
-    /// Tunnel mode hands the adapter's packets to the engine; the frames of the pcap file are
-    /// queued then.
+    /// Tunnel mode hands the adapter's packets to the engine; the frames of the pcap file start
+    /// coming then.
     /// </summary>
     public static bool UpdateAdapterMode(IntPtr driver, ref AdapterMode mode)
     {
@@ -289,10 +290,20 @@ public static unsafe class NativeAdapterApi
         adapter.Flags = mode.Flags;
         if (tunnel && !wasTunnel)
         {
-            foreach (var frame in ReadPcap(RegistrySettings.GetValue<string>("DriverPcapFile", null, false)))
-                adapter.Pending.Enqueue(frame);
-            if (adapter.Event != null && !adapter.Pending.IsEmpty)
-                adapter.Event.Set();
+            // the frames come as they were captured: each at its time after the first
+            var frames = ReadPcap(RegistrySettings.GetValue<string>("DriverPcapFile", null, false));
+            var start = DateTime.Now;
+            new Thread(() =>
+            {
+                foreach (var frame in frames)
+                {
+                    var wait = start + frame.Value - DateTime.Now;
+                    if (wait > TimeSpan.Zero)
+                        Thread.Sleep(wait);
+                    adapter.Pending.Enqueue(frame.Key);
+                    adapter.Event?.Set();
+                }
+            }) { IsBackground = true }.Start();
         }
         return true;
     }
@@ -348,12 +359,12 @@ public static unsafe class NativeAdapterApi
     }
 
     /// <summary>
-    /// Frames of a classic pcap file with Ethernet link type; a frame from the adapter's own
-    /// address is outbound. A missing file gives no frames.
+    /// Frames of a classic pcap file with Ethernet link type, with their time after the first; a
+    /// frame from the adapter's own address is outbound. A missing file gives no frames.
     /// </summary>
-    private static IEnumerable<KeyValuePair<uint, byte[]>> ReadPcap(string file)
+    private static List<KeyValuePair<KeyValuePair<uint, byte[]>, TimeSpan>> ReadPcap(string file)
     {
-        var frames = new List<KeyValuePair<uint, byte[]>>();
+        var frames = new List<KeyValuePair<KeyValuePair<uint, byte[]>, TimeSpan>>();
         if (string.IsNullOrEmpty(file) || !File.Exists(file))
             return frames;
         using (var reader = new BinaryReader(File.OpenRead(file)))
@@ -363,9 +374,11 @@ public static unsafe class NativeAdapterApi
                 throw new InvalidDataException("Not a little-endian pcap file: " + file);
             reader.ReadBytes(20);
             byte[] firstSource = null;
+            double? first = null;
             while (reader.BaseStream.Position + 16 <= reader.BaseStream.Length)
             {
-                reader.ReadBytes(8);
+                var time = reader.ReadUInt32() + reader.ReadUInt32() / 1e6;
+                first = first ?? time;
                 var captured = reader.ReadInt32();
                 reader.ReadInt32();
                 var data = reader.ReadBytes(captured);
@@ -375,7 +388,8 @@ public static unsafe class NativeAdapterApi
                 if (firstSource == null)
                     firstSource = data.Skip(6).Take(6).ToArray();
                 var outbound = data.Skip(6).Take(6).SequenceEqual(firstSource);
-                frames.Add(new KeyValuePair<uint, byte[]>(outbound ? PacketFlagOnSend : PacketFlagOnReceive, data));
+                frames.Add(new KeyValuePair<KeyValuePair<uint, byte[]>, TimeSpan>(
+                    new KeyValuePair<uint, byte[]>(outbound ? PacketFlagOnSend : PacketFlagOnReceive, data), TimeSpan.FromSeconds(time - first.Value)));
             }
         }
         return frames;

@@ -41,8 +41,10 @@ namespace NetBalancer.Tests
             return frame;
         }
 
-        internal static string Pcap(IEnumerable<byte[]> frames)
+        /// <summary>A pcap file of the frames, each captured the given seconds after the one before</summary>
+        internal static string Pcap(IEnumerable<byte[]> frames, uint gap = 0)
         {
+            uint second = 0;
             var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".pcap");
             using (var writer = new BinaryWriter(File.Create(file)))
             {
@@ -55,7 +57,8 @@ namespace NetBalancer.Tests
                 writer.Write(1);
                 foreach (var frame in frames)
                 {
-                    writer.Write(0);
+                    writer.Write(second);
+                    second += gap;
                     writer.Write(0);
                     writer.Write(frame.Length);
                     writer.Write(frame.Length);
@@ -114,6 +117,37 @@ namespace NetBalancer.Tests
                 Thread.Sleep(100);
             Assert.Contains("HTTPS", stored());
             Assert.Contains("DNS", stored());
+        }
+
+        [Fact]
+        public void BlockingAllTrafficHoldsWhatComesUntilItIsLifted()
+        {
+            // the second frame comes a second after the first
+            var frames = new[] { Frame(false, 17, 40000, 53, 10), Frame(false, 17, 40000, 53, 20) };
+            RegistrySettings.SetValue("DriverPcapFile", Pcap(frames, 1));
+            var adapter = NetworkAdapter.AllAdapters.First();
+            Func<long> passed = () => NativeAdapterApi.SentToAdapter + NativeAdapterApi.SentToStack;
+            long before = passed();
+
+            AdaptersManager.InitBalancing();
+            AdaptersManager.IsTrafficBlocked = true;
+            AdaptersManager.SetAdapterMonitoring(adapter.Id, true);
+            try
+            {
+                // the round in hand is finished, what comes after it waits
+                Thread.Sleep(2500);
+                Assert.Equal(1, passed() - before);
+                AdaptersManager.IsTrafficBlocked = false;
+                for (var i = 0; i < 50 && passed() - before < frames.Length; i++)
+                    Thread.Sleep(100);
+                Assert.Equal(frames.Length, passed() - before);
+            }
+            finally
+            {
+                AdaptersManager.IsTrafficBlocked = false;
+                AdaptersManager.SetAdapterMonitoring(adapter.Id, false);
+                AdaptersManager.StopBalancing(false);
+            }
         }
     }
 }
