@@ -36,10 +36,11 @@ namespace NetBalancer.Tests
         public static List<string> CloseDialogs(Form owner, Action action)
         {
             var captions = new List<string>();
+            var before = Application.OpenForms.Cast<Form>().ToList();
             var timer = new Timer { Interval = 50 };
             timer.Tick += delegate
             {
-                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != owner).ToList())
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != owner && !before.Contains(f)).ToList())
                 {
                     captions.Add(open.Text);
                     open.Close();
