@@ -141,7 +141,7 @@ namespace NetBalancer.Tests
                 Assert.Contains(typeof(MonitorStartProcessEvent), kinds);
                 Wait(() => IpcClient.GetSyncItems().Any(i => i.Reply == "OkReply"));
                 Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<ExternalIpChangedEvent>().Any(e => System.Net.IPAddress.IsLoopback(System.Net.IPAddress.Parse(e.IpV4))));
-                Assert.Contains(relay.Reports.SelectMany(r => r.Events), e => e is IconInfoEvent);
+                Wait(() => relay.Reports.SelectMany(r => r.Events).Any(e => e is IconInfoEvent));
                 Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", EventLog);
                 System.Diagnostics.EventLog.WriteEntry("NetBalancer tests", "written while syncing");
                 Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<SysEventLogEvent>().Any(e => e.SysEventLog.Any(l => l.Message == "written while syncing")));
