@@ -140,6 +140,10 @@ namespace NetBalancer.Tests
                 Assert.Contains(typeof(CpuLoadEvent), kinds);
                 Assert.Contains(typeof(MonitorStartProcessEvent), kinds);
                 Wait(() => IpcClient.GetSyncItems().Any(i => i.Reply == "OkReply"));
+                // the desk band is told of each sync: 0 answered OK, 2 not answered
+                if (DeskClient.IsInited) DeskClient.Unregister();
+                DeskClient.Init("Test");
+                Wait(() => DeskClient.GetLink().GetHolder(null).LastSyncResults?.Contains(0) == true);
                 Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<ExternalIpChangedEvent>().Any(e => System.Net.IPAddress.IsLoopback(System.Net.IPAddress.Parse(e.IpV4))));
                 Wait(() => relay.Reports.SelectMany(r => r.Events).Any(e => e is IconInfoEvent));
                 Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", EventLog);
@@ -182,6 +186,7 @@ namespace NetBalancer.Tests
                 Wait(() => IpcClient.GetSyncState().MachineState == SyncMachineState.WentOnline);
                 relay.Stop();
                 Wait(() => IpcClient.GetSyncState().MachineState == SyncMachineState.WentOffline);
+                Wait(() => DeskClient.GetLink().GetHolder(null).LastSyncResults.Contains(2));
                 relay = new StandInRelay("http://localhost:8091/");
                 Wait(() => IpcClient.GetSyncState().MachineState == SyncMachineState.WentOnline);
 

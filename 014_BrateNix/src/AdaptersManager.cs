@@ -472,7 +472,10 @@ public static partial class AdaptersManager
             // Syncs history; only lastest syncs
             SyncItem[] lastSyncs = PacketTracker.GetLastSyncs(10);
             InfoHolder.Instance.LastSyncs = lastSyncs.Select(p => p.Time).ToArray();
-            InfoHolder.Instance.LastSyncResults = lastSyncs.Select(p => p.Reply.StartsWith(nameof(Events.OkReply)) ? 0 : p.Reply.Split(':')[0].EndsWith("Reply") ? 1 : 2).ToArray();
+            // the band's codes: 0 an OK reply (of any kind), 1 another reply, 2 no reply
+            var replies = typeof(Events.Reply).Assembly.GetTypes().Where(t => typeof(Events.Reply).IsAssignableFrom(t)).ToList();
+            InfoHolder.Instance.LastSyncResults = lastSyncs.Select(p => replies.FirstOrDefault(t => t.Name == p.Reply.Split(':')[0]))
+                .Select(reply => reply == null ? 2 : typeof(Events.OkReply).IsAssignableFrom(reply) ? 0 : 1).ToArray();
 
             // Top apps
             HistoryData adapterProc = minutes.FirstOrDefault();
