@@ -86,8 +86,7 @@ namespace NetBalancer.Tests
                 var link = (IpcLink)Activator.GetObject(typeof(IpcLink), "ipc://NetBalancer/IPCLink");
                 Assert.Throws<SecurityException>(() => link.GetController(12345));
 
-                if (DeskClient.IsInited) DeskClient.Unregister();
-                DeskClient.Init("Test");
+                ConnectDesk();
                 InfoHolder holder = null;
                 for (var i = 0; i < 50 && holder?.WindowsServerName == null; i++)
                 {
@@ -98,6 +97,12 @@ namespace NetBalancer.Tests
 
                 Assert.True(service.Stop());
             }
+        }
+
+        private static void ConnectDesk()
+        {
+            if (DeskClient.IsInited) DeskClient.Unregister();
+            DeskClient.Init("Test");
         }
 
         // GetSyncState tells each change once, so a condition is asked once a round
@@ -141,8 +146,7 @@ namespace NetBalancer.Tests
                 Assert.Contains(typeof(MonitorStartProcessEvent), kinds);
                 Wait(() => IpcClient.GetSyncItems().Any(i => i.Reply == "OkReply"));
                 // the desk band is told of each sync: 0 answered OK, 2 not answered
-                if (DeskClient.IsInited) DeskClient.Unregister();
-                DeskClient.Init("Test");
+                ConnectDesk();
                 Wait(() => DeskClient.GetLink().GetHolder(null).LastSyncResults?.Contains(0) == true);
                 Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<ExternalIpChangedEvent>().Any(e => System.Net.IPAddress.IsLoopback(System.Net.IPAddress.Parse(e.IpV4))));
                 Wait(() => relay.Reports.SelectMany(r => r.Events).Any(e => e is IconInfoEvent));

@@ -384,6 +384,9 @@ public static partial class AdaptersManager
         return pids;
     }
 
+    // the kinds of reply a sync can get, by which the desk band is told how each went
+    private static readonly Type[] ReplyTypes = typeof(Events.Reply).Assembly.GetTypes().Where(t => typeof(Events.Reply).IsAssignableFrom(t)).ToArray();
+
     private static void UpdateDeskBandInfo()
     {
         try
@@ -473,8 +476,7 @@ public static partial class AdaptersManager
             SyncItem[] lastSyncs = PacketTracker.GetLastSyncs(10);
             InfoHolder.Instance.LastSyncs = lastSyncs.Select(p => p.Time).ToArray();
             // the band's codes: 0 an OK reply (of any kind), 1 another reply, 2 no reply
-            var replies = typeof(Events.Reply).Assembly.GetTypes().Where(t => typeof(Events.Reply).IsAssignableFrom(t)).ToList();
-            InfoHolder.Instance.LastSyncResults = lastSyncs.Select(p => replies.FirstOrDefault(t => t.Name == p.Reply.Split(':')[0]))
+            InfoHolder.Instance.LastSyncResults = lastSyncs.Select(p => ReplyTypes.FirstOrDefault(t => t.Name == p.Reply.Split(':')[0]))
                 .Select(reply => reply == null ? 2 : typeof(Events.OkReply).IsAssignableFrom(reply) ? 0 : 1).ToArray();
 
             // Top apps

@@ -195,26 +195,26 @@ public static class PacketTracker
         // the address this machine is seen under outside, from the lookup server of the setting ExternalIpServer
         var lookup = RegistrySettings.GetValue<string>("ExternalIpServer", null, false);
         if (info.ReportExternalIp && lookup != null)
-        {
-            string ip;
-            using (var client = new WebClient())
-                ip = client.DownloadString(lookup).Trim();
-            if (ip != lastExternalIp)
-                Send(new ExternalIpChangedEvent { IpV4 = ip });
-            lastExternalIp = ip;
-        }
+            Guarded(() =>
+            {
+                string ip;
+                using (var client = new WebClient())
+                    ip = client.DownloadString(lookup).Trim();
+                if (ip != lastExternalIp)
+                    Send(new ExternalIpChangedEvent { IpV4 = ip });
+                lastExternalIp = ip;
+            });
 
         if (info.ReportIcons)
             foreach (var path in ProcessDefaults.GetRunningProcesses().Select(p => p.ExecutablePath).Where(p => !string.IsNullOrEmpty(p)).Distinct())
             {
-                var hash = FileIconCache.GetIconHash(path);
-                if (ReportedIcons.Add(hash))
-                    Send(new IconInfoEvent { IconHash = hash, IconBytes = FileIconCache.GetIconBytes(path) });
+                var icon = Icon(path);
+                if (ReportedIcons.Add(icon.IconHash))
+                    Send(icon);
             }
 
         if (info.ReportSysEventLog)
-        {
-            try
+            Guarded(() =>
             {
                 // the entries of the system's application log written since the last report
                 var entries = new System.Diagnostics.EventLog("Application").Entries.Cast<System.Diagnostics.EventLogEntry>()
@@ -225,12 +225,7 @@ public static class PacketTracker
                     Send(new SysEventLogEvent { SysEventLog = entries });
                     lastEventLogEntry = entries.Max(entry => entry.TimeWritten);
                 }
-            }
-            catch (Exception ex)
-            {
-                ErrorReporter2.Report(ex);
-            }
-        }
+            });
 
         Announce("connections", info.ReportConnections, () => new MonitorStartConnectionEvent { Connections = connections.Select(ToInfo).ToArray() }, new MonitorStopConnectionEvent());
         Announce("processes", info.ReportProcesses, () => new MonitorStartProcessEvent
@@ -277,18 +272,32 @@ public static class PacketTracker
             }
 
         if (info.ReportCpuLoads)
-        {
-            try
+            Guarded(() =>
             {
                 if (cpu == null)
                     cpu = new System.Diagnostics.PerformanceCounter("Processor", "% Processor Time", "_Total");
                 Send(new CpuLoadEvent { Load = cpu.NextValue() });
-            }
-            catch (Exception ex)
-            {
-                ErrorReporter2.Report(ex);
-            }
+            });
+    }
+
+    /// <summary>
+    /// Collects one kind of data; where the platform or a server fails it, the others are still collected.
+    /// </summary>
+    private static void Guarded(Action collect)
+    {
+        try
+        {
+            collect();
         }
+        catch (Exception ex)
+        {
+            ErrorReporter2.Report(ex);
+        }
+    }
+
+    private static IconInfoEvent Icon(string path)
+    {
+        return new IconInfoEvent { IconHash = FileIconCache.GetIconHash(path), IconBytes = FileIconCache.GetIconBytes(path) };
     }
 
     private static Dictionary<string, ulong[]> lastTotals = new Dictionary<string, ulong[]>();
@@ -501,10 +510,7 @@ public static class PacketTracker
             // each command runs as it comes: none is pending
         }
         else if (command is IconRequestCommand)
-        {
-            var path = ((IconRequestCommand)command).ExecutablePath;
-            Send(new IconInfoEvent { IconHash = FileIconCache.GetIconHash(path), IconBytes = FileIconCache.GetIconBytes(path) });
-        }
+            Send(Icon(((IconRequestCommand)command).ExecutablePath));
         else if (command is RemoveActivationCommand)
             LicenseValidator.SaveRegistration(string.Empty, null, string.Empty);
         else if (command is ActivationCommand)
