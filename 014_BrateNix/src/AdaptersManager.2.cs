@@ -9,6 +9,21 @@ using BrateNix.NetBalancer.Core.Utils;
 
 public static partial class AdaptersManager
 {
+    // set as the service stops: a restart under way then starts nothing again
+    private static bool _exiting;
+
+    /// <summary>
+    /// Stops balancing for good, as the service stops. A restart under way (RequestRestart stops,
+    /// waits and starts again on a pool thread) would otherwise start balancing threads again, and
+    /// they would keep the stopped service's process alive.
+    /// </summary>
+    public static void StopBalancingForExit()
+    {
+        lock (_lockObject)
+            _exiting = true;
+        StopBalancing(false);
+    }
+
     /// <summary>
     /// Starts balancing: settings, the driver, the database, block lists, rules, filters, the
     /// adapters set to be monitored, the automatic priorities, the update thread and the jobs.
@@ -17,7 +32,7 @@ public static partial class AdaptersManager
     {
         lock (_lockObject)
         {
-            if (_wasInitialized)
+            if (_wasInitialized || _exiting)
                 return;
 
             CoreSettings.LoadSettings();

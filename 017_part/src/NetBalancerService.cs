@@ -29,7 +29,7 @@ public class NetBalancerService : ServiceBase
 
     protected override void OnStop()
     {
-        AdaptersManager.StopBalancing(false);
+        AdaptersManager.StopBalancingForExit();
         AdaptersManager.SaveSettings();
         CoreSettings.SaveSettings();
     }
