@@ -14,9 +14,17 @@ namespace NetBalancer.Tests
     /// <summary>
     /// The desk band in a plain window, as the BandHost example puts it, against the running service.
     /// </summary>
-    public class DeskBandTests : IClassFixture<ServiceTests.RunningService>
+    public class DeskBandTests : IClassFixture<DeskBandTests.Service>
     {
-        public DeskBandTests(ServiceTests.RunningService service)
+        /// <summary>The service with the tests' registry, where the band keeps its choices beside the service's</summary>
+        public sealed class Service : ServiceTests.RunningService
+        {
+            public Service() : base(Environment.GetEnvironmentVariable("HOME"))
+            {
+            }
+        }
+
+        public DeskBandTests(Service service)
         {
             ServiceTests.Connect();
         }
@@ -83,6 +91,9 @@ namespace NetBalancer.Tests
                 Item(band, "None").PerformClick();
             }
 
+            // the service saves the key that holds them, and reads them there
+            IpcClient.GetController().SetSetting("LevelSeverity", 50);
+            Assert.Equal("None", IpcClient.GetController().GetSetting("BandArrows", "Slim"));
             BandSM.ResetCache();
             using (var host = new Form())
             {
@@ -93,6 +104,7 @@ namespace NetBalancer.Tests
                 Assert.Equal("8 Kbit", Convertor.ToReadable(1024));
                 Assert.Equal("1 KB", Convertor.ToReadable(1024, true, true));
                 Item(band, "Bytes").PerformClick();
+                Item(band, "Slim").PerformClick();
                 Item(band, "Reverse down/up").PerformClick();
                 Item(band, "Show decimals").PerformClick();
             }

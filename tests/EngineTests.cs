@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using BrateNix.NetBalancer.Core.Adapters;
 using BrateNix.NetBalancer.Core.Utils.TrafficHistory;
-using Microsoft.FSharp.Collections;
-using Microsoft.FSharp.Control;
 using Xunit;
 
 namespace NetBalancer.Tests
@@ -76,13 +75,31 @@ namespace NetBalancer.Tests
                 Frame(true, 6, 50000, 443, 100), Frame(false, 6, 50000, 443, 1000), Frame(false, 6, 50000, 443, 1000),
                 Frame(true, 17, 40000, 53, 30), Frame(false, 17, 40000, 53, 90)
             };
-            RegistrySettings.SetValue("DriverPcapFile", Pcap(frames));
+            // a frame a second: the last second's flows are written when monitoring stops
+            RegistrySettings.SetValue("DriverPcapFile", Pcap(frames, 1));
             var adapter = NetworkAdapter.AllAdapters.First();
             long before = NativeAdapterApi.SentToAdapter + NativeAdapterApi.SentToStack;
             // the adapter's saved history may hold a service's traffic of a few seconds ago
             var started = DateTime.Now;
+            // the flows in the database file by their well-known ports' names, read apart from the
+            // engine's write queue (which its own reads write first)
+            Func<string, long> stored = name =>
+            {
+                using (var db = new SQLiteConnection("Data Source=" + SqlExecutor.DatabasePath, true))
+                {
+                    db.Open();
+                    var query = new SQLiteCommand("SELECT SUM(up + down) FROM traffic JOIN protocols ON protocols.id = traffic.protocol_id " +
+                        "WHERE protocols.name = @1 AND adapter_id = @2 AND at >= @3", db);
+                    query.Parameters.AddWithValue("@1", name);
+                    query.Parameters.AddWithValue("@2", adapter.InternalName);
+                    query.Parameters.AddWithValue("@3", TimeUtil.ToUnix(started));
+                    var sum = query.ExecuteScalar();
+                    return sum is DBNull ? 0 : (long)sum;
+                }
+            };
 
             AdaptersManager.InitBalancing();
+            long https = stored("HTTPS"), dns = stored("DNS");
             AdaptersManager.SetAdapterMonitoring(adapter.Id, true);
             for (var i = 0; i < 100 && NativeAdapterApi.SentToAdapter + NativeAdapterApi.SentToStack - before < frames.Length; i++)
                 Thread.Sleep(100);
@@ -109,14 +126,9 @@ namespace NetBalancer.Tests
             }
             Assert.False(adapter.IsMonitored);
 
-            // stopping writes the flows to the database, named by their well-known ports
-            Func<List<string>> stored = () => FSharpAsync.RunSynchronously(SqlExecutor.QueryRowsAsync(
-                "SELECT DISTINCT protocols.name FROM traffic JOIN protocols ON protocols.id = traffic.protocol_id", FSharpList<object>.Empty), null, null)
-                .Select(r => (string)r[0]).ToList();
-            for (var i = 0; i < 50 && stored().Count < 2; i++)
-                Thread.Sleep(100);
-            Assert.Contains("HTTPS", stored());
-            Assert.Contains("DNS", stored());
+            // stopping wrote all of it, the last second's too
+            Assert.Equal(frames.Take(3).Sum(f => f.Length), stored("HTTPS") - https);
+            Assert.Equal(frames.Skip(3).Sum(f => f.Length), stored("DNS") - dns);
         }
 
         [Fact]

@@ -31,8 +31,6 @@ namespace NetBalancer.Tests
                 WaitForService(true);
                 Run("store", "ActivationServer", "http://localhost:8090");
                 Run("store", "ReportServer", "http://localhost:8090");
-                // Mono's registry reaches its file a few seconds after a change
-                Thread.Sleep(5000);
             }
 
             public void Dispose()
@@ -119,7 +117,9 @@ namespace NetBalancer.Tests
             }
             Assert.Contains("Download limit: 500", Run("priorities"));
             Assert.Contains("[Sync]", Run("settings"));
-            Run("balancing", "true");
+            // the database settings are kept in the database that every run of the service shares
+            foreach (var c in new[] { "balancing true", "dpi true", "telemetry false", "virtual false", "flush 10", "resolution 1", "db true", "aggregation 7 60 30 3600" })
+                Run(c.Split(' '));
         }
 
         [Fact]
@@ -160,10 +160,15 @@ namespace NetBalancer.Tests
             Assert.Contains("me@example.com", report);
             Assert.Contains("\"BalancingEnabled\"", report);
 
+            // what the service is told is kept across a stop, in the registry and in the database
+            Run("severity", "33", "6");
+            Run("pruning", "33");
             Run("stop");
             Assert.Contains("Is service running: False", Run("status"));
             WaitForService(true);
             Assert.Contains("Is service running: True", Run("status"));
+            Assert.Contains("Level severity: 33", Run("settings"));
+            Assert.Contains("Data pruning age: 33 days", Run("database"));
         }
     }
 }

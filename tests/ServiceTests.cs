@@ -19,11 +19,15 @@ namespace NetBalancer.Tests
         /// </summary>
         internal static readonly string EventLog = "local:" + Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
-        public sealed class RunningService : IDisposable
+        public class RunningService : IDisposable
         {
             private readonly Process process;
 
-            public RunningService()
+            public RunningService() : this(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()))
+            {
+            }
+
+            protected RunningService(string home)
             {
                 var exe = typeof(NetBalancerService).Assembly.Location;
                 var info = new ProcessStartInfo("mono-service", "--debug -l:" + Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + " -d:" + Path.GetDirectoryName(exe) + " \"" + exe + "\"")
@@ -34,7 +38,7 @@ namespace NetBalancer.Tests
                 // Mono keeps an event log only where it is told to
                 info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = EventLog;
                 // a registry of its own (Mono keeps it under HOME), apart from the tests' in-process engine
-                info.EnvironmentVariables["HOME"] = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+                info.EnvironmentVariables["HOME"] = home;
                 process = Process.Start(info);
             }
 

@@ -280,7 +280,9 @@ public sealed partial class AdapterBalancer {
       var saveDataTimeout = SettingsReader.GetSetting<uint>("traffic-resolution", 1u);
       // A resolution of zero is raised to 1, the smallest bucket size passed to Flush.
       if (saveDataTimeout < 1u) saveDataTimeout = 1u;
-      this.statistics.Flush(TimeBuckets.GetBucketStart(DateTime.Now), saveDataTimeout);
+      this.statistics.Flush(TimeBuckets.GetBucketStart(DateTime.Now), saveDataTimeout).Wait();
+      // The database queues writes until a batch or a read: the last slot is written now.
+      SqlExecutor.RunBatchAsync(SqlExecutor.Speed.Fast).Wait();
 
       var adapters = new NativeAdapterApi.AdapterList();
       NativeAdapterApi.EnumAdapters(this.driverHandle, ref adapters);

@@ -35,18 +35,19 @@ public static partial class AdaptersManager
             if (_wasInitialized || _exiting)
                 return;
 
+            // the settings are read in part from the database
+            if (!Directory.Exists(AppConstants.CommonDataFolder))
+                Directory.CreateDirectory(AppConstants.CommonDataFolder);
+            SqlExecutor.Initialize(Path.Combine(AppConstants.CommonDataFolder, AppConstants.DatabaseFileName));
+
             CoreSettings.LoadSettings();
             CoreSettings.LoadSyncSettings();
             CoreSettings.ServiceStartTime = DateTime.Now;
-
-            if (!Directory.Exists(AppConstants.CommonDataFolder))
-                Directory.CreateDirectory(AppConstants.CommonDataFolder);
 
             _ndisHandle = NativeAdapterApi.OpenFilterDriver(AppConstants.DriverName);
             if (!NativeAdapterApi.IsHandleValid(_ndisHandle))
                 throw new DriverLoadException(AppConstants.DriverName);
 
-            SqlExecutor.Initialize(Path.Combine(AppConstants.CommonDataFolder, AppConstants.DatabaseFileName));
             BlockListManager.SetStoragePath(AppConstants.CommonDataFolder);
             BlockListManager.Load();
             _ruleEngine.LoadRules(AppConstants.RulesFilePath);

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using PacketDotNet;
 using BrateNix.NetBalancer.Core.Utils;
 
@@ -302,9 +303,10 @@ internal class FlowStatsCollector
 	}
 
 	/// <summary>
-	/// Stores all accumulated traffic data to DB and clears current cache.
+	/// Stores all accumulated traffic data to DB and clears current cache; the task ends when the
+	/// rows are queued for the database.
 	/// </summary>
-	public void Flush(DateTime ts, uint resolution)
+	public Task Flush(DateTime ts, uint resolution)
 	{
 		// Values are copied before clearing. A sample added between the read and Clear can be
 		// lost.
@@ -323,8 +325,7 @@ internal class FlowStatsCollector
 			bucket.Value.Clear();
 		}
 
-		if (dataToStore.Count > 0)
-			this.SendToDb(dataToStore, ts, resolution);
+		return dataToStore.Count > 0 ? this.SendToDb(dataToStore, ts, resolution) : Task.CompletedTask;
 	}
 
 	/// <summary>
@@ -362,7 +363,7 @@ internal class FlowStatsCollector
 	}
 
 	// rows are {hostpart, guid, value}
-	private async void SendToDb(IEnumerable<Tuple<ulong, Guid, ulong>> dto, DateTime ts, uint resolution)
+	private async Task SendToDb(IEnumerable<Tuple<ulong, Guid, ulong>> dto, DateTime ts, uint resolution)
 	{
 		try
 		{

@@ -9,42 +9,49 @@ using BrateNix.NetBalancer.Core.Utils;
 public static class RegistrySettings
 {
     private static readonly Dictionary<string, object> RegValues = new Dictionary<string, object>();
-    private static readonly RegistryKey HomeKey;
     private static RegistryKey _globalRegKey;
     private static readonly object OpLock = new object();
 
     public static readonly RegistryValue<DateTime> LastDxDiagSyncReport = new RegistryValue<DateTime>("LastDxDiagSyncReport", DateTime.MinValue);
 
-    static RegistrySettings()
+    /// <summary>
+    /// Opened for each use and closed after it, which writes a change at once: Mono's registry keeps a
+    /// process's own copy of an open key and writes all of it back, over what other processes wrote.
+    /// </summary>
+    private static RegistryKey HomeKey
     {
-        try
+        get
         {
-            HomeKey = Registry.CurrentUser.CreateSubKey("Software\\BrateNix\\NetBalancer");
-        }
-        catch (Exception ex)
-        {
-            ErrorReporter2.Report(ex);
+            try
+            {
+                return Registry.CurrentUser.CreateSubKey("Software\\BrateNix\\NetBalancer");
+            }
+            catch (Exception ex)
+            {
+                ErrorReporter2.Report(ex);
+                return null;
+            }
         }
     }
 
     public static T GetValue<T>(string name, T defaultVal, bool cached = true)
     {
-        return GetValue(HomeKey, name, defaultVal, cached);
+        using (var key = HomeKey) return GetValue(key, name, defaultVal, cached);
     }
 
     public static void SetValue<T>(string name, T val)
     {
-        SetValue(HomeKey, name, val);
+        using (var key = HomeKey) SetValue(key, name, val);
     }
 
     public static void SetDefaultUserValue<T>(string name, T val)
     {
-        SetValue(Registry.Users.CreateSubKey(".DEFAULT").CreateSubKey("Software\\BrateNix\\NetBalancer"), name, val);
+        using (var key = Registry.Users.CreateSubKey(".DEFAULT").CreateSubKey("Software\\BrateNix\\NetBalancer")) SetValue(key, name, val);
     }
 
     public static T GetDefaultUserValue<T>(string name, T defaultVal, bool cached = true)
     {
-        return GetValue(Registry.Users.CreateSubKey(".DEFAULT").CreateSubKey("Software\\BrateNix\\NetBalancer"), name, defaultVal, cached);
+        using (var key = Registry.Users.CreateSubKey(".DEFAULT").CreateSubKey("Software\\BrateNix\\NetBalancer")) return GetValue(key, name, defaultVal, cached);
     }
 
     public static void SetClassesValue<T>(string name, T val)

@@ -254,6 +254,8 @@ namespace BrateNix.NetBalancer.Core.Utils
             SettingsReader.SetSetting("db_aggregation_resolution_2", Settings.DbAggregationResolution2);
             SettingsReader.SetSetting("db_prune_age", Settings.DbPruneAge);
             SettingsReader.SetSetting("traffic-resolution", Settings.TrafficResolution);
+            // written now: the database queues them until a batch or a read, which a stop never reaches
+            SqlExecutor.RunBatchAsync(SqlExecutor.Speed.Fast).Wait();
         }
 
         public static void ResetSettings()
