@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.Drawing;
 using System.Linq;
 using System.Security;
 using System.Threading;
@@ -48,9 +50,15 @@ namespace NetBalancer.Tests
             Assert.True(condition());
         }
 
+        /// <summary>An item of the menu that a right-click on the band opens</summary>
         internal static ToolStripItem Item(DeskBand band, string text)
         {
-            var menu = (ContextMenuStrip)Call(band, "CreateMenu", band.Handle);
+            var shown = band.ContextMenuStrip;
+            var center = band.PointToScreen(new Point(band.Width / 2, band.Height / 2));
+            using (var click = Process.Start("xdotool", $"mousemove {center.X} {center.Y} sleep 0.5 click 3"))
+                Wait(() => click.HasExited && band.ContextMenuStrip != shown && band.ContextMenuStrip.Visible);
+            var menu = band.ContextMenuStrip;
+            menu.Close();
             return menu.Items.OfType<ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(i.DropDownItems.OfType<ToolStripItem>()))
                 .FirstOrDefault(i => i.Text == text);
         }
@@ -109,39 +117,68 @@ namespace NetBalancer.Tests
                 Item(band, "Show decimals").PerformClick();
             }
         }
+    }
+
+    public class DeskBandStopTests : IClassFixture<DeskBandTests.Service>
+    {
+        private readonly DeskBandTests.Service service;
+
+        public DeskBandStopTests(DeskBandTests.Service service)
+        {
+            this.service = service;
+            ServiceTests.Connect();
+        }
+
+        /// <summary>"Exit and stop service..." with the password typed into the window that asks for it; what the window says then</summary>
+        private static string StopWith(DeskBand band, string password)
+        {
+            string said = null;
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                var form = Application.OpenForms.OfType<PasswordForm>().FirstOrDefault();
+                if (form == null) return;
+                form.Controls.OfType<TextBox>().Single().Text = password;
+                ((Button)form.AcceptButton).PerformClick();
+                said = form.Controls.OfType<Label>().Single().Text;
+                form.Close();
+            };
+            timer.Start();
+            DeskBandTests.Item(band, "Exit and stop service...").PerformClick();
+            timer.Stop();
+            return said;
+        }
 
         [Fact]
-        public void StoppingTheServiceFromTheBandRefusesAWrongPassword()
+        public void TheBandStopsTheServiceWithItsPasswordOnly()
         {
             IpcClient.ChangePassword(null, "secret");
+            var settings = IpcClient.Settings;
+            settings.LevelSeverity = 44;
+            IpcClient.GetController().Settings = settings;
             try
             {
                 using (var host = new Form())
                 {
-                    var band = ShowBand(host);
-                    Wait(() => DeskClient.GetLink().IsPasswordProtected());
-                    string refusal = null;
-                    var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                    timer.Tick += delegate
-                    {
-                        var form = Application.OpenForms.OfType<PasswordForm>().FirstOrDefault();
-                        if (form == null) return;
-                        form.Controls.OfType<TextBox>().Single().Text = "wrong";
-                        ((Button)form.AcceptButton).PerformClick();
-                        refusal = form.Controls.OfType<Label>().Single().Text;
-                        form.Close();
-                    };
-                    timer.Start();
-                    Call(band, "StopService", null, EventArgs.Empty);
-                    timer.Stop();
-                    Assert.Equal("The password is incorrect.", refusal);
+                    var band = DeskBandTests.ShowBand(host);
+                    DeskBandTests.Wait(() => DeskClient.GetLink().IsPasswordProtected());
+                    Assert.Equal("The password is incorrect.", StopWith(band, "wrong"));
                     Assert.Throws<SecurityException>(() => DeskClient.GetLink().StopService(null));
                     Assert.True(IpcClient.BalancingEnabled);
+
+                    Assert.Equal("", StopWith(band, "secret"));
+                    Assert.True(service.Ended(20000));
                 }
             }
             finally
             {
-                IpcClient.ChangePassword("secret", null);
+                // started again, the service has what its stop saved; no password is left to the tests after
+                using (service.Ended(0) ? new DeskBandTests.Service() : null)
+                {
+                    ServiceTests.Connect();
+                    Assert.Equal(44, IpcClient.Settings.LevelSeverity);
+                    IpcClient.ChangePassword("secret", null);
+                }
             }
         }
     }

@@ -48,6 +48,11 @@ namespace NetBalancer.Tests
                 return process.WaitForExit(20000);
             }
 
+            public bool Ended(int milliseconds)
+            {
+                return process.WaitForExit(milliseconds);
+            }
+
             public void Dispose()
             {
                 if (!process.HasExited && !Stop())

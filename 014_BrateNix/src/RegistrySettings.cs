@@ -9,7 +9,6 @@ using BrateNix.NetBalancer.Core.Utils;
 public static class RegistrySettings
 {
     private static readonly Dictionary<string, object> RegValues = new Dictionary<string, object>();
-    private static RegistryKey _globalRegKey;
     private static readonly object OpLock = new object();
 
     public static readonly RegistryValue<DateTime> LastDxDiagSyncReport = new RegistryValue<DateTime>("LastDxDiagSyncReport", DateTime.MinValue);
@@ -33,6 +32,9 @@ public static class RegistrySettings
             }
         }
     }
+
+    /// <summary>The machine's key, opened for each use as HomeKey is</summary>
+    private static RegistryKey GlobalRegKey => Registry.ClassesRoot.CreateSubKey("CLSID\\{12275AF4-E724-470c-8B28-9121FBD34B89}\\InprocServer32");
 
     public static T GetValue<T>(string name, T defaultVal, bool cached = true)
     {
@@ -58,12 +60,8 @@ public static class RegistrySettings
     {
         try
         {
-            if (_globalRegKey == null)
-            {
-                _globalRegKey = Registry.ClassesRoot.CreateSubKey("CLSID\\{12275AF4-E724-470c-8B28-9121FBD34B89}\\InprocServer32");
-            }
-
-            SetValue(_globalRegKey, name.GetHashCode().ToString(CultureInfo.InvariantCulture), val);
+            using (var globalRegKey = GlobalRegKey)
+                SetValue(globalRegKey, name.GetHashCode().ToString(CultureInfo.InvariantCulture), val);
         }
         catch
         {
@@ -75,12 +73,8 @@ public static class RegistrySettings
     {
         try
         {
-            if (_globalRegKey == null)
-            {
-                _globalRegKey = Registry.ClassesRoot.CreateSubKey("CLSID\\{12275AF4-E724-470c-8B28-9121FBD34B89}\\InprocServer32");
-            }
-
-            return GetValue(_globalRegKey, name.GetHashCode().ToString(CultureInfo.InvariantCulture), defaultVal, cached);
+            using (var globalRegKey = GlobalRegKey)
+                return GetValue(globalRegKey, name.GetHashCode().ToString(CultureInfo.InvariantCulture), defaultVal, cached);
         }
         catch
         {
@@ -93,12 +87,8 @@ public static class RegistrySettings
     {
         try
         {
-            if (_globalRegKey == null)
-            {
-                _globalRegKey = Registry.ClassesRoot.CreateSubKey("CLSID\\{12275AF4-E724-470c-8B28-9121FBD34B89}\\InprocServer32");
-            }
-
-            _globalRegKey.DeleteValue(name.GetHashCode().ToString(CultureInfo.InvariantCulture));
+            using (var globalRegKey = GlobalRegKey)
+                globalRegKey.DeleteValue(name.GetHashCode().ToString(CultureInfo.InvariantCulture));
         }
         catch
         {

@@ -22,7 +22,15 @@ internal class PingMonitor
         if (this.ready)
         {
             this.ready = false;
-            SendPingAsync(this.ping, host, 60000);
+            try
+            {
+                SendPingAsync(this.ping, host, 60000);
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                // Mono looks the host up before sending and fails here, where .NET tells PingCompleted.
+                this.ready = true;
+            }
         }
     }
 

@@ -1287,8 +1287,16 @@ namespace BrateNix.NetBalancer.DeskBand
         /// </summary>
         public static System.Drawing.Point GetCursorPosition()
         {
-            GetCursorPos(out var point);
-            return point;
+            // Without user32 (Mono) the managed cursor tells it.
+            try
+            {
+                GetCursorPos(out var point);
+                return point;
+            }
+            catch (TypeLoadException)
+            {
+                return Cursor.Position;
+            }
         }
 
         /// <summary> 

@@ -211,7 +211,15 @@ namespace BrateNix.NetBalancer.DeskBand.Ipc
         private static void CBStop(object data)
         {
             var svc = new ServiceController(InfoHolder.Instance.WindowsServerName);
-            svc.Stop();
+            try
+            {
+                svc.Stop();
+            }
+            catch (NotImplementedException)
+            {
+                // No service control manager (Mono): mono-service stops its service on SIGTERM.
+                System.Diagnostics.Process.Start("kill", "-TERM " + System.Diagnostics.Process.GetCurrentProcess().Id);
+            }
         }
     }
 }
