@@ -26,25 +26,34 @@ namespace NetBalancer.Tests
             HotkeyManager.CheckForNewHotkeys(Notifier);
         }
 
+        /// <summary>Presses the keys on the display, as a user would, and waits until the hotkey's action is done</summary>
+        private static void Press(string keys, Func<bool> done)
+        {
+            using (var xdotool = System.Diagnostics.Process.Start("xdotool", "key " + keys))
+                xdotool.WaitForExit();
+            for (var i = 0; i < 50 && !done(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(100);
+            }
+            Assert.True(done());
+        }
+
         [Fact]
         public void BalancingHotkeyTogglesBalancingAndSaysSo()
         {
-            Assert.True(HotkeyNative.Press("Ctrl+Alt+B"));
+            Press("ctrl+alt+b", () => Icon.BalloonTipText == "Balancing was disabled with Ctrl+Alt+B");
             Assert.False(IpcClient.BalancingEnabled);
             Assert.Equal("Balancing disabled", Icon.BalloonTipTitle);
-            Assert.Equal("Balancing was disabled with Ctrl+Alt+B", Icon.BalloonTipText);
-            HotkeyNative.Press("Ctrl+Alt+B");
-            Assert.True(IpcClient.BalancingEnabled);
+            Press("ctrl+alt+b", () => IpcClient.BalancingEnabled);
         }
 
         [Fact]
         public void BlockingHotkeyTogglesTheBlockingOfAllTraffic()
         {
-            HotkeyNative.Press("Ctrl+Alt+K");
+            Press("ctrl+alt+k", () => Icon.BalloonTipText == "All traffic blocked with Ctrl+Alt+K");
             Assert.True(IpcClient.Enabled);
-            Assert.Equal("All traffic blocked with Ctrl+Alt+K", Icon.BalloonTipText);
-            HotkeyNative.Press("Ctrl+Alt+K");
-            Assert.False(IpcClient.Enabled);
+            Press("ctrl+alt+k", () => !IpcClient.Enabled);
         }
 
         [Fact]
@@ -53,9 +62,8 @@ namespace NetBalancer.Tests
             var controller = IpcClient.GetController();
             controller.TrafficFilters = new[] { new TrafficFilter { Name = "games", Hotkey = "Ctrl+Alt+G" } };
             HotkeyManager.CheckForNewHotkeys(Notifier);
-            Assert.True(HotkeyNative.Press("Ctrl+Alt+G"));
+            Press("ctrl+alt+g", () => Icon.BalloonTipText == "Filter 'games' disabled by global hotkey");
             Assert.False(controller.TrafficFilters.Single().Enabled);
-            Assert.Equal("Filter 'games' disabled by global hotkey", Icon.BalloonTipText);
 
             // unlicensed, the rules can't be read back: no rule hotkey is registered
             controller.TrafficRules = new[] { new TrafficRule { Name = "web", Hotkey = "Ctrl+Alt+W" } };
