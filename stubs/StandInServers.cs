@@ -1,7 +1,8 @@
 // Stand-in for the maker's servers that nbcmd reaches (not available here), on this machine: the
-// activation server always refuses, and the report server keeps each report it receives as a file
-// in a folder; with a third prefix, the sync relay (StandInRelay) answers there too. Run as:
-// StandInServers.exe <prefix such as http://localhost:8090/> <report folder> [relay prefix]
+// activation server always refuses, the report server keeps each report it receives as a file in a
+// folder, and the update server tells the version it is given and hands out the setup stand-in
+// (NetBalancerSetup.exe); with a relay prefix, the sync relay (StandInRelay) answers there too. Run as:
+// StandInServers.exe <prefix such as http://localhost:8090/> <report folder> [relay prefix or -] [version]
 using System;
 using System.IO;
 using System.Net;
@@ -10,7 +11,7 @@ using System.Threading;
 
 public static class StandInServers
 {
-    public static HttpListener Start(string prefix, string reportFolder)
+    public static HttpListener Start(string prefix, string reportFolder, string version = null)
     {
         var listener = new HttpListener();
         listener.Prefixes.Add(prefix);
@@ -21,7 +22,7 @@ public static class StandInServers
             {
                 try
                 {
-                    Answer(listener.GetContext(), reportFolder);
+                    Answer(listener.GetContext(), reportFolder, version);
                 }
                 catch (HttpListenerException)
                 {
@@ -34,12 +35,24 @@ public static class StandInServers
         return listener;
     }
 
-    private static void Answer(HttpListenerContext context, string reportFolder)
+    private static void Answer(HttpListenerContext context, string reportFolder, string version)
     {
         string answer;
-        if (context.Request.Url.AbsolutePath.EndsWith("/activate"))
+        var path = context.Request.Url.AbsolutePath;
+        if (path.EndsWith("/activate"))
         {
             answer = "ERROR:The registration code is not valid.";
+        }
+        else if (path.EndsWith("/api/internal/agent/version/full"))
+        {
+            answer = version;
+        }
+        else if (path.EndsWith("/downloads/NetBalancerSetup.exe"))
+        {
+            var setup = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NetBalancerSetup.exe"));
+            context.Response.OutputStream.Write(setup, 0, setup.Length);
+            context.Response.Close();
+            return;
         }
         else
         {
@@ -55,8 +68,8 @@ public static class StandInServers
 
     public static void Main(string[] args)
     {
-        Start(args[0], args[1]);
-        if (args.Length > 2)
+        Start(args[0], args[1], args.Length > 3 ? args[3] : null);
+        if (args.Length > 2 && args[2] != "-")
             new StandInRelay(args[2]);
         Thread.Sleep(Timeout.Infinite);
     }

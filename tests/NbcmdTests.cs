@@ -27,10 +27,11 @@ namespace NetBalancer.Tests
             public Host()
             {
                 Directory.CreateDirectory(Home);
-                servers = StandInServers.Start("http://localhost:8090/", Reports);
+                servers = StandInServers.Start("http://localhost:8090/", Reports, "9.12.4.0");
                 WaitForService(true);
                 Run("store", "ActivationServer", "http://localhost:8090");
                 Run("store", "ReportServer", "http://localhost:8090");
+                Run("store", "UpdateServer", "http://localhost:8090");
             }
 
             public void Dispose()
@@ -154,6 +155,8 @@ namespace NetBalancer.Tests
             Assert.Equal(BrateNix.Licensing.SerialsManager.GetMachineID().ToString(), Run("build").Trim());
             Assert.Equal("The registration code is not valid.", Run("register", "bob", "WRONG-CODE").Trim());
             Assert.Equal("", Run("activate"));
+            // the update server has this version: nothing to download
+            Assert.Equal("Checking for new version...\nThe application is already the newest version, exiting.", Run("au").Trim());
 
             Assert.Equal("Report sent.", Run("report", "it broke", "me@example.com").Trim());
             var report = Directory.GetFiles(host.Reports).Select(File.ReadAllText).Single(r => r.Contains("it broke"));

@@ -104,7 +104,7 @@ internal static class AgentMaintenance
 
                 WriteLine("Checking for new version...");
 
-                var request = WebRequest.Create(@"https://updates.example/api/internal/agent/version/full");
+                var request = WebRequest.Create(RegistrySettings.GetValue("UpdateServer", "https://updates.example", false) + "/api/internal/agent/version/full");
                 request.Method = "GET";
                 var response = request.GetResponse();
                 var dataStream = response.GetResponseStream();
@@ -149,7 +149,7 @@ internal static class AgentMaintenance
             }
         };
         client.DownloadFileCompleted += (sender, e) => updateData.DownloadCompleted = true;
-        client.DownloadFileAsync(new Uri(@"https://updates.example/downloads/NetBalancerSetup.exe"), tempFilePath);
+        client.DownloadFileAsync(new Uri(RegistrySettings.GetValue("UpdateServer", "https://updates.example", false) + "/downloads/NetBalancerSetup.exe"), tempFilePath);
 
         while (!updateData.DownloadCompleted && (DateTime.Now - downloadStarted).TotalMinutes < timeoutInMinutes)
         {
