@@ -70,7 +70,7 @@ public static class StandInServers
     {
         Start(args[0], args[1], args.Length > 3 ? args[3] : null);
         if (args.Length > 2 && args[2] != "-")
-            new StandInRelay(args[2]);
+            new StandInRelay(args[2], args[1]);
         Thread.Sleep(Timeout.Infinite);
     }
 }

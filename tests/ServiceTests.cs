@@ -126,10 +126,24 @@ namespace NetBalancer.Tests
             Assert.True(met, string.Join(" | ", IpcClient.GetSyncItems().Select(i => i.Reply)));
         }
 
+        private static readonly string RelayFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+        // what the relay was sent, from the reports it keeps in its folder
+        private static Event[] Reported()
+        {
+            return Directory.GetFiles(RelayFolder, "*.report").SelectMany(f => File.ReadAllText(f).FromJson<EventsReport>().Events).ToArray();
+        }
+
+        // a command for the relay to send, dropped into its folder
+        private static void Drop(Command command)
+        {
+            File.WriteAllText(Path.Combine(RelayFolder, Guid.NewGuid() + ".command"), command.ToJson());
+        }
+
         [Fact]
         public void SyncReportsToTheRelayAndRunsTheCommandsItsSettingsAccept()
         {
-            var relay = new StandInRelay("http://localhost:8091/");
+            var relay = new StandInRelay("http://localhost:8091/", RelayFolder);
             using (var service = new RunningService())
             {
                 Connect();
@@ -143,11 +157,11 @@ namespace NetBalancer.Tests
                 IpcClient.PollInterval = 1;
                 IpcClient.GetController().SyncSettings = sync;
 
-                Wait(() => relay.Reports.Count > 0);
-                Assert.Equal(IpcClient.MachineId, relay.Reports.First().MachineId);
+                Wait(() => Reported().Length > 0);
+                Assert.Equal(IpcClient.MachineId, Reported().First().MachineId);
                 // the first reports carry the system, the addresses, the icons of the running programs, ...
-                Wait(() => relay.Reports.SelectMany(r => r.Events).Any(e => e is CpuLoadEvent));
-                var kinds = relay.Reports.SelectMany(r => r.Events).Select(e => e.GetType()).ToArray();
+                Wait(() => Reported().Any(e => e is CpuLoadEvent));
+                var kinds = Reported().Select(e => e.GetType()).ToArray();
                 Assert.Contains(typeof(PingEvent), kinds);
                 Assert.Contains(typeof(SystemInfoEvent), kinds);
                 Assert.Contains(typeof(InternalIpChangedEvent), kinds);
@@ -157,39 +171,41 @@ namespace NetBalancer.Tests
                 // the desk band is told of each sync: 0 answered OK, 2 not answered
                 ConnectDesk();
                 Wait(() => DeskClient.GetLink().GetHolder(null).LastSyncResults?.Contains(0) == true);
-                Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<ExternalIpChangedEvent>().Any(e => System.Net.IPAddress.IsLoopback(System.Net.IPAddress.Parse(e.IpV4))));
-                Wait(() => relay.Reports.SelectMany(r => r.Events).Any(e => e is IconInfoEvent));
+                Wait(() => Reported().OfType<ExternalIpChangedEvent>().Any(e => System.Net.IPAddress.IsLoopback(System.Net.IPAddress.Parse(e.IpV4))));
+                Wait(() => Reported().Any(e => e is IconInfoEvent));
                 Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", EventLog);
                 System.Diagnostics.EventLog.WriteEntry("NetBalancer tests", "written while syncing");
-                Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<SysEventLogEvent>().Any(e => e.SysEventLog.Any(l => l.Message == "written while syncing")));
-                relay.Commands.Enqueue(new IconRequestCommand { ExecutablePath = typeof(NetBalancerService).Assembly.Location });
-                Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<AdminCommandResultEvent>().Any(e => e.Command == "IconRequestCommand" && e.Message == "Done."));
+                Wait(() => Reported().OfType<SysEventLogEvent>().Any(e => e.SysEventLog.Any(l => l.Message == "written while syncing")));
+                Drop(new IconRequestCommand { ExecutablePath = typeof(NetBalancerService).Assembly.Location });
+                Wait(() => Reported().OfType<AdminCommandResultEvent>().Any(e => e.Command == "IconRequestCommand" && e.Message == "Done."));
 
-                relay.Commands.Enqueue(new ChangeDefaultPriorityCommand { DefaultPriority = new PriorityInfo { DownloadPriority = PacketPriorityInfo.Limited, DownloadLimit = 777 } });
+                Drop(new ChangeDefaultPriorityCommand { DefaultPriority = new PriorityInfo { DownloadPriority = PacketPriorityInfo.Limited, DownloadLimit = 777 } });
                 Wait(() => IpcClient.Settings.DefaultPriority.DownloadLimit == 777);
-                relay.Commands.Enqueue(new SetFiltersCommand { Filters = new[] { new FilterInfo { Name = "from-relay", Enabled = true } } });
+                Drop(new SetFiltersCommand { Filters = new[] { new FilterInfo { Name = "from-relay", Enabled = true } } });
                 Wait(() => IpcClient.GetController().TrafficFilters.Any(f => f.Name == "from-relay"));
-                relay.Commands.Enqueue(new AddEditFilters { FilterData = new[] { new FilterInfo { Id = Guid.NewGuid(), Name = "added", Enabled = true } } });
+                Drop(new AddEditFilters { FilterData = new[] { new FilterInfo { Id = Guid.NewGuid(), Name = "added", Enabled = true } } });
                 Wait(() => IpcClient.GetController().TrafficFilters.Select(f => f.Name).OrderBy(n => n).SequenceEqual(new[] { "added", "from-relay" }));
                 // rules are taken in too; without a licence their first reading is refused
-                relay.Commands.Enqueue(new SetRulesCommand { Rules = new[] { new RuleInfo { Name = "from-relay", RemotePort = "80" } } });
-                Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<AdminCommandResultEvent>().Any(e => e.Command == "SetRulesCommand"));
+                Drop(new SetRulesCommand { Rules = new[] { new RuleInfo { Name = "from-relay", RemotePort = "80" } } });
+                Wait(() => Reported().OfType<AdminCommandResultEvent>().Any(e => e.Command == "SetRulesCommand"));
                 Assert.Throws<BrateNix.NetBalancer.Core.Exceptions.ProOnlyException>(() => IpcClient.GetController().TrafficRules);
 
                 sync.Info.AcceptAdminCommands = false;
                 sync.Info.ReportProcesses = false;
                 IpcClient.GetController().SyncSettings = sync;
-                relay.Commands.Enqueue(new ChangeDefaultPriorityCommand { DefaultPriority = new PriorityInfo { DownloadLimit = 888 } });
-                Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<AdminCommandResultEvent>().Any(e => e.Message == "Refused by the sync settings."));
+                Drop(new ChangeDefaultPriorityCommand { DefaultPriority = new PriorityInfo { DownloadLimit = 888 } });
+                Wait(() => Reported().OfType<AdminCommandResultEvent>().Any(e => e.Message == "Refused by the sync settings."));
                 Assert.Equal(777UL, IpcClient.Settings.DefaultPriority.DownloadLimit);
-                Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<MonitorStopProcessEvent>().Any());
+                Wait(() => Reported().OfType<MonitorStopProcessEvent>().Any());
+                // the relay is told what the settings are now
+                Wait(() => Reported().OfType<SyncSettingsEvent>().Any(e => e.IsSyncEnabled && !e.AcceptsCommands && !e.IsReportingProcesses && e.IsReportingConnections));
 
                 // traffic through a balanced adapter is reported per connection, process and protocol
                 var frames = new[] { EngineTests.Frame(true, 6, 50000, 443, 100), EngineTests.Frame(false, 6, 50000, 443, 1000) };
                 IpcClient.GetController().SetSetting("DriverPcapFile", EngineTests.Pcap(frames));
                 IpcClient.GetController().SetAdapterState(IpcClient.GetAdapters().First().Id, true);
-                Wait(() => relay.Reports.SelectMany(r => r.Events).OfType<ConnectionDataEvent>().Any());
-                var events = relay.Reports.SelectMany(r => r.Events).ToArray();
+                Wait(() => Reported().OfType<ConnectionDataEvent>().Any());
+                var events = Reported().ToArray();
                 Assert.Equal((ulong)frames.Sum(f => f.Length), events.OfType<ConnectionDataEvent>().Aggregate(0UL, (sum, e) => sum + e.Data.Downloaded + e.Data.Uploaded));
                 Assert.Contains(events, e => e is ConnectionOpenedEvent);
                 Assert.Contains(events, e => e is ProtocolDataEvent && ((ProtocolDataEvent)e).Data.Protocol == 6);
@@ -200,8 +216,15 @@ namespace NetBalancer.Tests
                 relay.Stop();
                 Wait(() => IpcClient.GetSyncState().MachineState == SyncMachineState.WentOffline);
                 Wait(() => DeskClient.GetLink().GetHolder(null).LastSyncResults.Contains(2));
-                relay = new StandInRelay("http://localhost:8091/");
+                relay = new StandInRelay("http://localhost:8091/", RelayFolder);
                 Wait(() => IpcClient.GetSyncState().MachineState == SyncMachineState.WentOnline);
+
+                // from two servers to one (the second answers): the next reports go to it
+                var changed = DateTime.Now;
+                sync.Info.AppServers = new[] { "localhost:8091" };
+                IpcClient.GetController().SyncSettings = sync;
+                Wait(() => IpcClient.GetSyncItems().Any(i => i.Time > changed && i.Reply == "OkReply"));
+                Assert.All(IpcClient.GetSyncItems().Where(i => i.Time > changed), i => Assert.Equal("OkReply", i.Reply));
 
                 sync.Info.Enabled = false;
                 IpcClient.GetController().SyncSettings = sync;

@@ -483,7 +483,10 @@ public static class PacketTracker
             SyncSettings.ResetServerIndex();
         }
         else if (command is SyncSettingsCommand)
+        {
             sync.Info = ((SyncSettingsCommand)command).Info;
+            SyncSettings.ResetServerIndex();
+        }
         else if (command is ChangeSyncPwdHash)
             sync.Info.PasswordHash = ((ChangeSyncPwdHash)command).NewHash;
         else if (command is RestartSyncCommand)
@@ -654,8 +657,33 @@ public static class PacketTracker
 
     public static void OnSyncSettingsChanged(SyncSettings oldSettings, SyncSettings newSettings)
     {
-        if (newSettings != null)
-            Send(new SyncSettingsEvent { IsSyncEnabled = newSettings.Info.Enabled });
+        if (newSettings == null)
+            return;
+        var info = newSettings.Info;
+        Send(new SyncSettingsEvent
+        {
+            IsSyncEnabled = info.Enabled,
+            AcceptsCommands = info.AcceptAdminCommands,
+            IsReportingConnections = info.ReportConnections,
+            IsReportingLoopbackConnection = info.ReportLoopbackConnections,
+            IsReportingProcesses = info.ReportProcesses,
+            IsReportingIcons = info.ReportIcons,
+            IsReportingPriorities = info.ReportPriorities,
+            IsReportingRules = info.ReportRules,
+            IsReportingFilters = info.ReportFilters,
+            IsReportingUrls = info.ReportUrls,
+            IsReportingCpuLoadPerProcess = info.ReportCpuLoads,
+            IsReportingSystemInfo = info.ReportSystemInfo,
+            IsReportingInternalIp = info.ReportInternalIp,
+            IsReportingExternalIp = info.ReportExternalIp,
+            IsReportingConnectionsTraffic = info.ReportConnectionsTraffic,
+            IsReportingProcessesTraffic = info.ReportProcessTrafByPid,
+            IsReportingRulesTraffic = info.ReportRulesTraf,
+            IsReportingFiltersTraffic = info.ReportFiltersTraf,
+            IsReportingProtocolsTraffic = info.ReportProtocolsTraf,
+            IsReportingSysEventLog = info.ReportSysEventLog,
+            AlertWhenSyncIsOffline = newSettings.AlertWhenSyncIsOffline
+        });
     }
 
     public static void SetUserData(string operation, string before, string after)

@@ -156,7 +156,8 @@ public static class RegistrySettings
             {
                 lock (OpLock)
                 {
-                    if (RegValues.TryGetValue(name, out value))
+                    // a value stored in another form (nbcmd stores text) is read again from the registry
+                    if (RegValues.TryGetValue(name, out value) && value is T)
                     return (T)value;
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Events;
 using BrateNix.NetBalancer.Core.Priorities;
 
@@ -58,6 +59,9 @@ namespace BrateNix.NetBalancer.Core.Utils
             set
             {
                 PacketTracker.OnSyncSettingsChanged(syncSettings, value);
+                // a changed list of servers is taken from its first, so that the index stays within it
+                if (!(value.Info.AppServers ?? new string[0]).SequenceEqual(syncSettings.Info.AppServers ?? new string[0]))
+                    SyncSettings.ResetServerIndex();
                 syncSettings = value;
 
                 if (syncSettings.Info.Enabled)
