@@ -140,6 +140,8 @@ namespace NetBalancer.Tests
             {
                 Assert.Equal(Environment.MachineName, Field<TextBox>(form, "_machine").Text);
                 Assert.Equal(string.Join(", ", MachineInfoReader.GetNetworkCardMac()), Field<TextBox>(form, "_mac").Text);
+                // it opens with every identifier ticked, and the machine's ID of them all
+                Assert.Equal(BrateNix.Licensing.SerialsManager.GetMachineID().ToString(), Field<TextBox>(form, "_id").Text);
                 Field<CheckBox>(form, "_all").Checked = true;
                 Field<CheckBox>(form, "_all").Checked = false;
                 Assert.Equal("000000", Field<TextBox>(form, "_id").Text);

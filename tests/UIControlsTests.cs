@@ -67,6 +67,30 @@ namespace NetBalancer.Tests
         }
 
         [Fact]
+        public void SvgLinkLabelDrawsItsImageInItsPadding()
+        {
+            using (var form = new Form())
+            {
+                var link = new SvgLinkLabel { Text = "Traffic", Size = new Size(150, 30), Padding = new Padding(24, 0, 0, 0) };
+                link.SvgMarkup = "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"16\" height=\"16\"><circle cx=\"8\" cy=\"8\" r=\"7\" fill=\"black\"/></svg>";
+                form.Controls.Add(link);
+                form.Show();
+                for (var i = 0; i < 10; i++)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(50);
+                }
+                // what the screen shows at the circle's middle, centred in the left padding
+                using (var shown = new Bitmap(1, 1))
+                {
+                    using (var screen = Graphics.FromImage(shown))
+                        screen.CopyFromScreen(link.PointToScreen(new Point(11, 15)), Point.Empty, new Size(1, 1));
+                    Assert.NotEqual(link.BackColor.ToArgb(), shown.GetPixel(0, 0).ToArgb());
+                }
+            }
+        }
+
+        [Fact]
         public void PortListListsTheKnownPorts()
         {
             var ports = new PortListControl().Controls.OfType<ListBox>().Single().Items.Cast<string>().ToList();

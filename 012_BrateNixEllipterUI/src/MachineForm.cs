@@ -122,6 +122,7 @@ namespace BrateNix.Ellipter.UI
             UpdateCheckSum16( _userSid.Text, _userSidChkMd5, _userSidChkCrc );
             _machineSid.Text = MachineInfoReader.GetMachineSid();
             UpdateCheckSum16( _machineSid.Text, _machineSidChkMd5, _machineSidChkCrc );
+            _updateID();
         }
         private void UpdateCheckSum16( string str, TextBox textMd5, TextBox textCrc )
         {

@@ -396,6 +396,8 @@ public partial class SvgLinkLabel : LinkLabel
                 }
                 // With 24 px padding and a 22 px icon, the centre is 12 and x = 12 - 11 - 1 = 0.
                 Point imageLocation = new Point(point.X - bitmap.Width / 2 - 1, point.Y - bitmap.Height / 2);
+                // Mono's base.OnPaint leaves the clip on the link's text, where the icon is not.
+                value.Graphics.ResetClip();
                 value.Graphics.DrawImage(bitmap, imageLocation);
             }
         }
