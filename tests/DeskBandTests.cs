@@ -54,8 +54,9 @@ namespace NetBalancer.Tests
         internal static ToolStripItem Item(DeskBand band, string text)
         {
             var shown = band.ContextMenuStrip;
-            var center = band.PointToScreen(new Point(band.Width / 2, band.Height / 2));
-            using (var click = Process.Start("xdotool", $"mousemove {center.X} {center.Y} sleep 0.5 click 3"))
+            Point center = band.PointToScreen(new Point(band.Width / 2, band.Height / 2)), below = band.PointToScreen(new Point(band.Width / 2, band.Height + 40));
+            // the mouse leaves the band again, so that its traffic window doesn't pop up in later tests
+            using (var click = Process.Start("xdotool", $"mousemove {center.X} {center.Y} sleep 0.5 click 3 mousemove {below.X} {below.Y}"))
                 Wait(() => click.HasExited && band.ContextMenuStrip != shown && band.ContextMenuStrip.Visible);
             var menu = band.ContextMenuStrip;
             menu.Close();

@@ -86,10 +86,10 @@ namespace NetBalancer.Tests
             Func<string, long> stored = name =>
             {
                 using (var db = new SQLiteConnection("Data Source=" + SqlExecutor.DatabasePath, true))
+                using (var query = new SQLiteCommand("SELECT SUM(up + down) FROM traffic JOIN protocols ON protocols.id = traffic.protocol_id " +
+                    "WHERE protocols.name = @1 AND adapter_id = @2 AND at >= @3", db))
                 {
                     db.Open();
-                    var query = new SQLiteCommand("SELECT SUM(up + down) FROM traffic JOIN protocols ON protocols.id = traffic.protocol_id " +
-                        "WHERE protocols.name = @1 AND adapter_id = @2 AND at >= @3", db);
                     query.Parameters.AddWithValue("@1", name);
                     query.Parameters.AddWithValue("@2", adapter.InternalName);
                     query.Parameters.AddWithValue("@3", TimeUtil.ToUnix(started));

@@ -38,6 +38,11 @@ public static class RegistrySettings
 
     public static T GetValue<T>(string name, T defaultVal, bool cached = true)
     {
+        object value;
+        // what the cache answers needs no opening of the key
+        lock (OpLock)
+            if (cached && RegValues.TryGetValue(name, out value) && value is T)
+                return (T)value;
         using (var key = HomeKey) return GetValue(key, name, defaultVal, cached);
     }
 
