@@ -89,6 +89,7 @@ internal static class AgentMaintenance
     public static void UpdateToLatestVersion(string[] args)
     {
         var updateData = new DownloadState();
+        var updateServer = RegistrySettings.GetValue("UpdateServer", "https://updates.example", false);
 
         int timeoutInMinutes = 10;
         if (args.Length > 0)
@@ -104,7 +105,7 @@ internal static class AgentMaintenance
 
                 WriteLine("Checking for new version...");
 
-                var request = WebRequest.Create(RegistrySettings.GetValue("UpdateServer", "https://updates.example", false) + "/api/internal/agent/version/full");
+                var request = WebRequest.Create(updateServer + "/api/internal/agent/version/full");
                 request.Method = "GET";
                 var response = request.GetResponse();
                 var dataStream = response.GetResponseStream();
@@ -149,7 +150,7 @@ internal static class AgentMaintenance
             }
         };
         client.DownloadFileCompleted += (sender, e) => updateData.DownloadCompleted = true;
-        client.DownloadFileAsync(new Uri(RegistrySettings.GetValue("UpdateServer", "https://updates.example", false) + "/downloads/NetBalancerSetup.exe"), tempFilePath);
+        client.DownloadFileAsync(new Uri(updateServer + "/downloads/NetBalancerSetup.exe"), tempFilePath);
 
         while (!updateData.DownloadCompleted && (DateTime.Now - downloadStarted).TotalMinutes < timeoutInMinutes)
         {

@@ -38,12 +38,7 @@ public static class RegistrySettings
 
     public static T GetValue<T>(string name, T defaultVal, bool cached = true)
     {
-        object value;
-        // what the cache answers needs no opening of the key
-        lock (OpLock)
-            if (cached && RegValues.TryGetValue(name, out value) && value is T)
-                return (T)value;
-        using (var key = HomeKey) return GetValue(key, name, defaultVal, cached);
+        return GetValue(() => HomeKey, name, defaultVal, cached);
     }
 
     public static void SetValue<T>(string name, T val)
@@ -58,7 +53,7 @@ public static class RegistrySettings
 
     public static T GetDefaultUserValue<T>(string name, T defaultVal, bool cached = true)
     {
-        using (var key = Registry.Users.CreateSubKey(".DEFAULT").CreateSubKey("Software\\BrateNix\\NetBalancer")) return GetValue(key, name, defaultVal, cached);
+        return GetValue(() => Registry.Users.CreateSubKey(".DEFAULT").CreateSubKey("Software\\BrateNix\\NetBalancer"), name, defaultVal, cached);
     }
 
     public static void SetClassesValue<T>(string name, T val)
@@ -78,8 +73,7 @@ public static class RegistrySettings
     {
         try
         {
-            using (var globalRegKey = GlobalRegKey)
-                return GetValue(globalRegKey, name.GetHashCode().ToString(CultureInfo.InvariantCulture), defaultVal, cached);
+            return GetValue(() => GlobalRegKey, name.GetHashCode().ToString(CultureInfo.InvariantCulture), defaultVal, cached);
         }
         catch
         {
@@ -151,7 +145,8 @@ public static class RegistrySettings
         }
     }
     
-    private static T GetValue<T>(RegistryKey regKey, string name, T defaultVal, bool cached)
+    /// <summary>The key is opened only when the cache doesn't answer</summary>
+    private static T GetValue<T>(Func<RegistryKey> openKey, string name, T defaultVal, bool cached)
     {
         try
         {
@@ -167,7 +162,9 @@ public static class RegistrySettings
                 }
             }
 
-            var regVal = regKey.GetValue(name, null);
+            object regVal;
+            using (var regKey = openKey())
+                regVal = regKey.GetValue(name, null);
 
             if (regVal == null)
             {
