@@ -204,7 +204,8 @@ namespace NetBalancer.Tests
                 var frames = new[] { EngineTests.Frame(true, 6, 50000, 443, 100), EngineTests.Frame(false, 6, 50000, 443, 1000) };
                 IpcClient.GetController().SetSetting("DriverPcapFile", EngineTests.Pcap(frames));
                 IpcClient.GetController().SetAdapterState(IpcClient.GetAdapters().First().Id, true);
-                Wait(() => Reported().OfType<ConnectionDataEvent>().Any());
+                // the two frames' traffic may come in two reports
+                Wait(() => Reported().OfType<ConnectionDataEvent>().Aggregate(0UL, (sum, e) => sum + e.Data.Downloaded + e.Data.Uploaded) >= (ulong)frames.Sum(f => f.Length));
                 var events = Reported().ToArray();
                 Assert.Equal((ulong)frames.Sum(f => f.Length), events.OfType<ConnectionDataEvent>().Aggregate(0UL, (sum, e) => sum + e.Data.Downloaded + e.Data.Uploaded));
                 Assert.Contains(events, e => e is ConnectionOpenedEvent);
