@@ -30,6 +30,10 @@ public static partial class AdaptersManager
     /// Lock object
     /// </summary>
     static readonly object _lockObject = new object();
+    // one change of an adapter's monitoring at a time: the update thread's RefreshAdapters and a client's
+    // SetAdapterMonitoring could each start a balancer for the same adapter, and the one left out of
+    // _managedAdapters was never stopped (its threads kept the stopped service's process alive)
+    static readonly object _monitoringLock = new object();
 
     static IntPtr _ndisHandle;
 
@@ -601,28 +605,31 @@ public static partial class AdaptersManager
     /// <param name="enabled">Whether the adapter should be managed</param>
     public static void SetAdapterMonitoring(int adapterId, bool enabled)
     {
-        //we save settings anyway
-        RegistrySettings.SetValue<bool>("MonitorAdapter" + adapterId, enabled);
-
-        AdapterBalancer monitor = FindMonitor(adapterId);
-
-        if (monitor != null && !enabled)
+        lock (_monitoringLock)
         {
-            monitor.Stop();
-            // The array is replaced, not edited in place, so readers looping over the old array
-            // are not affected.
-            _managedAdapters = _managedAdapters.Where(p => p != monitor).ToArray();
-        }
-        else if (monitor == null && enabled)
-        {
-            var sysAdapter = NetworkAdapter.GetAdapterById(adapterId);
+            //we save settings anyway
+            RegistrySettings.SetValue<bool>("MonitorAdapter" + adapterId, enabled);
 
-            monitor = new AdapterBalancer(sysAdapter, _ruleEngine);
-            monitor.PriorityChanged += OnPriorityChanged;
+            AdapterBalancer monitor = FindMonitor(adapterId);
 
-            // A new adapter starts in the current global block state.
-            monitor.StartBalancing(_ndisHandle, IsTrafficBlocked);
-            _managedAdapters = _managedAdapters.Concat(new[] { monitor }).ToArray();
+            if (monitor != null && !enabled)
+            {
+                monitor.Stop();
+                // The array is replaced, not edited in place, so readers looping over the old array
+                // are not affected.
+                _managedAdapters = _managedAdapters.Where(p => p != monitor).ToArray();
+            }
+            else if (monitor == null && enabled)
+            {
+                var sysAdapter = NetworkAdapter.GetAdapterById(adapterId);
+
+                monitor = new AdapterBalancer(sysAdapter, _ruleEngine);
+                monitor.PriorityChanged += OnPriorityChanged;
+
+                // A new adapter starts in the current global block state.
+                monitor.StartBalancing(_ndisHandle, IsTrafficBlocked);
+                _managedAdapters = _managedAdapters.Concat(new[] { monitor }).ToArray();
+            }
         }
     }
 
