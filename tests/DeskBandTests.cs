@@ -89,6 +89,12 @@ namespace NetBalancer.Tests
         [Fact]
         public void MenuChoicesAreSavedAndReadAfterARestart()
         {
+            // the service saves the key that holds them meanwhile, and reads them there
+            var chosen = false;
+            var saves = System.Threading.Tasks.Task.Run(() =>
+            {
+                for (; !chosen; Thread.Sleep(100)) IpcClient.GetController().SaveSettingsAsync();
+            });
             using (var host = new Form())
             {
                 var band = ShowBand(host);
@@ -100,7 +106,8 @@ namespace NetBalancer.Tests
                 Item(band, "None").PerformClick();
             }
 
-            // the service saves the key that holds them, and reads them there
+            chosen = true;
+            saves.Wait();
             IpcClient.GetController().SetSetting("LevelSeverity", 50);
             Assert.Equal("None", IpcClient.GetController().GetSetting("BandArrows", "Slim"));
             BandSM.ResetCache();

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
+using System.IO;
+using System.Threading;
 using Microsoft.Win32;
 using BrateNix.NetBalancer.Core.Priorities;
 using BrateNix.NetBalancer.Core.Utils;
@@ -10,6 +12,7 @@ public static class RegistrySettings
 {
     private static readonly Dictionary<string, object> RegValues = new Dictionary<string, object>();
     private static readonly object OpLock = new object();
+    private static readonly object KeyUse = new object();
 
     public static readonly RegistryValue<DateTime> LastDxDiagSyncReport = new RegistryValue<DateTime>("LastDxDiagSyncReport", DateTime.MinValue);
 
@@ -36,6 +39,34 @@ public static class RegistrySettings
     /// <summary>The machine's key, opened for each use as HomeKey is</summary>
     private static RegistryKey GlobalRegKey => Registry.ClassesRoot.CreateSubKey("CLSID\\{12275AF4-E724-470c-8B28-9121FBD34B89}\\InprocServer32");
 
+    /// <summary>
+    /// A key's use while no other process uses one: Mono's registry loads a key's whole file when the key is opened
+    /// and writes all of it in place when it is closed, so another process would read it half-written, or write back
+    /// over it what it had loaded before.
+    /// </summary>
+    public static object Use(Func<RegistryKey> openKey, Func<RegistryKey, object> use)
+    {
+        lock (KeyUse)
+        using (var others = new FileStream(Path.Combine(Path.GetTempPath(), "BrateNix.NetBalancer.registry.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+        {
+            while (true)
+            {
+                try
+                {
+                    others.Lock(0, 1);
+                    break;
+                }
+                catch (IOException)
+                {
+                    Thread.Sleep(10);
+                }
+            }
+
+            using (var key = openKey())
+                return use(key);
+        }
+    }
+
     public static T GetValue<T>(string name, T defaultVal, bool cached = true)
     {
         return GetValue(() => HomeKey, name, defaultVal, cached);
@@ -43,12 +74,12 @@ public static class RegistrySettings
 
     public static void SetValue<T>(string name, T val)
     {
-        using (var key = HomeKey) SetValue(key, name, val);
+        Use(() => HomeKey, key => SetValue(key, name, val));
     }
 
     public static void SetDefaultUserValue<T>(string name, T val)
     {
-        using (var key = Registry.Users.CreateSubKey(".DEFAULT").CreateSubKey("Software\\BrateNix\\NetBalancer")) SetValue(key, name, val);
+        Use(() => Registry.Users.CreateSubKey(".DEFAULT").CreateSubKey("Software\\BrateNix\\NetBalancer"), key => SetValue(key, name, val));
     }
 
     public static T GetDefaultUserValue<T>(string name, T defaultVal, bool cached = true)
@@ -60,8 +91,7 @@ public static class RegistrySettings
     {
         try
         {
-            using (var globalRegKey = GlobalRegKey)
-                SetValue(globalRegKey, name.GetHashCode().ToString(CultureInfo.InvariantCulture), val);
+            Use(() => GlobalRegKey, globalRegKey => SetValue(globalRegKey, name.GetHashCode().ToString(CultureInfo.InvariantCulture), val));
         }
         catch
         {
@@ -86,8 +116,11 @@ public static class RegistrySettings
     {
         try
         {
-            using (var globalRegKey = GlobalRegKey)
+            Use(() => GlobalRegKey, globalRegKey =>
+            {
                 globalRegKey.DeleteValue(name.GetHashCode().ToString(CultureInfo.InvariantCulture));
+                return null;
+            });
         }
         catch
         {
@@ -102,7 +135,7 @@ public static class RegistrySettings
         }
     }
 
-    private static void SetValue<T>(RegistryKey regKey, string name, T val)
+    private static object SetValue<T>(RegistryKey regKey, string name, T val)
     {
         try
         {
@@ -143,6 +176,8 @@ public static class RegistrySettings
         {
             ErrorReporter2.Report(ex);
         }
+
+        return null;
     }
     
     /// <summary>The key is opened only when the cache doesn't answer</summary>
@@ -162,9 +197,7 @@ public static class RegistrySettings
                 }
             }
 
-            object regVal;
-            using (var regKey = openKey())
-                regVal = regKey.GetValue(name, null);
+            var regVal = Use(openKey, regKey => regKey.GetValue(name, null));
 
             if (regVal == null)
             {

@@ -46,8 +46,9 @@ namespace BrateNix.NetBalancer.DeskBand.Utils
 
         private string Read()
         {
-            using (var key = RegistryKey.OpenBaseKey(hive, RegistryView.Default).OpenSubKey(path))
-                return key == null ? string.Empty : string.Join("\n", key.GetValueNames().Select(name => name + "=" + key.GetValue(name)));
+            // as the settings' own uses do, so that a change of another process is never read half-written
+            return (string)RegistrySettings.Use(() => RegistryKey.OpenBaseKey(hive, RegistryView.Default).OpenSubKey(path),
+                key => key == null ? string.Empty : string.Join("\n", key.GetValueNames().Select(name => name + "=" + key.GetValue(name))));
         }
     }
 }
