@@ -38,10 +38,12 @@ static class HotkeyNative
     /// <returns>the hotkey's id, or 0 when it is taken already or its keys are unknown here</returns>
     public static int RegisterHotkey(string hotkey, Action action)
     {
+        Hotkey key;
+        int id;
         lock (Registered)
         {
             if (Registered.ContainsKey(hotkey) || !Open()) return 0;
-            var key = new Hotkey { Action = action, Context = SynchronizationContext.Current };
+            key = new Hotkey { Action = action, Context = SynchronizationContext.Current };
             foreach (var part in hotkey.Split('+'))
             {
                 switch (part.Trim().ToLowerInvariant())
@@ -59,27 +61,46 @@ static class HotkeyNative
             }
             if (key.Keycode == 0) return 0;
             Registered[hotkey] = key;
-            Requests.Enqueue(() =>
-            {
-                foreach (var locks in Locks)
-                    XGrabKey(display, key.Keycode, key.Modifiers | locks, XDefaultRootWindow(display), false, GrabModeAsync, GrabModeAsync);
-            });
-            return ++lastId;
+            id = ++lastId;
         }
+        Request(() =>
+        {
+            foreach (var locks in Locks)
+                XGrabKey(display, key.Keycode, key.Modifiers | locks, XDefaultRootWindow(display), false, GrabModeAsync, GrabModeAsync);
+        });
+        return id;
     }
 
     public static void UnregisterHotkey(string hotkey)
     {
+        Hotkey key;
         lock (Registered)
         {
-            Hotkey key;
             if (!Registered.TryGetValue(hotkey, out key)) return;
             Registered.Remove(hotkey);
+        }
+        Request(() =>
+        {
+            foreach (var locks in Locks)
+                XUngrabKey(display, key.Keycode, key.Modifiers | locks, XDefaultRootWindow(display));
+        });
+    }
+
+    /// <summary>
+    /// Has the listening thread, which owns the grabbing connection, do a request, and waits until the display
+    /// has done it: a hotkey is in force when RegisterHotKey returns, and free when UnregisterHotKey does.
+    /// </summary>
+    private static void Request(Action request)
+    {
+        using (var done = new ManualResetEventSlim())
+        {
             Requests.Enqueue(() =>
             {
-                foreach (var locks in Locks)
-                    XUngrabKey(display, key.Keycode, key.Modifiers | locks, XDefaultRootWindow(display));
+                request();
+                XSync(display, false);
+                done.Set();
             });
+            done.Wait();
         }
     }
 
@@ -135,6 +156,9 @@ static class HotkeyNative
 
     [DllImport("libX11.so.6")]
     private static extern IntPtr XOpenDisplay(string name);
+
+    [DllImport("libX11.so.6")]
+    private static extern int XSync(IntPtr display, bool discard);
 
     [DllImport("libX11.so.6")]
     private static extern IntPtr XDefaultRootWindow(IntPtr display);
