@@ -135,7 +135,6 @@ static class HotkeyNative
         {
             Action request;
             while (Requests.TryDequeue(out request)) request();
-            XFlush(display);
             while (XPending(display) > 0)
             {
                 XNextEvent(display, ev);
@@ -180,7 +179,4 @@ static class HotkeyNative
 
     [DllImport("libX11.so.6")]
     private static extern int XNextEvent(IntPtr display, IntPtr ev);
-
-    [DllImport("libX11.so.6")]
-    private static extern int XFlush(IntPtr display);
 }
