@@ -142,6 +142,35 @@ namespace NetBalancer.Tests
         }
 
         [Fact]
+        public void EventsWaitingForTheRelayGoWithAReportWhenTheSchedulerSendsUsageInfo()
+        {
+            var folder = TempFile("");
+            var relay = new StandInRelay("http://localhost:8092/", folder);
+            ConfigStore.PollInterval = 1;
+            CoreSettings.SyncSettings = new SyncSettings { Info = { Enabled = true, AppServers = new[] { "localhost:8092" } } };
+            try
+            {
+                // a command's result queued between reports, and the scheduler's minute job run right after it
+                PacketTracker.Send(new AdminCommandResultEvent { Command = "queued", Message = "Done." });
+                PacketTracker.SendUsageInfo();
+                var sent = false;
+                for (var i = 0; i < 100 && !sent; i++)
+                {
+                    System.Threading.Thread.Sleep(200);
+                    sent = Directory.GetFiles(folder, "*.report").SelectMany(f => File.ReadAllText(f).FromJson<EventsReport>().Events)
+                        .OfType<AdminCommandResultEvent>().Any(e => e.Command == "queued");
+                }
+                Assert.True(sent);
+            }
+            finally
+            {
+                CoreSettings.SyncSettings = new SyncSettings();
+                ConfigStore.PollInterval = 60;
+                relay.Stop();
+            }
+        }
+
+        [Fact]
         public void TrafficHistoryRollsUpAndSaves()
         {
             var history = new TrafficStorer2<string>(100);

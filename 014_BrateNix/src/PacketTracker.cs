@@ -33,6 +33,7 @@ public static class PacketTracker
 
     private static readonly AutoResetEvent ReportRequested = new AutoResetEvent(false);
     private static Thread reporter;
+    private static DateTime lastReport;
 
     public static void Enable(bool reportNow)
     {
@@ -74,6 +75,7 @@ public static class PacketTracker
     /// </summary>
     public static void Report()
     {
+        lastReport = DateTime.UtcNow;
         var sync = CoreSettings.SyncSettings;
         try
         {
@@ -716,18 +718,13 @@ public static class PacketTracker
     }
 
     /// <summary>
-    /// Takes the waiting events as one report into the history.
+    /// Has the waiting events go to the relay with a report now, unless the last went less than
+    /// PollInterval seconds ago: then the reporter sends them with its next.
     /// </summary>
     public static void SendUsageInfo()
     {
-        var report = new List<Event>();
-        Event e;
-        while (report.Count < CoreSettings.SyncSettings.Info.MaxEvents && Events.TryDequeue(out e))
-            report.Add(e);
-        if (report.Count == 0)
-            return;
-        lock (History)
-            History.Add(new SyncItem { Time = DateTime.Now, EventsCount = report.Count, IsSync = true });
+        if (lastReport < DateTime.UtcNow.AddSeconds(-ConfigStore.PollInterval))
+            ReportRequested.Set();
     }
 
     /// <summary>Keeps the history of the last 30 days</summary>
