@@ -63,6 +63,8 @@ namespace NetBalancer.Tests
             LocalizationManager.AddListener(removed);
             LocalizationManager.RemoveListener(removed);
             LocalizationManager.NotifyListeners("German");
+            Assert.Equal("German", LocalizationManager.Language);
+            LocalizationManager.Language = "English";
             LocalizationManager.RemoveListener(kept);
             Assert.Equal(1, kept.Changes);
             Assert.Equal(0, removed.Changes);

@@ -47,6 +47,8 @@ public static class LocalizationManager
     /// </param>
     public static void NotifyListeners(string language)
     {
+        _language = language;
+
         // Every listener is called on the calling thread. An exception from one stops the
         // remaining notifications.
         foreach (var localized in _localizeds)
