@@ -35,7 +35,7 @@ public static class Crc32Calculator
 
     public static byte[] ComputeCrc32Bytes(byte[] data)
     {
-        uint i = (ushort)ComputeCrc32(data);
+        uint i = (uint)ComputeCrc32(data);
 		return new byte[] {(byte)(i >> 24),(byte)(i >> 16),(byte)(i >> 8),(byte)i};
 	}
 
