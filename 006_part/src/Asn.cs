@@ -126,9 +126,10 @@ public static partial class IpAsnLookup
         }
         catch (Exception)
         {
-            // Any failure, including a missing database file, stores null for this address. Later
-            // calls then return null from the cache and never retry the query.
-            LookupCache[ip] = null;
+            // Any failure, including a missing database file, leaves no cache entry for this
+            // address, so a later call runs the query again.
+            string cached;
+            LookupCache.TryRemove(ip, out cached);
             name = null;
         }
         return name;
@@ -146,8 +147,8 @@ public static partial class IpAsnLookup
         // the caller and is not cached as a failure.
         var n = IpToNumber(ip);
         string name;
-        // A cached null still makes TryGetValue return true, so an address that failed before
-        // returns null here without a new lookup.
+        // A cached null still makes TryGetValue return true, so an address with a cached null
+        // result returns null here without a new lookup.
         if (LookupCache.TryGetValue(n, out name))
         {
             return name;
