@@ -1141,7 +1141,8 @@ public static partial class SqlExecutor
       // fill and return the same list.
       var rows = new FSharpRef<ResultRows>(new ResultRows());
       return GetAsyncBuilder().Bind<DbDataReader, ResultRows>(FSharpAsync.AwaitTask<DbDataReader>(RunReaderAsync(command)),
-        new QueryReaderHandler(now, rows));
+        FSharpFunc<DbDataReader, FSharpAsync<ResultRows>>.FromConverter(
+          reader => GetAsyncBuilder().Using<DbDataReader, ResultRows>(reader, new QueryReaderHandler(now, rows))));
     }
 
     internal static string ConcatSql(string first, string second)
