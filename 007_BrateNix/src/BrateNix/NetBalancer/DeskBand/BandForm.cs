@@ -503,7 +503,7 @@ namespace BrateNix.NetBalancer.DeskBand
                 }
                 finally
                 {
-                    Win32.ReleaseDC(IntPtr.Zero, dc);
+                    Win32.ReleaseDC(handle, dc);
                 }
             }
 
