@@ -107,6 +107,7 @@ namespace NetBalancer.Tests
                 new[] { "latency 9", "performance", "Prefered latency: 9 ms" },
                 new[] { "detection accurate", "performance", "Traffic detection: accurate" },
                 new[] { "limits true false 1000 2000", "bandwidth", "System traffic download limit: 1000" },
+                new[] { "limits true false 3000", "bandwidth", "System traffic download limit: 3000" },
                 new[] { "recalculate false 30", "bandwidth", "Recalculate bandwidth every: 30 minutes" },
                 new[] { "ack true", "priorities", "High priority for ACK packets: True" },
                 new[] { "default limited delayed 500 60 0 7", "priorities", "Upload delay: 60" }

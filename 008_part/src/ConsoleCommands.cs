@@ -591,8 +591,11 @@ static class ConsoleCommands
         {
             ulong downLimit = ulong.Parse(args[2]);
             settings.DownloadTrafficLimit = downLimit;
-            ulong upLimit = ulong.Parse(args[3]);
-            settings.UploadTrafficLimit = upLimit;
+            if (args.Length > 3)
+            {
+                ulong upLimit = ulong.Parse(args[3]);
+                settings.UploadTrafficLimit = upLimit;
+            }
         }
         IpcClient.GetController().Settings = settings;
     }
