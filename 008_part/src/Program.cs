@@ -149,7 +149,11 @@ internal static class AgentMaintenance
                 Console.WriteLine("Downloaded {0}, {1}%", ByteFormatter.ToFileSystemString((ulong)e.BytesReceived, false), e.ProgressPercentage);
             }
         };
-        client.DownloadFileCompleted += (sender, e) => updateData.DownloadCompleted = true;
+        client.DownloadFileCompleted += (sender, e) =>
+        {
+            updateData.DownloadFailed = e.Error != null || e.Cancelled;
+            updateData.DownloadCompleted = true;
+        };
         client.DownloadFileAsync(new Uri(updateServer + "/downloads/NetBalancerSetup.exe"), tempFilePath);
 
         while (!updateData.DownloadCompleted && (DateTime.Now - downloadStarted).TotalMinutes < timeoutInMinutes)
@@ -160,6 +164,12 @@ internal static class AgentMaintenance
         if (!updateData.DownloadCompleted)
         {
             Console.WriteLine("Download timeout, update cancelled. Exiting.");
+            return;
+        }
+
+        if (updateData.DownloadFailed)
+        {
+            Console.WriteLine("Download failed, update cancelled. Exiting.");
             return;
         }
 
@@ -397,5 +407,6 @@ internal static class AgentMaintenance
     {
         public DateTime LastProgressTime;
         public bool DownloadCompleted;
+        public bool DownloadFailed;
     }
 }
