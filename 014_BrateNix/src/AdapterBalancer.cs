@@ -824,7 +824,7 @@ public sealed partial class AdapterBalancer {
     // the load runs on the thread pool so the caller is not blocked.
     if (Math.Abs((DateTime.Now - this.lastPrioritiesLoadTime).TotalMinutes) >= interval) {
       this.lastPrioritiesLoadTime = DateTime.Now;
-      ThreadPool.QueueUserWorkItem(_ => this.priorityStore.Load(filePath, false));
+      ThreadPool.QueueUserWorkItem(_ => this.LoadPriorities(filePath, false));
     }
   }
 
