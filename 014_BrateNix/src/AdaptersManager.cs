@@ -663,7 +663,7 @@ public static partial class AdaptersManager
     public static IEnumerable<AdapterBalancer> GetMonitorsFor(NetworkAdapter adapter)
     {
         if (adapter != null)
-            return new[] { FindMonitor(adapter.Id) };
+            return new[] { FindMonitor(adapter.Id) }.Where(p => p != null);
 
         return _managedAdapters;
     }
