@@ -312,11 +312,15 @@ namespace BrateNix.NetBalancer.Core.Processes
 						// host to tell such processes apart.
 						if (p.commandLine != null && Strings.InStr(p.commandLine.ToLower(), "rundll32", CompareMethod.Binary) > 0)
 						{
-							p.ExecutablePath = GetRundllTarget(p.commandLine);
+							string rundllTarget = GetRundllTarget(p.commandLine);
+							if (rundllTarget != "")
+							{
+							p.ExecutablePath = rundllTarget;
 							// A target that is not a full drive or UNC path with an extension is
 							// looked up on PATH. Failing that gives "" and the placeholder below.
 							if (p.ExecutablePath != "" && Strings.Trim((Regex.Match(p.ExecutablePath, @"([a-zA-Z]\:|\\\\[^\/\\:*^,?""<>|]+\\[^\/\\:*^,?""<>|]+)(\\[^\/\\:*^,?""<>|]+)+(\.[^\/\\:(0-9)*^[? %!,""<>|-]+)")).ToString()) == "")
 								p.ExecutablePath = FindInPath(p.ExecutablePath);
+							}
 						}
 					}catch(Exception e){Debug.LogException(e);}
 					try
@@ -349,6 +353,7 @@ namespace BrateNix.NetBalancer.Core.Processes
             /// <summary>
             /// Managed layout of the shell file-info structure that SHGetFileInfo fills.
             /// </summary>
+            [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
             public struct SHFILEINFO
             {
                 /// <summary>
@@ -366,9 +371,9 @@ namespace BrateNix.NetBalancer.Core.Processes
                 public IntPtr hIcon;
                 public int iIcon;
                 public int dwAttributes;
-                [MarshalAs(UnmanagedType.LPStr)]
+                [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
                 public string szDisplayName;
-                [MarshalAs(UnmanagedType.LPStr)]
+                [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
                 public string szTypeName;
             };
             public enum SHGetFileInfoConstants : int
