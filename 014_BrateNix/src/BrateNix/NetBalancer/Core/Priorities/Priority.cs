@@ -185,13 +185,12 @@ namespace BrateNix.NetBalancer.Core.Priorities
                     return false;
                 }
             }
-            // Delay jitter is never compared here. Two Delayed priorities that differ only in
-            // jitter count as having the same settings.
-            if (DownloadPriority == PacketPriority.Delayed && DownloadDelay != other.DownloadDelay)
+            // Delay and delay jitter are compared when the priority is Delayed.
+            if (DownloadPriority == PacketPriority.Delayed && (DownloadDelay != other.DownloadDelay || DownloadDelayJitter != other.DownloadDelayJitter))
             {
                 return false;
             }
-            if (UploadPriority == PacketPriority.Delayed && UploadDelay != other.UploadDelay)
+            if (UploadPriority == PacketPriority.Delayed && (UploadDelay != other.UploadDelay || UploadDelayJitter != other.UploadDelayJitter))
             {
                 return false;
             }
