@@ -60,10 +60,16 @@ namespace BrateNix.NetBalancer.Core.Rules
             if (quantity != other.quantity)
                 return false;
 
+            if (unit != other.unit)
+                return false;
+
             if (sent != other.sent)
                 return false;
 
             if (time != other.time)
+                return false;
+
+            if (timeUnit != other.timeUnit)
                 return false;
 
             return true;
