@@ -673,7 +673,7 @@ public class HardwareReader : IDisposable
       for (int j = 0; j < sdk.GetSpdEPPDividersNumber(index, i); ++j)
       {
         float frequency = 0;
-        float cas = trp = CpuIdSdk.InvalidFloat;
+        float cas = CpuIdSdk.InvalidFloat;
         sdk.GetSpdEPPTimingTable(index, i, j, ref frequency, ref cas);
         if (sdk.floatValid(frequency))
         {
@@ -681,9 +681,9 @@ public class HardwareReader : IDisposable
           {
             Frequency = (int)frequency,
             CasLatency = j,
-            RasToCas = (int)Math.Ceiling((trcd * divider) / 1000),
-            RasPrecharge = (int)Math.Ceiling((trp * divider) / 1000),
-            TRas = (int)Math.Ceiling((tras * divider) / 1000),
+            RasToCas = (int)Math.Ceiling((trcd * frequency) / 1000),
+            RasPrecharge = (int)Math.Ceiling((trp * frequency) / 1000),
+            TRas = (int)Math.Ceiling((tras * frequency) / 1000),
             Voltage = volts,
           };
 
