@@ -65,9 +65,12 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
             if (memcache != null)
             {
                 // The snapshot buffer is dropped after ten seconds without a GetSnapshot call.
-                if (lastMemcacheUse < DateTime.Now.AddSeconds(-10))
+                lock (lockObject)
                 {
-                    memcache = null;
+                    if (lastMemcacheUse < DateTime.Now.AddSeconds(-10))
+                    {
+                        memcache = null;
+                    }
                 }
             }
 
@@ -464,9 +467,9 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
 
         static NormalizedTrafficData AggregateSince(IEnumerable<NormalizedTrafficData> source, DateTime cutoff, DateTime date)
         {
-            // TakeWhile relies on the newest-first order and stops at the first entry not newer
+            // TakeWhile relies on the newest-first order and stops at the first entry older
             // than the cutoff.
-            return TrafficRollup.byo(source.TakeWhile(n => n.Date > cutoff), date);
+            return TrafficRollup.byo(source.TakeWhile(n => n.Date >= cutoff), date);
         }
 
         void AddMinute(NormalizedTrafficData data, bool fillOnly = false)
@@ -525,9 +528,9 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
 
             if (!global::TimeBuckets.bxl(Months.Count > 0 ? Months[0].Date : DateTime.MinValue, data.Date))
             {
-                // AddDays(-Day) moves back to the last day of the previous month, not to the 1st.
-                // Example: 15 May gives 30 April.
-                AddMonth(new NormalizedTrafficData { Date = data.Date.AddDays(-data.Date.Day), Items = data.Items });
+                // AddDays(1 - Day) moves back to the 1st of the same month.
+                // Example: 15 May gives 1 May.
+                AddMonth(new NormalizedTrafficData { Date = data.Date.AddDays(1 - data.Date.Day), Items = data.Items });
             }
         }
 
