@@ -45,6 +45,9 @@ namespace NetBalancer.Tests
             Assert.Equal("/usr/bin/app", loadedPriority.Key);
             Assert.Equal(PacketPriority.Low, loadedPriority.Priority.UploadPriority);
             Assert.Throws<ApplicationException>(() => DataStorer.Load(TempFile(extension), (TrafficRule[])null, true));
+            // a damaged file, asked for without throwing, gives the default
+            File.WriteAllText(rules, "damaged");
+            Assert.Null(DataStorer.Load(rules, (TrafficRule[])null, false));
         }
 
         private static PacketState Packet(ushort protocol = 6, ushort remotePort = 443, string remote = "10.1.2.3", string process = "/opt/Browser.exe")

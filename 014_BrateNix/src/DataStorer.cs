@@ -31,6 +31,8 @@ public static class DataStorer
         string upperPath = path.Trim().ToUpperInvariant();
         if (upperPath.StartsWith("HTTP:") || upperPath.StartsWith("HTTPS:") || upperPath.StartsWith("FTP:") || upperPath.StartsWith("FTPS:"))
         {
+            try
+            {
             WebRequest request = WebRequest.Create(path);
             HttpWebRequest httpRequest = request as HttpWebRequest;
             if (httpRequest != null)
@@ -48,10 +50,28 @@ public static class DataStorer
                 }
                 return Load(data, defaultValue, throwOnError);
             }
+            }
+            catch (Exception)
+            {
+                if (throwOnError)
+                    throw;
+                return defaultValue;
+            }
         }
 
         if (File.Exists(path))
-            return LoadFromFile<T>(path);
+        {
+            try
+            {
+                return LoadFromFile<T>(path);
+            }
+            catch (Exception)
+            {
+                if (throwOnError)
+                    throw;
+                return defaultValue;
+            }
+        }
 
         if (throwOnError)
             throw new ApplicationException(string.Format("File does not exist: {0}", path));
