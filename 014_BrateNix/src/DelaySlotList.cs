@@ -40,6 +40,7 @@ internal class DelaySlotList
     public void Clear()
     {
         Array.Clear(delays, 0, delays.Length);
+        Interlocked.Exchange(ref count, 0);
     }
 
     public int Capacity
