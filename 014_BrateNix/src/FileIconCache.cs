@@ -82,7 +82,8 @@ public static class FileIconCache
             }
 
             var buf = GetIconBytes(p);
-            res = Convert.ToBase64String(_hasher.ComputeHash(buf));
+            lock (_hasher)
+                res = Convert.ToBase64String(_hasher.ComputeHash(buf));
             _iconHashCache[p] = res;
             return res;
         }
