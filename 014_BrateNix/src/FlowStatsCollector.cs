@@ -209,6 +209,8 @@ internal class FlowStatsCollector
 
 	private DateTime bucketId = TimeBuckets.GetBucketStart(DateTime.Now);
 
+	private readonly object flushLock = new object();
+
 	// [port, protocol, ether type] => [adapter, traffics] bucket
 	private readonly ConcurrentDictionary<ulong, ConcurrentDictionary<Guid, ulong>> trafficsSummary = new ConcurrentDictionary<ulong, ConcurrentDictionary<Guid, ulong>>();
 
@@ -236,9 +238,15 @@ internal class FlowStatsCollector
 			// Check if new epoch start
 			if (ts > this.bucketId.AddSeconds(resolution))
 			{
-				this.Flush(this.bucketId, resolution);
+				lock (this.flushLock)
+				{
+					if (ts > this.bucketId.AddSeconds(resolution))
+					{
+						this.Flush(this.bucketId, resolution);
 
-				this.bucketId = TimeBuckets.GetBucketStart(ts);
+						this.bucketId = TimeBuckets.GetBucketStart(ts);
+					}
+				}
 			}
 
 			// Packs the three 16-bit values into one key: A in bits 32-47, B in 16-31, C in 0-15.
