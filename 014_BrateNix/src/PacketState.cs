@@ -355,6 +355,11 @@ public sealed partial class PacketState
     /// </summary>
     private void ParseUnsafeSlow()
     {
+        Protocol = default(ushort);
+        LocalPort = 0;
+        RemotePort = 0;
+        HasAck = false;
+        HasSyn = false;
         var packetStruct = (NativeAdapterApi.IntermediateBuffer)Marshal.PtrToStructure(RawPacket.Packet.Buffer, typeof(NativeAdapterApi.IntermediateBuffer));
         var ethPacket = Packet.ParsePacket(LinkLayers.Ethernet, System.Linq.Enumerable.ToArray(new ArraySegment<byte>(packetStruct.Buffer, 0, (int)m_UnsafeBuffer.length))) as EthernetPacket;
         if (ethPacket == null)
