@@ -342,9 +342,7 @@ public static class DeskClient
         // Set block to false, in case of channel restart
         block = false;
 
-        instance = (DeskLink)Activator.GetObject(
-            typeof(DeskLink),
-            string.Format("ipc://{0}/{1}", string.Empty, string.Empty));
+        instance = null;
     }
 }
 }
