@@ -430,7 +430,7 @@ public partial class SvgLinkLabel : LinkLabel
     {
         if (this.IsOutsideContent(args.Location))
         {
-            if (!this.Bounds.Contains(args.Location))
+            if (this.ClientRectangle.Contains(args.Location))
             {
                 // LinkClicked is raised here with a null Link, so handlers must accept that.
                 this.OnLinkClicked(new LinkLabelLinkClickedEventArgs(null, args.Button));
