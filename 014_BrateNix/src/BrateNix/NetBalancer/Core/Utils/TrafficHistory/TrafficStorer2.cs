@@ -420,7 +420,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
 
             // When the newest minute bucket does not match this second, a new minute is opened at
             // the second truncated to :00, seeded with this second's items.
-            if (!global::TimeBuckets.bxi(Minutes.Count > 0 ? Minutes[0].Date : DateTime.MinValue, data.Date))
+            if (!global::TimeBuckets.IsSameMinute(Minutes.Count > 0 ? Minutes[0].Date : DateTime.MinValue, data.Date))
             {
                 AddMinute(new NormalizedTrafficData { Date = data.Date.AddSeconds(-data.Date.Second), Items = data.Items });
             }
@@ -486,7 +486,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                 return;
             }
 
-            if (!global::TimeBuckets.bxj(Hours.Count > 0 ? Hours[0].Date : DateTime.MinValue, data.Date))
+            if (!global::TimeBuckets.IsSameHour(Hours.Count > 0 ? Hours[0].Date : DateTime.MinValue, data.Date))
             {
                 AddHour(new NormalizedTrafficData { Date = data.Date.AddMinutes(-data.Date.Minute), Items = data.Items });
             }
@@ -506,7 +506,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                 return;
             }
 
-            if (!global::TimeBuckets.bxk(Days.Count > 0 ? Days[0].Date : DateTime.MinValue, data.Date))
+            if (!global::TimeBuckets.IsSameDay(Days.Count > 0 ? Days[0].Date : DateTime.MinValue, data.Date))
             {
                 AddDay(new NormalizedTrafficData { Date = data.Date.AddHours(-data.Date.Hour), Items = data.Items });
             }
@@ -526,7 +526,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                 return;
             }
 
-            if (!global::TimeBuckets.bxl(Months.Count > 0 ? Months[0].Date : DateTime.MinValue, data.Date))
+            if (!global::TimeBuckets.IsSameMonth(Months.Count > 0 ? Months[0].Date : DateTime.MinValue, data.Date))
             {
                 // AddDays(1 - Day) moves back to the 1st of the same month.
                 // Example: 15 May gives 1 May.
@@ -580,7 +580,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                 for (var i = 0; i < tlen; i++)
                 {
                     var now = DateTime.Now;
-                    AddMinute(NormalizedTrafficData.byn(global::TimeBuckets.bxm(now.AddMinutes(i - tlen))), true);
+                    AddMinute(NormalizedTrafficData.byn(global::TimeBuckets.GetMinuteStart(now.AddMinutes(i - tlen))), true);
                 }
 
                 // recreate hours
@@ -588,7 +588,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                 for (var i = 0; i < tlen; i++)
                 {
                     var now = DateTime.Now;
-                    AddHour(NormalizedTrafficData.byn(global::TimeBuckets.bxo(now.AddHours(i - tlen))), true);
+                    AddHour(NormalizedTrafficData.byn(global::TimeBuckets.GetHourStart(now.AddHours(i - tlen))), true);
                 }
 
                 // recreate days
