@@ -21,7 +21,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
         /// <summary>
         /// An empty period starting at date.
         /// </summary>
-        public static NormalizedTrafficData byn(DateTime date)
+        public static NormalizedTrafficData Empty(DateTime date)
         {
             return new NormalizedTrafficData { Date = date, Items = new NormalizedTrafficItem[0] };
         }
@@ -55,7 +55,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
         /// <summary>
         /// The ID of the key; a new key gets the next free one.
         /// </summary>
-        public int bxt(T key)
+        public int GetId(T key)
         {
             lock (collection)
             {
@@ -80,7 +80,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
         /// <summary>
         /// Forgets every key.
         /// </summary>
-        public void bxv()
+        public void Clear()
         {
             lock (collection)
             {
@@ -151,7 +151,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
         /// <summary>
         /// One period stamped date with the traffic of the given periods summed per item.
         /// </summary>
-        public static NormalizedTrafficData byo(IEnumerable<NormalizedTrafficData> source, DateTime date)
+        public static NormalizedTrafficData Sum(IEnumerable<NormalizedTrafficData> source, DateTime date)
         {
             var items = source.Where(p => p != null && p.Items != null).SelectMany(p => p.Items)
                 .GroupBy(p => p.ID)

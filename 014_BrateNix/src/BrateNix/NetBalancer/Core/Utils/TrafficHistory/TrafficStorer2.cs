@@ -79,7 +79,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
             {
                 items[i] = new NormalizedTrafficItem
                 {
-                    ID = Table.bxt(traffic[i].ID),
+                    ID = Table.GetId(traffic[i].ID),
                     In = traffic[i].In,
                     Out = traffic[i].Out
                 };
@@ -110,7 +110,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                     return 0;
                 }
 
-                var id = Table.bxt(key);
+                var id = Table.GetId(key);
                 for (var i = 0; i < Seconds[0].Items.Length; i++)
                 {
                     if (Seconds[0].Items[i].ID != id)
@@ -210,7 +210,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                 if (keys == null)
                 {
                     // A null key list wipes everything, including the key-to-ID table.
-                    Table.bxv();
+                    Table.Clear();
                     Seconds.Clear();
                     Minutes.Clear();
                     Hours.Clear();
@@ -221,7 +221,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                 {
                     foreach (var item in keys)
                     {
-                        var id = Table.bxt(item);
+                        var id = Table.GetId(item);
 
                         foreach (var secs in Seconds)
                         {
@@ -280,7 +280,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
             {
                 var now = DateTime.Now;
                 ulong rIn = 0, rOut = 0;
-                var id = Table.bxt(key);
+                var id = Table.GetId(key);
                 switch (unit)
                 {
                     case TimeUnit.Month:
@@ -389,9 +389,9 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                     searchIn = searchIn.Concat(Seconds.TakeWhile(n => n.Date.Minute == now.Minute));
                 }
 
-                // The key is re-resolved for every item; Table.bxt must return the same ID for the
+                // The key is re-resolved for every item; Table.GetId must return the same ID for the
                 // same key each time.
-                return searchIn.SelectMany(n => n.Items.Where(n2 => n2.ID == Table.bxt(key))).Aggregate(
+                return searchIn.SelectMany(n => n.Items.Where(n2 => n2.ID == Table.GetId(key))).Aggregate(
                     (ulong)0,
                     (p1, x1) => p1 + (!outOnly.HasValue ? x1.In + x1.Out : (outOnly.Value ? x1.Out : x1.In)));
             }
@@ -469,7 +469,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
         {
             // TakeWhile relies on the newest-first order and stops at the first entry older
             // than the cutoff.
-            return TrafficRollup.byo(source.TakeWhile(n => n.Date >= cutoff), date);
+            return TrafficRollup.Sum(source.TakeWhile(n => n.Date >= cutoff), date);
         }
 
         void AddMinute(NormalizedTrafficData data, bool fillOnly = false)
@@ -572,7 +572,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                     var now = DateTime.Now;
                     // Placeholders are stamped from oldest to newest, so the head ends just before
                     // now.
-                    AddSecond(NormalizedTrafficData.byn(now.AddSeconds(i - tlen)), true);
+                    AddSecond(NormalizedTrafficData.Empty(now.AddSeconds(i - tlen)), true);
                 }
 
                 // recreate minutes
@@ -580,7 +580,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                 for (var i = 0; i < tlen; i++)
                 {
                     var now = DateTime.Now;
-                    AddMinute(NormalizedTrafficData.byn(global::TimeBuckets.GetMinuteStart(now.AddMinutes(i - tlen))), true);
+                    AddMinute(NormalizedTrafficData.Empty(global::TimeBuckets.GetMinuteStart(now.AddMinutes(i - tlen))), true);
                 }
 
                 // recreate hours
@@ -588,7 +588,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                 for (var i = 0; i < tlen; i++)
                 {
                     var now = DateTime.Now;
-                    AddHour(NormalizedTrafficData.byn(global::TimeBuckets.GetHourStart(now.AddHours(i - tlen))), true);
+                    AddHour(NormalizedTrafficData.Empty(global::TimeBuckets.GetHourStart(now.AddHours(i - tlen))), true);
                 }
 
                 // recreate days
@@ -597,7 +597,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                 {
                     var now = DateTime.Now;
                     now = now.AddDays(i - tlen);
-                    AddDay(NormalizedTrafficData.byn(now.Date), true);
+                    AddDay(NormalizedTrafficData.Empty(now.Date), true);
                 }
 
                 // recreate Months
@@ -607,7 +607,7 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                 {
                     var now = DateTime.Now;
                     now = now.AddMonths(i - tlen);
-                    AddMonth(NormalizedTrafficData.byn(now.Date));
+                    AddMonth(NormalizedTrafficData.Empty(now.Date));
                 }
             }
         }
