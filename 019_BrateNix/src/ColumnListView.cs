@@ -17,7 +17,7 @@ public partial class ColumnListView : System.Windows.Forms.ListView, System.Comp
 
         protected override Type CreateCollectionItemType()
         {
-            return typeof(cs);
+            return typeof(SetColumnHeader);
         }
 
         public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
@@ -29,11 +29,11 @@ public partial class ColumnListView : System.Windows.Forms.ListView, System.Comp
             // is added to find it, then removed.
             if (columns.Count == 0)
             {
-                columns.Add(new cs());
+                columns.Add(new SetColumnHeader());
                 listView = (ColumnListView)columns[0].ListView;
                 columns.Clear();
                 // Clears the backing list too, keeping it in step with the emptied collection.
-                listView.ak().Clear();
+                listView.ColumnSet().Clear();
             }
             else
             {
@@ -42,13 +42,13 @@ public partial class ColumnListView : System.Windows.Forms.ListView, System.Comp
 
             // Edits the list view's own list, not the passed collection; the result is rebuilt
             // below.
-            base.EditValue(context, provider, listView.ak());
-            List<cs> headers = listView.b(View.Details);
+            base.EditValue(context, provider, listView.ColumnSet());
+            List<SetColumnHeader> headers = listView.ColumnsFor(View.Details);
 
-            // Replaces all headers with the edited set, in the order b returns them.
-            listView.au().Clear();
-            listView.au().AddRange(headers.ToArray());
-            return listView.au();
+            // Replaces all headers with the edited set, in the order ColumnsFor returns them.
+            listView.ShownColumns().Clear();
+            listView.ShownColumns().AddRange(headers.ToArray());
+            return listView.ShownColumns();
         }
     }
 }

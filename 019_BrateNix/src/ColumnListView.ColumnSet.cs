@@ -7,16 +7,16 @@ using System.Windows.Forms;
 /// </summary>
 public partial class ColumnListView
 {
-    private readonly List<cs> columnSet = new List<cs>();
+    private readonly List<SetColumnHeader> columnSet = new List<SetColumnHeader>();
 
     /// <summary>The column set.</summary>
-    internal List<cs> ak() => columnSet;
+    internal List<SetColumnHeader> ColumnSet() => columnSet;
 
     /// <summary>The columns shown.</summary>
-    internal ColumnHeaderCollection au() => Columns;
+    internal ColumnHeaderCollection ShownColumns() => Columns;
 
     /// <summary>The columns of the set that a view shows: all of them in Details, none in the others.</summary>
-    internal List<cs> b(View view) => view == View.Details ? new List<cs>(columnSet) : new List<cs>();
+    internal List<SetColumnHeader> ColumnsFor(View view) => view == View.Details ? new List<SetColumnHeader>(columnSet) : new List<SetColumnHeader>();
 
     public void BeginInit()
     {
@@ -24,14 +24,14 @@ public partial class ColumnListView
 
     public void EndInit()
     {
-        au().Clear();
-        au().AddRange(b(View).ToArray());
+        ShownColumns().Clear();
+        ShownColumns().AddRange(ColumnsFor(View).ToArray());
     }
 }
 
 /// <summary>
 /// A column of a ColumnListView's set.
 /// </summary>
-internal class cs : ColumnHeader
+internal class SetColumnHeader : ColumnHeader
 {
 }
