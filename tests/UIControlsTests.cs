@@ -59,8 +59,8 @@ namespace NetBalancer.Tests
         {
             var history = new TrafficStorer2<string>(100);
             history.Record(new[] { new TrafficItem<string> { ID = "a", In = 2048, Out = 1024 } });
-            var chart = new FL();
-            chart.a(history.GetSnapshot(TimeUnit.Second, 1));
+            var chart = new TrafficChart();
+            chart.SetData(history.GetSnapshot(TimeUnit.Second, 1));
             Assert.Equal(new[] { "Download", "Upload" }, chart.GraphPane.CurveList.Select(c => c.Label.Text));
             Assert.Equal(2.0, chart.GraphPane.CurveList[0].Points[0].Y);
             Assert.Equal(1.0, chart.GraphPane.CurveList[1].Points[0].Y);

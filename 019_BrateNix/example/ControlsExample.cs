@@ -33,8 +33,8 @@ internal static class ControlsExample
             history.Record(new[] { new TrafficItem<string> { ID = @"C:\Apps\browser.exe", In = (ulong)random.Next(100000), Out = (ulong)random.Next(20000) } });
             Thread.Sleep(1000);
         }
-        var chart = new FL { Location = new Point(200, 10), Size = new Size(590, 300) };
-        chart.a(history.GetSnapshot(TimeUnit.Second, 60));
+        var chart = new TrafficChart { Location = new Point(200, 10), Size = new Size(590, 300) };
+        chart.SetData(history.GetSnapshot(TimeUnit.Second, 60));
 
         var ports = new PortListControl { Location = new Point(10, 320), Size = new Size(180, 170) };
         var link = new SvgLinkLabel

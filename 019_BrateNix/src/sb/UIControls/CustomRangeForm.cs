@@ -7,9 +7,9 @@ namespace sb.UIControls
     /// <summary>
     /// "Custom Traffic Range...": how many seconds, minutes, hours or days the traffic chart shows.
     /// </summary>
-    public class gA : Form
+    public class CustomRangeForm : Form
     {
-        public gA()
+        public CustomRangeForm()
         {
             Text = Localizer.Localize("Custom Traffic Range...", 0x264, new object[0]);
             var amount = new NumericUpDown { Minimum = 1, Maximum = 10000, Value = RegistrySettings.GetValue("TraficChartTime", 60), Dock = DockStyle.Top };

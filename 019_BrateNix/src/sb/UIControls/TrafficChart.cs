@@ -9,7 +9,7 @@ namespace sb.UIControls
     using System.Windows.Forms;
     using ZedGraph;
 
-    public class FL : ZedGraphControl
+    public class TrafficChart : ZedGraphControl
     {
         private long currentDownload;
         private long currentUpload;
@@ -37,12 +37,12 @@ namespace sb.UIControls
 
         public event System.EventHandler ResetRequested;
 
-        public FL()
+        public TrafficChart()
         {
             this.hoverIndex = -1;
             this.secondsPerUnit = 1;
             this.pausedLabelVisible = true;
-            this.ata();
+            this.CreateCurves();
             base.IsEnableZoom = false;
             base.MouseMoveEvent += new ZedGraphControl.ZedMouseEventHandler(this.OnChartMouseMove);
             base.MouseEnter += new EventHandler(this.OnChartMouseEnter);
@@ -265,10 +265,10 @@ namespace sb.UIControls
                 }
             }
             menu.Items.Add("-");
-            menu.Items.AddRange(this.asu());
+            menu.Items.AddRange(this.GetRangeMenuItems());
         }
 
-        public ToolStripItem[] asu()
+        public ToolStripItem[] GetRangeMenuItems()
         {
             List<ToolStripItem> source = new List<ToolStripItem>();
             TimeUnit unit = RegistrySettings.GetValue<TimeUnit>("TraficChartTimeUnit", TimeUnit.Second);
@@ -308,7 +308,7 @@ namespace sb.UIControls
             };
             item3.DropDownItems.Add(item);
             item = new ToolStripMenuItem(Localizer.Localize("Custom Traffic Range...", 0x264, new object[0]), null, delegate (object sender, EventArgs e) {
-                new gA().ShowDialog();
+                new CustomRangeForm().ShowDialog();
             });
             item3.DropDownItems.Add(item);
             item3.DropDownItems.Add("-");
@@ -463,7 +463,7 @@ namespace sb.UIControls
 
         private static Color DownColor => RegistrySettings.GetValue<Color>("DownColor", Color.Green);
 
-        public void ata()
+        public void CreateCurves()
         {
             base.GraphPane.CurveList.Clear();
             base.GraphPane.Title.Text = "";
@@ -495,7 +495,7 @@ namespace sb.UIControls
             base.AxisChange();
         }
 
-        public void a(BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>[] data)
+        public void SetData(BrateNix.NetBalancer.Core.Utils.TrafficHistory.TrafficData<string>[] data)
         {
             if (!this.Paused)
             {
@@ -523,7 +523,7 @@ namespace sb.UIControls
             {
                 this.showBars = RegistrySettings.GetValue<bool>("ShowGraphBars", false);
                 this.fillCurves = RegistrySettings.GetValue<bool>("FillTrafficCurves", true);
-                this.ata();
+                this.CreateCurves();
             }
             switch (unit)
             {
