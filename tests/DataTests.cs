@@ -83,11 +83,11 @@ namespace NetBalancer.Tests
 
             Assert.Contains(settings, s => s.Item1 == "db_flush_interval" && Convert.ToInt32(s.Item2) == 45);
             Assert.Equal(45, SqlExecutor.ThrottleSeconds);
-            Assert.False(SqlExecutor.CommandFilterEnabled);
+            Assert.False(SqlExecutor.DatabaseEnabled);
             // while the database is off, recording commands are dropped
             Database.AddUser("S-1", "someone");
             Assert.Empty(Rows("SELECT * FROM users"));
-            SqlExecutor.CommandFilterEnabled = true;
+            SqlExecutor.DatabaseEnabled = true;
             SqlExecutor.ThrottleSeconds = 10;
         }
 

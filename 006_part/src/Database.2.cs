@@ -171,9 +171,9 @@ public static partial class Database {
                 foundSetting = enabledSetting;
                 enabledValue = foundSetting.Value.Item2;
                 // The value is compared as text with "1" exactly, so "true" or " 1" turns
-                // filtering off. A null value throws from ToString and goes to the fallback. A
-                // missing row leaves CommandFilterEnabled unchanged.
-                SqlExecutor.CommandFilterEnabled = ValueEquals(ValueToString(enabledValue), "1");
+                // the database off. A null value throws from ToString and goes to the fallback. A
+                // missing row leaves DatabaseEnabled unchanged.
+                SqlExecutor.DatabaseEnabled = ValueEquals(ValueToString(enabledValue), "1");
                 applyStep = EmptyAsync(GetAsyncBuilder());
             } else {
                 applyStep = EmptyAsync(GetAsyncBuilder());

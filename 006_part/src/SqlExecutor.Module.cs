@@ -19,7 +19,7 @@ public static partial class SqlExecutor
     private static DateTime lastThrottleTime = DateTime.MinValue;
     private static readonly Logger logger = LoggerHolder.Log;
     // "db_enabled": while false, the commands in filteredCommands are dropped
-    private static bool commandFilterEnabled = true;
+    private static bool databaseEnabled = true;
     // "db_flush_interval" until the stored setting is read
     private static int throttleSeconds = 10;
     private static readonly ConcurrentQueue<Tuple<SqlCommand, FSharpList<object>>> pendingCommands = new ConcurrentQueue<Tuple<SqlCommand, FSharpList<object>>>();

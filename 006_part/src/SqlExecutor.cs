@@ -61,15 +61,15 @@ public static partial class SqlExecutor
         }
     }
     [CompilationMapping(SourceConstructFlags.Value)]
-    public static bool CommandFilterEnabled
+    public static bool DatabaseEnabled
     {
         get
         {
-            return commandFilterEnabled;
+            return databaseEnabled;
         }
         set
         {
-            commandFilterEnabled = value;
+            databaseEnabled = value;
         }
     }
     /// <summary>
@@ -194,7 +194,7 @@ public static partial class SqlExecutor
     {
         // FilteredCommands membership is decided by tag equality, so any SqlCommand with the same
         // tag as a listed case matches.
-        if (CommandFilterEnabled || !ListContains(command, FilteredCommands))
+        if (DatabaseEnabled || !ListContains(command, FilteredCommands))
         {
             PendingCommands.Enqueue(new Tuple<SqlCommand, FSharpList<object>>(command, parameters));
         }
