@@ -1,7 +1,7 @@
 using Microsoft.FSharp.Core;
 
 /// <summary>
-/// The steps of Database.2.cs's text formatters, each handing its argument to the function it wraps.
+/// The steps of Database.SettingsLoading.cs's text formatters, each handing its argument to the function it wraps.
 /// </summary>
 public static partial class Database {
     internal sealed partial class StringTransformWrapper {
