@@ -13,7 +13,7 @@ public static partial class HostNameResolver
 /// <summary>
 /// Raised with the address whose host name was found.
 /// </summary>
-public delegate void ey(string address);
+public delegate void HostResolvedHandler(string address);
 
 /// <summary>
 /// A resolved host name (ebt) and when it was last asked for (ebs).

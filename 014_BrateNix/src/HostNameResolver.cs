@@ -14,7 +14,7 @@ public static partial class HostNameResolver
     private static Thread worker;
     private static bool started;
 
-    public static event ey HostResolved;
+    public static event HostResolvedHandler HostResolved;
 
     public static string GetHostName(string address)
     {
