@@ -33,23 +33,23 @@ public static class DataStorer
         {
             try
             {
-            WebRequest request = WebRequest.Create(path);
-            HttpWebRequest httpRequest = request as HttpWebRequest;
-            if (httpRequest != null)
-                httpRequest.Method = "GET";
-            using (Stream responseStream = request.GetResponse().GetResponseStream())
-            {
-                if (responseStream == null)
-                    return defaultValue;
-
-                byte[] data;
-                using (MemoryStream buffer = new MemoryStream())
+                WebRequest request = WebRequest.Create(path);
+                HttpWebRequest httpRequest = request as HttpWebRequest;
+                if (httpRequest != null)
+                    httpRequest.Method = "GET";
+                using (Stream responseStream = request.GetResponse().GetResponseStream())
                 {
-                    responseStream.CopyTo(buffer);
-                    data = buffer.ToArray();
+                    if (responseStream == null)
+                        return defaultValue;
+
+                    byte[] data;
+                    using (MemoryStream buffer = new MemoryStream())
+                    {
+                        responseStream.CopyTo(buffer);
+                        data = buffer.ToArray();
+                    }
+                    return Load(data, defaultValue, throwOnError);
                 }
-                return Load(data, defaultValue, throwOnError);
-            }
             }
             catch (Exception)
             {

@@ -315,11 +315,11 @@ namespace BrateNix.NetBalancer.Core.Processes
 							string rundllTarget = GetRundllTarget(p.commandLine);
 							if (rundllTarget != "")
 							{
-							p.ExecutablePath = rundllTarget;
-							// A target that is not a full drive or UNC path with an extension is
-							// looked up on PATH. Failing that gives "" and the placeholder below.
-							if (p.ExecutablePath != "" && Strings.Trim((Regex.Match(p.ExecutablePath, @"([a-zA-Z]\:|\\\\[^\/\\:*^,?""<>|]+\\[^\/\\:*^,?""<>|]+)(\\[^\/\\:*^,?""<>|]+)+(\.[^\/\\:(0-9)*^[? %!,""<>|-]+)")).ToString()) == "")
-								p.ExecutablePath = FindInPath(p.ExecutablePath);
+								p.ExecutablePath = rundllTarget;
+								// A target that is not a full drive or UNC path with an extension is
+								// looked up on PATH. Failing that gives "" and the placeholder below.
+								if (p.ExecutablePath != "" && Strings.Trim((Regex.Match(p.ExecutablePath, @"([a-zA-Z]\:|\\\\[^\/\\:*^,?""<>|]+\\[^\/\\:*^,?""<>|]+)(\\[^\/\\:*^,?""<>|]+)+(\.[^\/\\:(0-9)*^[? %!,""<>|-]+)")).ToString()) == "")
+									p.ExecutablePath = FindInPath(p.ExecutablePath);
 							}
 						}
 					}catch(Exception e){Debug.LogException(e);}
