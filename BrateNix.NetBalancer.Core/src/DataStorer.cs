@@ -29,9 +29,9 @@ public static class DataStorer
     public static T Load<T>(string path, T defaultValue = default(T), bool throwOnError = false)
     {
         string upperPath = path.Trim().ToUpperInvariant();
-        if (upperPath.StartsWith("HTTP:") || upperPath.StartsWith("HTTPS:") || upperPath.StartsWith("FTP:") || upperPath.StartsWith("FTPS:"))
+        try
         {
-            try
+            if (upperPath.StartsWith("HTTP:") || upperPath.StartsWith("HTTPS:") || upperPath.StartsWith("FTP:") || upperPath.StartsWith("FTPS:"))
             {
                 WebRequest request = WebRequest.Create(path);
                 HttpWebRequest httpRequest = request as HttpWebRequest;
@@ -51,26 +51,15 @@ public static class DataStorer
                     return Load(data, defaultValue, throwOnError);
                 }
             }
-            catch (Exception)
-            {
-                if (throwOnError)
-                    throw;
-                return defaultValue;
-            }
-        }
 
-        if (File.Exists(path))
-        {
-            try
-            {
+            if (File.Exists(path))
                 return LoadFromFile<T>(path);
-            }
-            catch (Exception)
-            {
-                if (throwOnError)
-                    throw;
-                return defaultValue;
-            }
+        }
+        catch (Exception)
+        {
+            if (throwOnError)
+                throw;
+            return defaultValue;
         }
 
         if (throwOnError)
