@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Serialization;
 
 public static class DataStorer
 {
@@ -19,11 +20,38 @@ public static class DataStorer
         JsonSerializer serializer = new JsonSerializer
         {
             TypeNameHandling = TypeNameHandling.All,
+            SerializationBinder = new DataTypesBinder(),
             Formatting = Newtonsoft.Json.Formatting.Indented,
             NullValueHandling = NullValueHandling.Ignore
         };
         serializer.Converters.Add(new StringEnumConverter());
         Serializer = serializer;
+    }
+
+    /// <summary>
+    /// Lets the type names of a loaded file name only the types of stored data: this assembly's
+    /// types, enums, primitives, strings, Guids, times, and arrays and generic collections of them.
+    /// </summary>
+    private sealed class DataTypesBinder : DefaultSerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = base.BindToType(assemblyName, typeName);
+            if (!IsDataType(type))
+                throw new JsonSerializationException(string.Format("Type not allowed in stored data: {0}", type));
+            return type;
+        }
+
+        private static bool IsDataType(Type type)
+        {
+            if (type.IsArray)
+                return IsDataType(type.GetElementType());
+            if (type.IsGenericType)
+                return (type.Assembly == typeof(DataStorer).Assembly || type.Namespace == "System.Collections.Generic" || type.GetGenericTypeDefinition() == typeof(Nullable<>))
+                    && Array.TrueForAll(type.GetGenericArguments(), IsDataType);
+            return type.Assembly == typeof(DataStorer).Assembly || type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(Guid)
+                || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(decimal);
+        }
     }
 
     public static T Load<T>(string path, T defaultValue = default(T), bool throwOnError = false)
