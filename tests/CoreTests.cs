@@ -183,6 +183,9 @@ namespace NetBalancer.Tests
             Assert.Equal(22UL, history.GetTotal("a", null));
             Assert.Equal(33UL, history.SumPeriod("a", 1, TimeUnit.Minute, null));
             Assert.Equal(30UL, history.SumHistory("a", 1, TimeUnit.Minute, false));
+            // the open minute and hour hold this minute's seconds too: they count once
+            Assert.Equal(33UL, history.SumPeriod("a", 2, TimeUnit.Hour, null));
+            Assert.Equal(33UL, history.SumHistory("a", 2, TimeUnit.Day, null));
             var seconds = history.GetSnapshot(TimeUnit.Second, 3);
             Assert.Equal(new[] { "a" }, seconds[0].Items.Select(i => i.ID));
             Assert.Null(seconds[2]);

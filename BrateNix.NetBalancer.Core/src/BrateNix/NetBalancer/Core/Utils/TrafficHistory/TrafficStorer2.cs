@@ -271,8 +271,8 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
 
         /// <summary>
         /// Sums count-1 whole older buckets of the given unit and adds the current unfinished
-        /// period from the finer lists. Example: unit Hour, count 3 gives the first two Hours
-        /// entries plus this hour's minutes plus this minute's seconds.
+        /// period from the finer lists. Example: unit Hour, count 3 gives the two Hours entries
+        /// before this hour's open one plus this hour's whole minutes plus this minute's seconds.
         /// </summary>
         public ulong SumPeriod(T key, int count, TimeUnit unit, bool? outOnly)
         {
@@ -284,23 +284,23 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                 switch (unit)
                 {
                     case TimeUnit.Month:
-                        SumFirst(id, Months, count, ref rIn, ref rOut);
+                        SumFirst(id, Months, count, ref rIn, ref rOut, n => global::TimeBuckets.IsSameMonth(n.Date, now));
                         break;
 
                     case TimeUnit.Day:
-                        SumFirst(id, Days, count, ref rIn, ref rOut);
+                        SumFirst(id, Days, count, ref rIn, ref rOut, n => global::TimeBuckets.IsSameDay(n.Date, now));
                         break;
 
                     case TimeUnit.Hour:
-                        SumFirst(id, Hours, count, ref rIn, ref rOut);
+                        SumFirst(id, Hours, count, ref rIn, ref rOut, n => global::TimeBuckets.IsSameHour(n.Date, now));
                         break;
 
                     case TimeUnit.Minute:
-                        SumFirst(id, Minutes, count, ref rIn, ref rOut);
+                        SumFirst(id, Minutes, count, ref rIn, ref rOut, n => global::TimeBuckets.IsSameMinute(n.Date, now));
                         break;
 
                     case TimeUnit.Second:
-                        SumFirst(id, Seconds, count, ref rIn, ref rOut);
+                        SumFirst(id, Seconds, count, ref rIn, ref rOut, n => false);
                         break;
                 }
 
@@ -308,22 +308,22 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                 // coarser unit also pulls in every finer current period below it.
                 if (unit >= TimeUnit.Month)
                 {
-                    SumWhile(id, Days, ref rIn, ref rOut, n => n.Date.Year == now.Year && n.Date.Month == now.Month);
+                    SumWhile(id, Days, ref rIn, ref rOut, n => n.Date.Year == now.Year && n.Date.Month == now.Month, n => global::TimeBuckets.IsSameDay(n.Date, now));
                 }
 
                 if (unit >= TimeUnit.Day)
                 {
-                    SumWhile(id, Hours, ref rIn, ref rOut, n => n.Date.Day == now.Day);
+                    SumWhile(id, Hours, ref rIn, ref rOut, n => n.Date.Day == now.Day, n => global::TimeBuckets.IsSameHour(n.Date, now));
                 }
 
                 if (unit >= TimeUnit.Hour)
                 {
-                    SumWhile(id, Minutes, ref rIn, ref rOut, n => n.Date.Hour == now.Hour);
+                    SumWhile(id, Minutes, ref rIn, ref rOut, n => n.Date.Hour == now.Hour, n => global::TimeBuckets.IsSameMinute(n.Date, now));
                 }
 
                 if (unit >= TimeUnit.Minute)
                 {
-                    SumWhile(id, Seconds, ref rIn, ref rOut, n => n.Date.Minute == now.Minute);
+                    SumWhile(id, Seconds, ref rIn, ref rOut, n => n.Date.Minute == now.Minute, n => false);
                 }
 
                 return !outOnly.HasValue
@@ -348,20 +348,21 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
                 {
                     case TimeUnit.Month:
                         // Take(count - 1) takes nothing when count is 1 or less, so only the
-                        // current partial period is counted.
-                        searchIn = searchIn.Concat(Months.Take(count - 1));
+                        // current partial period is counted. The open head, the current period,
+                        // is skipped: the finer lists hold it.
+                        searchIn = searchIn.Concat(Months.SkipWhile(n => global::TimeBuckets.IsSameMonth(n.Date, now)).Take(count - 1));
                         break;
 
                     case TimeUnit.Day:
-                        searchIn = searchIn.Concat(Days.Take(count - 1));
+                        searchIn = searchIn.Concat(Days.SkipWhile(n => global::TimeBuckets.IsSameDay(n.Date, now)).Take(count - 1));
                         break;
 
                     case TimeUnit.Hour:
-                        searchIn = searchIn.Concat(Hours.Take(count - 1));
+                        searchIn = searchIn.Concat(Hours.SkipWhile(n => global::TimeBuckets.IsSameHour(n.Date, now)).Take(count - 1));
                         break;
 
                     case TimeUnit.Minute:
-                        searchIn = searchIn.Concat(Minutes.Take(count - 1));
+                        searchIn = searchIn.Concat(Minutes.SkipWhile(n => global::TimeBuckets.IsSameMinute(n.Date, now)).Take(count - 1));
                         break;
 
                     case TimeUnit.Second:
@@ -371,17 +372,17 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
 
                 if (unit >= TimeUnit.Month)
                 {
-                    searchIn = searchIn.Concat(Days.TakeWhile(n => n.Date.Year == now.Year && n.Date.Month == now.Month));
+                    searchIn = searchIn.Concat(Days.SkipWhile(n => global::TimeBuckets.IsSameDay(n.Date, now)).TakeWhile(n => n.Date.Year == now.Year && n.Date.Month == now.Month));
                 }
 
                 if (unit >= TimeUnit.Day)
                 {
-                    searchIn = searchIn.Concat(Hours.TakeWhile(n => n.Date.Day == now.Day));
+                    searchIn = searchIn.Concat(Hours.SkipWhile(n => global::TimeBuckets.IsSameHour(n.Date, now)).TakeWhile(n => n.Date.Day == now.Day));
                 }
 
                 if (unit >= TimeUnit.Hour)
                 {
-                    searchIn = searchIn.Concat(Minutes.TakeWhile(n => n.Date.Hour == now.Hour));
+                    searchIn = searchIn.Concat(Minutes.SkipWhile(n => global::TimeBuckets.IsSameMinute(n.Date, now)).TakeWhile(n => n.Date.Hour == now.Hour));
                 }
 
                 if (unit >= TimeUnit.Minute)
@@ -612,11 +613,11 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
             }
         }
 
-        static void SumWhile(int id, List<NormalizedTrafficData> list, ref ulong totalIn, ref ulong totalOut, Func<NormalizedTrafficData, bool> func)
+        static void SumWhile(int id, List<NormalizedTrafficData> list, ref ulong totalIn, ref ulong totalOut, Func<NormalizedTrafficData, bool> func, Func<NormalizedTrafficData, bool> open)
         {
             // Stops at the first entry that fails the predicate, so only the newest contiguous run
-            // is summed.
-            for (var i = 0; list.Count > i && func(list[i]); i++)
+            // is summed; an open head is left to the finer lists.
+            for (var i = list.Count > 0 && open(list[0]) ? 1 : 0; list.Count > i && func(list[i]); i++)
             {
                 foreach (var iitem in list[i].Items)
                 {
@@ -631,10 +632,12 @@ namespace BrateNix.NetBalancer.Core.Utils.TrafficHistory
             }
         }
 
-        static void SumFirst(int id, List<NormalizedTrafficData> list, int count, ref ulong totalIn, ref ulong totalOut)
+        static void SumFirst(int id, List<NormalizedTrafficData> list, int count, ref ulong totalIn, ref ulong totalOut, Func<NormalizedTrafficData, bool> open)
         {
-            // count - 1 matches SumHistory, leaving the current period to the finer lists.
-            for (var i = 0; i < list.Count && i < count - 1; i++)
+            // count - 1 whole buckets after the open head, as in SumHistory, leaving the current
+            // period to the finer lists.
+            var first = list.Count > 0 && open(list[0]) ? 1 : 0;
+            for (var i = first; i < list.Count && i < first + count - 1; i++)
             {
                 var month = list[i];
                 for (var j = 0; j < month.Items.Length; j++)
