@@ -102,7 +102,11 @@ static class Launcher
 
 					case 5:
 						Status = Module.DecodeString("", 19);
-						ExecuteConcurently(() => InstalledECT(FormRegKey(args, Module.DecodeString("", 15))));
+						ExecuteConcurently(() =>
+						{
+							try { InstalledECT(FormRegKey(args, Module.DecodeString("", 15))); }
+							catch (Exception exception) { ShowError(exception); }
+						});
 						break;
 
 					case 6:
@@ -141,12 +145,17 @@ static class Launcher
 
 					case 13:
 						Status = Module.DecodeString("", 19);
-						ExecuteConcurently(() => RunApplication(FormRegKey(args, Module.DecodeString("", 17)), FormRegKey(args, Module.DecodeString("", 17))));
+						ExecuteConcurently(() =>
+						{
+							try { RunApplication(FormRegKey(args, Module.DecodeString("", 17)), FormRegKey(args, Module.DecodeString("", 17))); }
+							catch (Exception exception) { ShowError(exception); }
+						});
 						break;
 
 					case 14:
 						Status = Module.DecodeString("", 19);
-						KillProcess(FormRegKey(args, Module.DecodeString("", 19)));
+						try { KillProcess(FormRegKey(args, Module.DecodeString("", 19))); }
+						catch (Exception exception) { ShowError(exception); }
 						break;
 
 					case 15:

@@ -53,14 +53,20 @@ namespace Updater
                 // Read from the working directory, while the loop below watches the target
                 // directory, so the wait only ends once the copy there is newer than this one.
                 DateTime oldTime = new FileInfo("Updater.exe").LastWriteTimeUtc;
+                DateTime waitUntil = DateTime.UtcNow.AddMinutes(10);
                 try
                 {
                     // Keeps waiting until the new Updater.exe is in place and drv\CertMgr.exe has
-                    // gone; nothing stops the wait if neither ever happens.
+                    // gone, for ten minutes at most: a failed download or install ends the wait
+                    // with its message, and the programs are started again.
                     while (!File.Exists(dir + "Updater.exe") ||
                         (new FileInfo(dir + "Updater.exe").LastWriteTimeUtc <= oldTime) ||
                            File.Exists(dir + "drv\\CertMgr.exe"))
+                    {
+                        if (DateTime.UtcNow > waitUntil)
+                            throw new TimeoutException("The new version was not installed.");
                         Thread.Sleep(1000);
+                    }
                 }
                 catch (Exception ex)
                 {
