@@ -102,11 +102,7 @@ static class Launcher
 
 					case 5:
 						Status = Module.DecodeString("", 19);
-						ExecuteConcurently(() =>
-						{
-							try { InstalledECT(FormRegKey(args, Module.DecodeString("", 15))); }
-							catch (Exception exception) { ShowError(exception); }
-						});
+						ExecuteConcurently(() => InstalledECT(FormRegKey(args, Module.DecodeString("", 15))));
 						break;
 
 					case 6:
@@ -145,11 +141,7 @@ static class Launcher
 
 					case 13:
 						Status = Module.DecodeString("", 19);
-						ExecuteConcurently(() =>
-						{
-							try { RunApplication(FormRegKey(args, Module.DecodeString("", 17)), FormRegKey(args, Module.DecodeString("", 17))); }
-							catch (Exception exception) { ShowError(exception); }
-						});
+						ExecuteConcurently(() => RunApplication(FormRegKey(args, Module.DecodeString("", 17)), FormRegKey(args, Module.DecodeString("", 17))));
 						break;
 
 					case 14:
@@ -452,7 +444,11 @@ static class Launcher
 
 	static void ExecuteConcurently(ThreadStart threadMethod)
 	{
-		Thread t = new Thread(threadMethod);
+		Thread t = new Thread(() =>
+		{
+			try { threadMethod(); }
+			catch (Exception exception) { ShowError(exception); }
+		});
 		t.Start();
 
 		while (t.IsAlive && done)
